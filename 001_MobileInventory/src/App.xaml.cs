@@ -33,7 +33,6 @@ namespace MobileInventory
         public static bool IsLimited;
 
         public static bool IsZebraDevice;
-        public static bool ShouldCheckLicense;
 
         #endregion
 

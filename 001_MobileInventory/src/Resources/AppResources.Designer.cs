@@ -2899,5 +2899,53 @@ namespace MobileInventory.Resources {
                 return ResourceManager.GetString("ZebraDataWedgeIntegration", resourceCulture);
             }
         }
+        
+        public static string BackupSuccessRegular {
+            get {
+                return ResourceManager.GetString("BackupSuccessRegular", resourceCulture);
+            }
+        }
+        
+        public static string BackupSuccessSaved {
+            get {
+                return ResourceManager.GetString("BackupSuccessSaved", resourceCulture);
+            }
+        }
+        
+        public static string NOTNOW {
+            get {
+                return ResourceManager.GetString("NOTNOW", resourceCulture);
+            }
+        }
+        
+        public static string ShareBackupAtDevice {
+            get {
+                return ResourceManager.GetString("ShareBackupAtDevice", resourceCulture);
+            }
+        }
+        
+        public static string SuccessfullyCreatedBackup {
+            get {
+                return ResourceManager.GetString("SuccessfullyCreatedBackup", resourceCulture);
+            }
+        }
+        
+        public static string ListLimitReachedTitle {
+            get {
+                return ResourceManager.GetString("ListLimitReachedTitle", resourceCulture);
+            }
+        }
+        
+        public static string ListLimitReachedWarning {
+            get {
+                return ResourceManager.GetString("ListLimitReachedWarning", resourceCulture);
+            }
+        }
+        
+        public static string OKText {
+            get {
+                return ResourceManager.GetString("OKText", resourceCulture);
+            }
+        }
     }
 }

@@ -1,5 +1,3 @@
-using MobileInventory.Interfaces;
-
 namespace MobileInventory.Services
 {
     public class BarcodeService : IBarcodeService

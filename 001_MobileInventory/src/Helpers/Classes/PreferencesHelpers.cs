@@ -46,7 +46,7 @@ namespace MobileInventory.Helpers.Classes
         /// <summary>
         /// default resolves to 0 for int.
         /// </summary>
-        public static int GetBarcodeEndTrimBy() => Preferences.Get(nameof(AppSettings.BarcodeEndTrimBy), default);
+        public static int GetBarcodeEndTrimBy() => Preferences.Get(nameof(AppSettings.BarcodeEndTrimBy), default(int));
         public static string GetEmailForSharing() => Preferences.Get(nameof(AppSettings.EmailForSharing), "");
         public static bool GetSearchItemsDirectlyOnDb() => Preferences.Get(nameof(AppSettings.SearchItemsDirectlyOnDb), false);
         /// <summary>
@@ -78,7 +78,7 @@ namespace MobileInventory.Helpers.Classes
         /// <summary>
         /// 0 when unset.
         /// </summary>
-        public static int GetLatestFixVersion() => Preferences.Get(nameof(AppSettings.LatestFixVersion), default);
+        public static int GetLatestFixVersion() => Preferences.Get(nameof(AppSettings.LatestFixVersion), default(int));
         public static bool GetShouldShowTips() => Preferences.Get(nameof(AppSettings.ShouldShowTips), true);
         public static string GetItemFieldsConfiguration() => Preferences.Get(nameof(AppSettings.ItemFieldsConfiguration), "");
         public static string GetExamineItemsFieldsConfiguration() => Preferences.Get(nameof(AppSettings.ExamineItemsFieldsConfiguration), "");
@@ -90,15 +90,15 @@ namespace MobileInventory.Helpers.Classes
         /// <summary>
         /// default resolves to false for bool.
         /// </summary>
-        public static bool GetTrimLeadingZeros() => Preferences.Get(nameof(AppSettings.TrimLeadingZeros), default);
+        public static bool GetTrimLeadingZeros() => Preferences.Get(nameof(AppSettings.TrimLeadingZeros), default(bool));
         public static string GetItemsCardFieldsCustomLayout() => Preferences.Get(nameof(AppSettings.ItemsCardFieldsCustomLayout), "");
         public static string GetListsCardFieldsCustomLayout() => Preferences.Get(nameof(AppSettings.ListsCardFieldsCustomLayout), "");
         public static bool GetUseItemPredefinedQuantity() => Preferences.Get(nameof(AppSettings.UseItemPredefinedQuantity), false);
         public static bool GetUseItemPredefinedQuantityOnlyGtin() => Preferences.Get(nameof(AppSettings.UseItemPredefinedQuantityOnlyGtin), false);
         /// <summary>
-        /// Default is the property name "Quantity" of AddOrEditListItemViewModel.
+        /// Default is the property name "Quantity" of ListItemAddViewModel.
         /// </summary>
-        public static string GetFocusedFieldOnNewListItem() => Preferences.Get(nameof(AppSettings.FocusedFieldOnNewListItem), nameof(AddOrEditListItemViewModel.Quantity));
+        public static string GetFocusedFieldOnNewListItem() => Preferences.Get(nameof(AppSettings.FocusedFieldOnNewListItem), "Quantity");
         public static bool GetRemoveGs1Separators() => Preferences.Get(nameof(AppSettings.RemoveGs1Separators), false);
         public static bool GetUseWildcardCharacterBarcode() => Preferences.Get(nameof(AppSettings.UseWildcardCharacterBarcode), false);
         /// <summary>

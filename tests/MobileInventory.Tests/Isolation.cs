@@ -1,0 +1,74 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using MobileInventory.Device;
+using Xunit;
+
+namespace MobileInventory.Tests
+{
+    /// <summary>
+    /// The app keeps its database connection, DependencyService and Application in statics, so each
+    /// test runs in a process of its own, on the phone's main loop, with a fresh data folder.
+    /// </summary>
+    public abstract class IsolatedTest
+    {
+        private const string ChildFlag = "MOBILEINVENTORY_TEST_CHILD";
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected static void Run(Func<Task> body, [CallerMemberName] string test = null)
+        {
+            if (Environment.GetEnvironmentVariable(ChildFlag) == "1")
+            {
+                Platform.Loop.Run(body, TimeSpan.FromSeconds(90));
+                return;
+            }
+            var type = new StackFrame(1).GetMethod().DeclaringType;
+            var dataFolder = Directory.CreateTempSubdirectory("mobileinventory-test-").FullName;
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (var arg in new[] { Assembly.GetExecutingAssembly().Location, type.FullName, test })
+                start.ArgumentList.Add(arg);
+            start.Environment["XDG_DATA_HOME"] = dataFolder;
+            start.Environment[ChildFlag] = "1";
+            using var child = Process.Start(start);
+            var output = child.StandardOutput.ReadToEndAsync();
+            var errors = child.StandardError.ReadToEndAsync();
+            Assert.True(child.WaitForExit(120_000), "the test's process did not end");
+            Assert.True(child.ExitCode == 0, output.Result + errors.Result);
+            Directory.Delete(dataFolder, true);
+        }
+
+        /// <summary>Waits on the main loop until <paramref name="condition"/> holds.</summary>
+        protected static async Task WaitFor(Func<bool> condition, int seconds = 20)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out waiting");
+                await Task.Delay(20);
+            }
+        }
+    }
+
+    public static class Program
+    {
+        /// <summary>A test's own process: the test class and method to run.</summary>
+        public static int Main(string[] args)
+        {
+            Platform.Init();
+            try
+            {
+                var type = typeof(Program).Assembly.GetType(args[0]);
+                type.GetMethod(args[1]).Invoke(Activator.CreateInstance(type), null);
+                return 0;
+            }
+            catch (Exception error)
+            {
+                Console.Error.WriteLine((error as TargetInvocationException)?.InnerException ?? error);
+                return 1;
+            }
+        }
+    }
+}
