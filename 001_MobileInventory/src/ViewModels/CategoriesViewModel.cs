@@ -104,7 +104,7 @@ namespace MobileInventory.ViewModels
 
             ServiceResponse response = await DependencyService.Get<ICategoriesService>().GetCategories();
 
-            if (response.ResponseType == ServiceResponseType.Ok)
+            if (response.ResponseType == ResponseType.Success)
             {
                 foreach (Category item in (List<Category>)response.ResponseObject)
                 {
@@ -262,7 +262,7 @@ namespace MobileInventory.ViewModels
             {
                 ServiceResponse response = await DependencyService.Get<ICategoriesService>().DeleteCategory(item.CategoryId.Value);
 
-                if (response.ResponseType == ServiceResponseType.Ok)
+                if (response.ResponseType == ResponseType.Success)
                 {
                     // If no item matches, FirstOrDefault gives null and Remove returns false
                     // without throwing.
@@ -280,7 +280,7 @@ namespace MobileInventory.ViewModels
         {
             ServiceResponse response = await DependencyService.Get<ICategoriesService>().DeleteCategory(categoryId);
 
-            if (response.ResponseType == ServiceResponseType.Ok)
+            if (response.ResponseType == ResponseType.Success)
             {
                 Categories.Remove(Categories.Where(l => l.CategoryId == categoryId).FirstOrDefault());
                 CategoriesList.Remove(CategoriesList.Where(l => l.CategoryId == categoryId).FirstOrDefault());

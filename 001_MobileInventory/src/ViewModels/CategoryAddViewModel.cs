@@ -70,7 +70,7 @@ namespace MobileInventory.ViewModels
         {
             ServiceResponse response = await DependencyService.Get<ICategoriesService>().GetCategory(categoryId);
 
-            if (response.ResponseType == ServiceResponseType.Ok)
+            if (response.ResponseType == ResponseType.Success)
             {
                 editCategory = response.ResponseObject != null ? (Category)response.ResponseObject : null;
 

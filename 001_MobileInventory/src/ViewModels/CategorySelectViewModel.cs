@@ -155,7 +155,7 @@ namespace MobileInventory.ViewModels
             {
                 ServiceResponse response = await DependencyService.Get<ICategoriesService>().GetCategories();
 
-                if (response.ResponseType == ServiceResponseType.Ok)
+                if (response.ResponseType == ResponseType.Success)
                 {
                     categoriesListDb = (List<Category>)response.ResponseObject;
                 }
@@ -164,7 +164,7 @@ namespace MobileInventory.ViewModels
             {
                 ServiceResponse response = await DependencyService.Get<ICategoriesService>().GetCertainCategories(categoriesToDisplay);
 
-                if (response.ResponseType == ServiceResponseType.Ok)
+                if (response.ResponseType == ResponseType.Success)
                 {
                     categoriesListDb = (List<Category>)response.ResponseObject;
                 }

@@ -821,7 +821,7 @@ namespace MobileInventory.ViewModels
             // If the custom field service does not return Success, these columns are left out and
             // the table is still created with the fixed ones.
             Models.ServiceResponse response = await DependencyService.Get<Data.Interfaces.ICustomFieldsService>().GetCustomFields(Models.CustomFieldFor.List);
-            if(response.ResponseType == Models.ServiceResponseType.Success)
+            if(response.ResponseType == Models.ResponseType.Success)
             {
                 List<Models.CustomField> customFields = (List<Models.CustomField>)response.ResponseObject;
                 foreach (Models.CustomField customField in customFields)
@@ -897,7 +897,7 @@ namespace MobileInventory.ViewModels
             });
             response = await DependencyService.Get<Data.Interfaces.ICustomFieldsService>().GetCustomFields(Models.CustomFieldFor.Item);
 
-            if (response.ResponseType == Models.ServiceResponseType.Success)
+            if (response.ResponseType == Models.ResponseType.Success)
             {
                 List<Models.CustomField> customFields = (List<Models.CustomField>)response.ResponseObject;
                 foreach (Models.CustomField customField in customFields)

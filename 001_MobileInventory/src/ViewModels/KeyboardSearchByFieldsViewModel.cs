@@ -75,7 +75,7 @@ namespace MobileInventory.ViewModels
             // error shown.
             var customFieldResponse = await customFieldsService.GetCustomFields(CustomFieldFor.Item);
 
-            if(customFieldResponse.ResponseType == ServiceResponseType.Success)
+            if(customFieldResponse.ResponseType == ResponseType.Success)
             {
                 var customFields = (List<CustomField>)customFieldResponse.ResponseObject;
 

@@ -82,13 +82,13 @@ namespace MobileInventory.ViewModels
                 // List resource text followed by " #42". If the call fails, ListName stays null.
                 var response = DependencyService.Get<IListsService>().GetLastListIdInSystem().Result;
 
-                if (response.ResponseType == ServiceResponseType.Ok)
+                if (response.ResponseType == ResponseType.Success)
                     ListName = $"{AppResources.List} #{(int)response.ResponseObject + 1}";
 
 
                 response = DependencyService.Get<ICustomFieldsService>().GetCustomFields(CustomFieldFor.List).Result;
 
-                if (response.ResponseType == ServiceResponseType.Ok)
+                if (response.ResponseType == ResponseType.Success)
                 {
                     var customFields = (List<CustomField>)response.ResponseObject;
 
@@ -155,7 +155,7 @@ namespace MobileInventory.ViewModels
                 // In edit mode the form is rebuilt from the stored list and its related records.
                 var response = DependencyService.Get<IListsService>().GetList((int)listId).Result;
 
-                if (response.ResponseType == ServiceResponseType.Ok)
+                if (response.ResponseType == ResponseType.Success)
                 {
                     var list = response.ResponseObject != null ? (List)response.ResponseObject : null;
 
@@ -180,7 +180,7 @@ namespace MobileInventory.ViewModels
                     {
                         response = DependencyService.Get<IUserService>().GetUser((int)list.UserId).Result;
 
-                        if (response.ResponseType == ServiceResponseType.Ok)
+                        if (response.ResponseType == ResponseType.Success)
                         {
                             var user = response.ResponseObject != null ? (User)response.ResponseObject : null;
 
@@ -198,7 +198,7 @@ namespace MobileInventory.ViewModels
                     {
                         response = DependencyService.Get<IListTypesService>().GetListType((int)list.TypeId).Result;
 
-                        if (response.ResponseType == ServiceResponseType.Ok)
+                        if (response.ResponseType == ResponseType.Success)
                         {
                             var listType = response.ResponseObject != null ? (ListType)response.ResponseObject : null;
 
@@ -227,8 +227,8 @@ namespace MobileInventory.ViewModels
                     response = DependencyService.Get<ICustomFieldsService>().GetCustomFields(CustomFieldFor.List).Result;
                     var response2 = DependencyService.Get<ICustomFieldsService>().GetListCustomFields((int)listId).Result;
 
-                    if (response.ResponseType == ServiceResponseType.Ok
-                        && response2.ResponseType == ServiceResponseType.Ok)
+                    if (response.ResponseType == ResponseType.Success
+                        && response2.ResponseType == ResponseType.Success)
                     {
                         var customFields = (List<CustomField>)response.ResponseObject;
                         var listCustomFields = (List<ListCustomField>)response2.ResponseObject;
@@ -307,7 +307,7 @@ namespace MobileInventory.ViewModels
         {
             var response = DependencyService.Get<ICustomFieldsService>().GetCustomFields(CustomFieldFor.List).Result;
 
-            if (response.ResponseType == ServiceResponseType.Ok)
+            if (response.ResponseType == ResponseType.Success)
             {
                 var customFields = (List<CustomField>)response.ResponseObject;
 
@@ -533,7 +533,7 @@ namespace MobileInventory.ViewModels
                 // keep their values through the update.
                 var response = await DependencyService.Get<IListsService>().GetList((int)listId);
 
-                if (response.ResponseType == ServiceResponseType.Ok)
+                if (response.ResponseType == ResponseType.Success)
                 {
                     var list = response.ResponseObject != null ? (List)response.ResponseObject : null;
 
@@ -546,7 +546,7 @@ namespace MobileInventory.ViewModels
 
                     response = await DependencyService.Get<IListsService>().UpdateList(list);
 
-                    if (response.ResponseType == ServiceResponseType.Ok)
+                    if (response.ResponseType == ResponseType.Success)
                     {
                         foreach (var customField in CustomFields)
                         {
@@ -558,7 +558,7 @@ namespace MobileInventory.ViewModels
                                 // insert.
                                 response = await DependencyService.Get<ICustomFieldsService>().GetListCustomField(list.ListId, customField.CustomFieldId);
 
-                                if (response.ResponseType == ServiceResponseType.Ok)
+                                if (response.ResponseType == ResponseType.Success)
                                 {
                                     var listCustomField = response.ResponseObject != null ? (ListCustomField)response.ResponseObject : null;
 
@@ -607,7 +607,7 @@ namespace MobileInventory.ViewModels
                 // custom field rows and the detail page to refer to the new list.
                 var response = await DependencyService.Get<IListsService>().InsertList(list);
 
-                if (response.ResponseType == ServiceResponseType.Ok)
+                if (response.ResponseType == ResponseType.Success)
                 {
                     foreach (var customField in CustomFields)
                     {

@@ -157,7 +157,7 @@ namespace MobileInventory.ViewModels
             ServiceResponse response = await DependencyService.Get<IListTypesService>().GetListTypes();
 
             // success
-            if (response.ResponseType == ResponseTypes.Success)
+            if (response.ResponseType == ResponseType.Success)
             {
                 // enumerate the list types
                 foreach (ListType listType in (List<ListType>)response.ResponseObject)
@@ -428,7 +428,7 @@ namespace MobileInventory.ViewModels
                 ServiceResponse deleteResponse = await DependencyService.Get<IListTypesService>().DeleteListType(i.ListTypeId.Value);
 
                 // success
-                if (deleteResponse.ResponseType == ResponseTypes.Success)
+                if (deleteResponse.ResponseType == ResponseType.Success)
                 {
                     // ListTypes was built from the same instances as ListTypesList, so the object
                     // found here is the one held by ListTypes. A missing id passes null, and
@@ -454,7 +454,7 @@ namespace MobileInventory.ViewModels
             ServiceResponse deleteResponse = await DependencyService.Get<IListTypesService>().DeleteListType(listTypeId);
 
             // success
-            if (deleteResponse.ResponseType == ResponseTypes.Success)
+            if (deleteResponse.ResponseType == ResponseType.Success)
             {
                 ListTypes.Remove(ListTypesList.Where(l => l.ListTypeId == listTypeId).FirstOrDefault());
                 ListTypesList.Remove(ListTypesList.Where(l => l.ListTypeId == listTypeId).FirstOrDefault());

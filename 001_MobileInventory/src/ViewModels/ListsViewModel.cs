@@ -291,7 +291,7 @@ namespace MobileInventory.ViewModels
 
             var response = await DependencyService.Get<IListsService>().GetLists();
 
-            if(response.ResponseType == Models.Enums.ResponseType.Success)
+            if(response.ResponseType == Models.ResponseType.Success)
             {
                 var listsFromDb = (List<List>)response.ResponseObject;
 
@@ -355,7 +355,7 @@ namespace MobileInventory.ViewModels
                     // Reuses response for a per-list count query. If the query fails, ItemCount
                     // keeps its default and export will skip that list.
                     response = await DependencyService.Get<IListsService>().GetListItemsCount(item.ListId);
-                    if(response.ResponseType == Models.Enums.ResponseType.Success)
+                    if(response.ResponseType == Models.ResponseType.Success)
                     {
                         list.ItemCount = (int)response.ResponseObject;
                     }
@@ -419,7 +419,7 @@ namespace MobileInventory.ViewModels
                 if(list.IsDeleted == true)
                 {
                     var deleteListResponse = await DependencyService.Get<IListsService>().DeleteListForever(listId);
-                    if(deleteListResponse.ResponseType == Models.Enums.ResponseType.Success)
+                    if(deleteListResponse.ResponseType == Models.ResponseType.Success)
                     {
                         Lists.Remove(ListsList.Where(l => l.ListId == listId).FirstOrDefault());
                         ListsList.Remove(ListsList.Where(l => l.ListId == listId).FirstOrDefault());
@@ -430,7 +430,7 @@ namespace MobileInventory.ViewModels
                 else
                 {
                     var changeDeleteStatusResponse = await DependencyService.Get<IListsService>().ChangeListDeleteStatus(listId, true);
-                    if (changeDeleteStatusResponse.ResponseType == Models.Enums.ResponseType.Success)
+                    if (changeDeleteStatusResponse.ResponseType == Models.ResponseType.Success)
                     {
                         list.IsDeleted = true;
 
@@ -571,7 +571,7 @@ namespace MobileInventory.ViewModels
                 if(item.IsDeleted == true)
                 {
                     var response = await DependencyService.Get<IListsService>().DeleteListForever(item.ListId);
-                    if(response.ResponseType == Models.Enums.ResponseType.Success)
+                    if(response.ResponseType == Models.ResponseType.Success)
                     {
                         Lists.Remove(ListsList.Where(l => l.ListId == item.ListId).FirstOrDefault());
                         ListsList.Remove(ListsList.Where(l => l.ListId == item.ListId).FirstOrDefault());
@@ -580,7 +580,7 @@ namespace MobileInventory.ViewModels
                 else
                 {
                     var response = await DependencyService.Get<IListsService>().ChangeListDeleteStatus(item.ListId, true);
-                    if (response.ResponseType == Models.Enums.ResponseType.Success)
+                    if (response.ResponseType == Models.ResponseType.Success)
                     {
                         item.IsDeleted = true;
                         if(ShowDeleted != null)
@@ -892,10 +892,10 @@ namespace MobileInventory.ViewModels
         public async Task<bool> CheckIfListAndItemsEmpty()
         {
             var response = await DependencyService.Get<IListsService>().GetListsCount();
-            if (response.ResponseType == Models.Enums.ResponseType.Success && (int)response.ResponseObject == 0)
+            if (response.ResponseType == Models.ResponseType.Success && (int)response.ResponseObject == 0)
             {
                 response = await DependencyService.Get<IItemsService>().GetItemsCount();
-                if (response.ResponseType == Models.Enums.ResponseType.Success && (int)response.ResponseObject == 0)
+                if (response.ResponseType == Models.ResponseType.Success && (int)response.ResponseObject == 0)
                 {
                     return true;
                 }
@@ -920,7 +920,7 @@ namespace MobileInventory.ViewModels
             if(list != null)
             {
                 var changeDeleteStatusResponse = await DependencyService.Get<IListsService>().ChangeListDeleteStatus(listId, false);
-                if (changeDeleteStatusResponse.ResponseType == Models.Enums.ResponseType.Success)
+                if (changeDeleteStatusResponse.ResponseType == Models.ResponseType.Success)
                 {
                     list.IsDeleted = false;
 
@@ -940,7 +940,7 @@ namespace MobileInventory.ViewModels
         private async Task LoadListCustomFields()
         {
             var response = await DependencyService.Get<ICustomFieldsService>().GetAllListCustomFields();
-            if (response.ResponseType == Models.Enums.ResponseType.Success)
+            if (response.ResponseType == Models.ResponseType.Success)
             {
                 _listCustomFields = (List<ListCustomField>)response.ResponseObject;
             }
@@ -949,7 +949,7 @@ namespace MobileInventory.ViewModels
         private async Task LoadUsers()
         {
             var response = await DependencyService.Get<IUserService>().GetUsers();
-            if (response.ResponseType == Models.Enums.ResponseType.Success)
+            if (response.ResponseType == Models.ResponseType.Success)
             {
                 _users = (List<User>)response.ResponseObject;
             }
@@ -958,7 +958,7 @@ namespace MobileInventory.ViewModels
         private async Task LoadDocuments()
         {
             var response = await DependencyService.Get<IListTypesService>().GetListTypes();
-            if (response.ResponseType == Models.Enums.ResponseType.Success)
+            if (response.ResponseType == Models.ResponseType.Success)
             {
                 _documents = (List<ListType>)response.ResponseObject;
             }
@@ -991,7 +991,7 @@ namespace MobileInventory.ViewModels
             ListsCardFieldOrders.Add(SetListCardField("Document", fieldsConfiguration, notInConfigCounter++));
 
             var customFieldsResponse = await DependencyService.Get<ICustomFieldsService>().GetCustomFields(CustomFieldFor.List);
-            if (customFieldsResponse.ResponseType == Models.Enums.ResponseType.Success)
+            if (customFieldsResponse.ResponseType == Models.ResponseType.Success)
             {
                 foreach (var customField in (List<CustomField>)customFieldsResponse.ResponseObject)
                 {

@@ -125,7 +125,7 @@ namespace MobileInventory.ViewModels
                 .GetMeasurementUnit(measurementUnitId);
 
             // success
-            if (response.ResponseType == ResponseTypes.Success)
+            if (response.ResponseType == ResponseType.Success)
             {
                 // mark the object
                 editMeasurementUnit = response.ResponseObject != null ? (MeasurementUnit) response.ResponseObject : null;

@@ -125,7 +125,7 @@ namespace MobileInventory.ViewModels
 
 			var response = await DependencyService.Get<IStoragesService>().GetStorages();
 
-			if (response.ResponseType == Models.ServiceResponseType.SUCCESS)
+			if (response.ResponseType == Models.ResponseType.Success)
 			{
 				foreach (var s in (List<Models.Storage>)response.ResponseObject)
 				{
@@ -298,7 +298,7 @@ namespace MobileInventory.ViewModels
 			foreach (var item in Storages.Where(l => l.IsSelected).Reverse().ToList())
 			{
 				var response = await DependencyService.Get<IStoragesService>().DeleteStorage(item.StorageId.Value);
-				if (response.ResponseType == Models.ServiceResponseType.SUCCESS)
+				if (response.ResponseType == Models.ResponseType.Success)
 				{
 					// Storages holds the same instances as StoragesList, so the object found by id
 					// is removed by reference from both.
@@ -325,7 +325,7 @@ namespace MobileInventory.ViewModels
 		public async void DeleteStorage(int storageId)
 		{
 			var response = await DependencyService.Get<IStoragesService>().DeleteStorage(storageId);
-			if (response.ResponseType == Models.ServiceResponseType.SUCCESS)
+			if (response.ResponseType == Models.ResponseType.Success)
 			{
 				Storages.Remove(StoragesList.Where(l => l.StorageId == storageId).FirstOrDefault());
 				StoragesList.Remove(StoragesList.Where(l => l.StorageId == storageId).FirstOrDefault());

@@ -76,7 +76,7 @@ namespace MobileInventory.ViewModels
 		{
 			var response = await DependencyService.Get<ITagsService>().GetTag(tagId);
 
-			if (response.ResponseType == ServiceResponseType.SUCCESS)
+			if (response.ResponseType == ResponseType.Success)
 			{
 				editTag = response.ResponseObject != null ? (Tag)response.ResponseObject : null;
 				TagName = editTag.Name;

@@ -272,7 +272,7 @@ namespace MobileInventory.ViewModels
             UsersList = new List<UserDisplay>();
 
             var resp = await DependencyService.Get<IUserService>().GetUsers();
-            if (resp.ResponseType == ResponseType.success)
+            if (resp.ResponseType == ResponseType.Success)
             {
                 // The success payload must be a List<User>; any other type throws
                 // InvalidCastException.
@@ -421,7 +421,7 @@ namespace MobileInventory.ViewModels
             {
                var resp = await DependencyService.Get<IUserService>().DeleteUser((int)i.UserId);
                // Items whose delete fails stay in both lists.
-               if(resp.ResponseType == ResponseType.success)
+               if(resp.ResponseType == ResponseType.Success)
                {
                     // Looks the item up by UserId and removes that instance from both lists.
                     var u = UsersList.Where(l => l.UserId == i.UserId).FirstOrDefault();
@@ -436,7 +436,7 @@ namespace MobileInventory.ViewModels
         public async void DeleteUser(int userId)
         {
             var resp = await DependencyService.Get<IUserService>().DeleteUser(userId);
-            if(resp.ResponseType == ResponseType.success)
+            if(resp.ResponseType == ResponseType.Success)
             {
                 // If no item has this userId, Remove(null) returns false and nothing changes.
                 var i = UsersList.Where(u => u.UserId == userId).FirstOrDefault();

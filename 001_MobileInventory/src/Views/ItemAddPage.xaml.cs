@@ -770,7 +770,7 @@ namespace MobileInventory.Views
 
             // If the custom field request does not succeed, no custom fields are added and only
             // the built-in fields are laid out.
-            if (customFields.ResponseType == ServiceResponseType.Successful)
+            if (customFields.ResponseType == ResponseType.Success)
             {
                 foreach (var cf in (List<CustomField>)customFields.ResponseObject)
                 {

@@ -51,13 +51,13 @@ namespace MobileInventory.Views
             // The stored list item is fetched first and only its quantity changed, so its other
             // fields are kept when updated.
             ServiceResponse response = await DependencyService.Get<IListsService>().GetListItem(_listId, item.ListItemId);
-            if (response.ResponseType == ResponseTypeEnum.Success)
+            if (response.ResponseType == ResponseType.Success)
             {
                 ListItem li = response.ResponseObject != null ? (ListItem)response.ResponseObject : null;
                 li.Quantity = item.Quantity;
 
                 response = await DependencyService.Get<IListsService>().UpdateListItem(li);
-                if (response.ResponseType == ResponseTypeEnum.Success)
+                if (response.ResponseType == ResponseType.Success)
                     MessagingCenter.Send(this, "ItemQuantityChangeFinished");
             }
         }

@@ -63,7 +63,7 @@ namespace MobileInventory.Views
             // the form with the built-in fields alone.
             var customFieldsForItemResponse = await Xamarin.Forms.DependencyService.Get<ICustomFieldsService>().GetCustomFields(CustomFieldFor.Item);
 
-            if (customFieldsForItemResponse.ResponseType == Enums.ServiceResponseType.Success)
+            if (customFieldsForItemResponse.ResponseType == ResponseType.Success)
             {
                 // The response object is cast directly to List<CustomField>; a different runtime
                 // type throws here.
