@@ -48,7 +48,7 @@ namespace Plugin.InAppBilling
             Task.FromResult(Purchases.Where(p => p.Type == itemType).Select(p => p.Purchase).ToList().AsEnumerable());
 
         /// <summary>The purchase is not completed: the store has no way to take a payment here.</summary>
-        public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType) =>
+        public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType, IInAppBillingVerifyPurchase verifyPurchase = null) =>
             throw new InAppBillingPurchaseException(PurchaseError.PaymentNotAllowed);
 
         public Task<bool> FinalizePurchaseAsync(string purchaseToken) => Task.FromResult(Held(purchaseToken, p => p.IsAcknowledged = true));
