@@ -1,9 +1,6 @@
 using MobileInventory.Services;
-using MobileInventory.Services.Sqlserver;
 using MobileInventory.ViewModels;
-using MobileInventory.ViewModels.Inventory;
 using MobileInventory.Views;
-using MobileInventory.Views.Inventory;
 using System;
 using Xamarin.Forms;
 
@@ -11,116 +8,7 @@ namespace MobileInventory
 {
     public partial class AppShell : Shell
     {
-        /// <summary>
-        /// Resolved once in the constructor; every menu handler reads ShouldCheckLicense from it
-        /// and may call ValidateLicenseAsync.
-        /// </summary>
-        readonly IInventoryService inventoryService;
-
         MenuItem DataSetsMenuItem;
-
-        public AppShell()
-        {
-            InitializeComponent();
-
-            inventoryService = DependencyService.Get<IInventoryService>();
-        }
-
-        /// <summary>
-        /// Menu entries open only when licence checking is off or validation succeeds. Otherwise
-        /// they route to the licence-failure page.
-        /// </summary>
-        async void ImportDataMenuItem_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                // Short-circuit: when ShouldCheckLicense is false, ValidateLicenseAsync is never
-                // called.
-                if (!inventoryService.ShouldCheckLicense || await inventoryService.ValidateLicenseAsync())
-                {
-                    await Shell.Current.Navigation.PushModalAsync(new LoginPage().Popup(new ImportDataViewModel()), true);
-                }
-                else
-                {
-                    await Shell.Current.GoToAsync("//licenseCheckFail");
-                }
-            }
-            catch (Exception ex)
-            {
-                await Shell.Current.DisplayAlert(TranslateExtension.GetValueFromDictionary("DataImportFailed"), ex.Message, TranslateExtension.GetValueFromDictionary("Ok"));
-            }
-        }
-
-        async void ImportExportConfigurationMenuItem_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                if (!inventoryService.ShouldCheckLicense || await inventoryService.ValidateLicenseAsync())
-                {
-                    await Shell.Current.Navigation.PushModalAsync(new LoginPage().Popup(new ImportExportConfigurationViewModel()), true);
-                }
-                else
-                {
-                    await Shell.Current.GoToAsync("//licenseCheckFail");
-                }
-            }
-            catch (Exception ex)
-            {
-                await Shell.Current.DisplayAlert(TranslateExtension.GetValueFromDictionary("ConfigurationImportExportFailed"), ex.Message, TranslateExtension.GetValueFromDictionary("Ok"));
-            }
-        }
-
-        /// <summary>
-        /// Unlike the import handlers, this one has no try/catch, so a failing licence check or
-        /// navigation is not turned into an alert.
-        /// </summary>
-        async void PurchaseOptionsMenuItem_Clicked(object sender, EventArgs e)
-        {
-            if (!inventoryService.ShouldCheckLicense || await inventoryService.ValidateLicenseAsync())
-            {
-                await Shell.Current.Navigation.PushModalAsync(new LoginPage().Popup(new PurchaseOptionsViewModel()), true);
-            }
-            else
-            {
-                await Shell.Current.GoToAsync("//licenseCheckFail");
-            }
-        }
-
-        async void ReleaseNotesMenuItem_Clicked(object sender, EventArgs e)
-        {
-            if (!inventoryService.ShouldCheckLicense || await inventoryService.ValidateLicenseAsync())
-            {
-                await Shell.Current.Navigation.PushModalAsync(new LoginPage().Popup(new ReleaseNotesViewModel()), true);
-            }
-            else
-            {
-                await Shell.Current.GoToAsync("//licenseCheckFail");
-            }
-        }
-
-        async void SettingsMenuItem_Clicked(object sender, EventArgs e)
-        {
-            if (!inventoryService.ShouldCheckLicense || await inventoryService.ValidateLicenseAsync())
-            {
-                await Shell.Current.Navigation.PushModalAsync(new LoginPage().Popup(new SettingsViewModel()), true);
-            }
-            else
-            {
-                await Shell.Current.GoToAsync("//licenseCheckFail");
-            }
-        }
-
-        async void AboutUsMenuItem_Clicked(object sender, EventArgs e)
-        {
-            if (!inventoryService.ShouldCheckLicense || await inventoryService.ValidateLicenseAsync())
-            {
-                await Shell.Current.Navigation.PushModalAsync(new LoginPage().Popup(new AboutUsViewModel()), true);
-            }
-            else
-            {
-                await Shell.Current.GoToAsync("//licenseCheckFail");
-            }
-        }
 
         /// <summary>
         /// Builds the shell in code. Resources must be assigned before items are added so the
@@ -167,7 +55,7 @@ namespace MobileInventory
 
             FlyoutHeaderTemplate = new DataTemplate(CreateFlyoutHeaderView);
             FlyoutFooterTemplate = new DataTemplate(CreateFlyoutFooterView);
-            ItemTemplate = new DataTemplate(CreateFlyoutItemView);
+            ItemTemplate = new DataTemplate(CreateFlyoutRow);
             MenuItemTemplate = new DataTemplate(CreateMenuItemView);
 
             var tipsItem = new ShellItem { Route = "tips" };

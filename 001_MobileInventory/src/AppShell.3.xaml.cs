@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace MobileInventory {
-	[XamlCompilation( XamlCompilationOptions.Compile )]
 	public partial class AppShell : Shell {
 		/// <summary>
 		/// Opens the reference-data screen for the given data set. If that screen is already shown,

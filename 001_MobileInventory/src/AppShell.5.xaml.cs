@@ -6,7 +6,7 @@ namespace MobileInventory
 {
     public partial class AppShell : Shell
     {
-        private sealed partial class FlyoutHeaderTemplate
+        private sealed partial class FlyoutHeaderLoader
         {
             /// <summary>
             /// Builds the flyout header view tree in code; it is returned as the DataTemplate

@@ -22,3 +22,9 @@ namespace Telerik.XamarinForms.DataControls
         public ListView.SelectionMode SelectionMode { get => (ListView.SelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
     }
 }
+
+namespace Telerik.XamarinForms.DataControls.ListView
+{
+    /// <summary>A list row whose content is a view.</summary>
+    public class ListViewTemplateCell : ViewCell { }
+}

@@ -23,6 +23,14 @@ namespace MobileInventory.Services
             return IsUpper ? translation.ToUpper() : translation;
         }
 
+        /// <summary>
+        /// The localized text of a key, for code.
+        /// </summary>
+        public static string GetValueFromDictionary(string key)
+        {
+            return new TranslateExtension { Text = key }.ProvideValue(null);
+        }
+
         object IMarkupExtension.ProvideValue(IServiceProvider serviceProvider) => ProvideValue(serviceProvider);
     }
 }

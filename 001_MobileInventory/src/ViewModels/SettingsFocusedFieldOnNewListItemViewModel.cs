@@ -3,7 +3,6 @@ using MobileInventory.Helpers.Classes;
 using MobileInventory.Models;
 using MobileInventory.Resources;
 using MobileInventory.ViewModels.BaseViewModels;
-using MobileInventory.Views.Settings;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using MobileInventory.Services;
 using Xamarin.Essentials;
 using MobileInventory.Models;
-using MobileInventory.Views.Settings;
 
 namespace MobileInventory.ViewModels
 {

@@ -1,4 +1,3 @@
-using MobileInventory.Interfaces;
 using MobileInventory.Models;
 using System;
 using System.Linq;
@@ -10,7 +9,6 @@ using MobileInventory.Data;
 using MobileInventory.Data.Interfaces;
 using Syncfusion.XForms.EffectsView;
 using System.ComponentModel;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 
 namespace MobileInventory.ViewModels

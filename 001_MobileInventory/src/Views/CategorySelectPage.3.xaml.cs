@@ -1,20 +1,13 @@
 using Xamarin.Forms;
 using MobileInventory.Services;
 using Xamarin.Forms.Xaml;
-using Xamarin.CommunityToolkit.Extensions;
 using System.Runtime.CompilerServices;
 using Syncfusion.XForms.EffectsView;
 
 namespace MobileInventory.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class CategorySelectPage : ContentPage
 	{
-		public CategorySelectPage()
-		{
-			InitializeComponent();
-			
-		}
 
 		private object FindResource(string key)
 		{

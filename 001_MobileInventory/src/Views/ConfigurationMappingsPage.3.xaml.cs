@@ -3,8 +3,6 @@ using MobileInventory.Services;
 using MobileInventory.Models;
 using Telerik.XamarinForms.DataControls.ListView;
 using MobileInventory.ViewModels;
-using Telerik.XamarinForms.DataControls.ListView.Commands;
-using Telerik.XamarinForms.DataControls.ListView.Layouts;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -20,7 +18,6 @@ using MySqlConnector;
 
 namespace MobileInventory.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConfigurationMappingsPage : ContentPage
 	{
         /// <summary>

@@ -3,14 +3,11 @@ using System.ComponentModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MobileInventory.Model;
 using MobileInventory.Services;
 using Telerik.XamarinForms.DataControls.ListView;
-using Telerik.XamarinForms.DataControls.ListView.Commands;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.TextInputLayout;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class ConfigurationSQLConnectionPage : ContentPage
 {
     private Entry serverEntry;

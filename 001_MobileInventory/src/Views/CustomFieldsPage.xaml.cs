@@ -9,7 +9,6 @@ using MobileInventory.ViewModels;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Extensions;
 using Syncfusion.Licensing;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

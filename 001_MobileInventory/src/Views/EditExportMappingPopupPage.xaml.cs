@@ -4,7 +4,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using MobileInventory.Core;
 using MobileInventory.Helpers;
 
 namespace MobileInventory.Views

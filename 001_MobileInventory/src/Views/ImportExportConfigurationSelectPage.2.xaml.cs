@@ -2,7 +2,6 @@ using MobileInventory.Helpers;
 using MobileInventory.Helpers.Controls;
 using MobileInventory.Models;
 using MobileInventory.Services;
-using MobileInventory.ViewModel;
 using Syncfusion.XForms.Buttons;
 using Xamarin.CommunityToolkit.Converters;
 using Xamarin.Essentials;
@@ -12,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MobileInventory.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ImportExportConfigurationSelectPage : ContentPage
     {
         #region Private & Public Fields

@@ -1,6 +1,5 @@
 using MobileInventory.Helpers.Controls;
 using MobileInventory.Services;
-using MobileInventory.ViewModel;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.EffectsView;
 using Xamarin.CommunityToolkit.Converters;

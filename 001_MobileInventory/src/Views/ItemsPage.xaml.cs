@@ -1,5 +1,4 @@
 using MobileInventory.Helpers.Classes;
-using MobileInventory.Helpers.TLPController;
 using MobileInventory.Models;
 using MobileInventory.Resources;
 using MobileInventory.Services;

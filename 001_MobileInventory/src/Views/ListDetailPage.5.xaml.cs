@@ -1,5 +1,4 @@
 using Microsoft.AppCenter.Crashes;
-using MobileInventory.Enums;
 using MobileInventory.Helpers;
 using MobileInventory.Helpers.Classes;
 using MobileInventory.Models;

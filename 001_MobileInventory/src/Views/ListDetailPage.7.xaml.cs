@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MobileInventory.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListDetailPage : ContentPage
     {
         // Item template of the list items collection view

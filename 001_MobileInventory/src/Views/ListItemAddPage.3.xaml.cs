@@ -10,7 +10,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using MobileInventory.Resources;
 using MobileInventory.Helpers.Classes;
-using MobileInventory.Helpers.Dialogs.Classes;
 using MobileInventory.Data.Interfaces;
 using System.Threading.Tasks;
 using MobileInventory.Models;

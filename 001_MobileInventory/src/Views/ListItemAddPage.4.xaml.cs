@@ -2,7 +2,6 @@ using MobileInventory.Helpers;
 using MobileInventory.Helpers.Classes;
 using MobileInventory.Helpers.Controls;
 using MobileInventory.Models;
-using MobileInventory.Pages.PrivatePages;
 using MobileInventory.Services;
 using MobileInventory.ViewModels;
 using Syncfusion.SfNumericUpDown.XForms;
@@ -11,10 +10,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static MobileInventory.Pages.StaffPages.ListDetailsPage;
 
 namespace MobileInventory.Views
 {

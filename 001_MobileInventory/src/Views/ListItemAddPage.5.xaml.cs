@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MobileInventory.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListItemAddPage : ContentPage
     {
         /// <summary>

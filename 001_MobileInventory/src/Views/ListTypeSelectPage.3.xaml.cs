@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MobileInventory.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListTypeSelectPage : ContentPage
     {
         public ListTypeSelectPage()

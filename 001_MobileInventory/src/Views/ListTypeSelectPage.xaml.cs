@@ -8,20 +8,8 @@ using Xamarin.Forms.Xaml;
 namespace MobileInventory.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\ListTypeSelectPage.xaml")]
     public partial class ListTypeSelectPage : ContentPage
     {
-        private ContentPage ListTypeSelect;
-
-        private Grid mainGrid;
-
-        private Grid navigationGrid;
-
-        private Frame searchFrame;
-
-        private CustomEntry searchEntry;
-
-        private CollectionView listTypesCollectionView;
 
         /// <summary>
         /// The view model is built before InitializeComponent, so XAML bindings resolve against it

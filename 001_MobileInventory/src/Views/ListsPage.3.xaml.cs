@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 using MobileInventory.ViewModels;
 using MobileInventory.Helpers;
 using MobileInventory.Resources;
-using MobileInventory.Pages;
 using Xamarin.Essentials;
 using Syncfusion.XlsIO;
 using MobileInventory.Services;

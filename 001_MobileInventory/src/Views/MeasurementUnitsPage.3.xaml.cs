@@ -6,13 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace MobileInventory.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MeasurementUnitsPage : ContentPage
     {
-        public MeasurementUnitsPage()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Looks up a resource on this page first, then in the application resources, so a

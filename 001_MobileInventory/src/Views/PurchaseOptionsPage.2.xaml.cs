@@ -12,7 +12,6 @@ using MobileInventory.Models;
 namespace MobileInventory.Views
 {
     [QueryProperty(nameof(FlyoutDisabled), "flyoutDisabled")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PurchaseOptionsPage : ContentPage
     {
         private async void ExecuteSubscriptionSelectedCommand(InAppBillingProductDisplay product)

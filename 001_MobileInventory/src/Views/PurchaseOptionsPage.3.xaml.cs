@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 namespace MobileInventory.Views {
     
     
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [QueryProperty("FlyoutDisabled", "flyoutDisabled")]
     public partial class PurchaseOptionsPage : Xamarin.Forms.ContentPage {
         

@@ -13,8 +13,6 @@ using MobileInventory.Services;
 
 namespace MobileInventory.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty(nameof(FlyoutDisabled), nameof(flyoutDisabled))]
     public partial class PurchaseOptionsPage : ContentPage
     {
         /// <summary>

@@ -1,4 +1,3 @@
-using MobileInventory.Classes.Common;
 using MobileInventory.Models;
 using MobileInventory.Resources;
 using MobileInventory.Services;

@@ -14,19 +14,13 @@ using Syncfusion.ListView.XForms;
 
 using Telerik.XamarinForms.DataControls;
 using Telerik.XamarinForms.Input;
-using Telerik.XamarinForms.Common;
-using Telerik.XamarinForms.Primitives;
 using Telerik.XamarinForms.DataControls.ListView;
-using Telerik.XamarinForms.DataControls.ListView.Commands;
 
-using Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx;
-using Telerik.Windows.Documents.Spreadsheet.Model;
 
 using Rg.Plugins.Popup.Services;
 
 namespace MobileInventory.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StoragesPage : ContentPage
     {
         private StoragesPage Storages;
@@ -35,10 +29,6 @@ namespace MobileInventory.Views
         private CollectionView storagesCollectionView;
         private FloatingActionButton addStorageFab;
 
-        public StoragesPage()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds the page in code: the selection bar shares row 0 with the header and is added

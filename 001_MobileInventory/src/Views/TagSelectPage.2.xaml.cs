@@ -3,19 +3,11 @@ using MobileInventory.ViewModels;
 using Syncfusion.XlsIO;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Syncfusion.Drawing;
 using MobileInventory.Services;
-using Color = System.Drawing.Color;
-using FontStyle = System.Drawing.FontStyle;
-using Point = System.Drawing.Point;
-using Colors = Syncfusion.Drawing.Colors;
-using Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx;
-using Telerik.Windows.Documents.Spreadsheet.Model;
 using Xamarin.CommunityToolkit.Converters;
 
 namespace MobileInventory.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TagSelectPage : ContentPage
     {
         private TagSelectPage TagSelect;

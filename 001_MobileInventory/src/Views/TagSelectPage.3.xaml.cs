@@ -2,13 +2,11 @@ using MobileInventory.Services;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.SfListView.XForms;
 using Syncfusion.XForms.EffectsView;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace MobileInventory.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("Views\\TagSelectPage.xaml")]
     public partial class TagSelectPage : ContentPage
     {

@@ -1,0 +1,65 @@
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using Syncfusion.XForms.Buttons;
+using Xamarin.Forms;
+
+namespace MobileInventory.ViewModels
+{
+    /// <summary>
+    /// Bindable radio row of the popup choosing what a custom field is for; checking it tells the popup the choice.
+    /// </summary>
+    public class CustomFieldForDisplay : INotifyPropertyChanged
+    {
+        private string name;
+        private SfRadioGroupKey groupKey;
+        private bool isSelected;
+
+        public string Name
+        {
+            get => name;
+            set
+            {
+                if (name != value)
+                {
+                    name = value;
+                    OnPropertyChanged();
+                }
+            }
+        }
+
+        public SfRadioGroupKey GroupKey
+        {
+            get => groupKey;
+            set
+            {
+                if (groupKey != value)
+                {
+                    groupKey = value;
+                    OnPropertyChanged();
+                }
+            }
+        }
+
+        public bool IsSelected
+        {
+            get => isSelected;
+            set
+            {
+                if (isSelected != value)
+                {
+                    isSelected = value;
+                    OnPropertyChanged();
+                    if (isSelected)
+                        MessagingCenter.Send(this, "CloseCustomFieldTypeSelectPopup", Name);
+                }
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
