@@ -21,7 +21,7 @@ namespace MobileInventory
             // When the target page is already the presented page, nothing is pushed and only the
             // flyout closes. Shell.Current.CurrentItem is not null-checked in the first test, so
             // the later null-conditionals do not guard it.
-            if (Shell.Current.CurrentItem.CurrentItem != null && !(Shell.Current?.CurrentItem?.CurrentItem?.PresentedPage is PurchaseOptionsPage))
+            if (Shell.Current.CurrentItem.CurrentItem != null && !(((IShellSectionController)Shell.Current?.CurrentItem?.CurrentItem)?.PresentedPage is PurchaseOptionsPage))
             {
                 if (!_isNavigating)
                 {
@@ -58,7 +58,7 @@ namespace MobileInventory
         async void ProcessReleaseNotes(object sender)
         {
             // Presented page is already release notes, so only the flyout is closed.
-            if (Shell.Current.CurrentItem.CurrentItem != null && !(Shell.Current?.CurrentItem?.CurrentItem?.PresentedPage is ReleaseNotesPage))
+            if (Shell.Current.CurrentItem.CurrentItem != null && !(((IShellSectionController)Shell.Current?.CurrentItem?.CurrentItem)?.PresentedPage is ReleaseNotesPage))
             {
                 if (!_isNavigating)
                 {
@@ -88,7 +88,7 @@ namespace MobileInventory
         async void ProcessImportExportTransfer(object sender)
         {
             // Presented page is already import/export, so only the flyout is closed.
-            if (Shell.Current.CurrentItem.CurrentItem != null && !(Shell.Current?.CurrentItem?.CurrentItem?.PresentedPage is ImportExportConfigurationsPage))
+            if (Shell.Current.CurrentItem.CurrentItem != null && !(((IShellSectionController)Shell.Current?.CurrentItem?.CurrentItem)?.PresentedPage is ImportExportConfigurationsPage))
             {
                 if (!_isNavigating)
                 {
@@ -118,7 +118,7 @@ namespace MobileInventory
         async void ProcessSettingsPage(object sender)
         {
             // Presented page is already settings, so only the flyout is closed.
-            if (Shell.Current.CurrentItem.CurrentItem != null && !(Shell.Current?.CurrentItem?.CurrentItem?.PresentedPage is SettingsPage))
+            if (Shell.Current.CurrentItem.CurrentItem != null && !(((IShellSectionController)Shell.Current?.CurrentItem?.CurrentItem)?.PresentedPage is SettingsPage))
             {
                 if (!_isNavigating)
                 {

@@ -41,7 +41,7 @@ namespace MobileInventory
             MessagingCenter.Subscribe<DataSetsViewModel, DataSets>(this, "GoToSelected", async (obj, page) => {
                 try
                 {
-                    await Current.GoToAsync(page.Location);
+                    GoToDataSet(page);
                 }
                 catch (Exception ex)
                 {
@@ -73,11 +73,11 @@ namespace MobileInventory
             {
                 if (!Current.FlyoutIsPresented)
                 {
-                    if (Shell.Current?.CurrentItem?.CurrentItem?.PresentedPage is ItemsPage)
+                    if (((IShellSectionController)Shell.Current?.CurrentItem?.CurrentItem)?.PresentedPage is ItemsPage)
                     {
                         // On the items page, back first closes an open search; only a second press
                         // returns to the lists route.
-                        if ((((((Shell.Current?.CurrentItem?.CurrentItem?.PresentedPage as ItemsPage)).BindingContext as ItemsViewModel)).IsSearch))
+                        if ((((((((IShellSectionController)Shell.Current?.CurrentItem?.CurrentItem)?.PresentedPage as ItemsPage)).BindingContext as ItemsViewModel)).IsSearch))
                         {
                             MessagingCenter.Send<AppShell>(this, "CloseSearch");
                         }
@@ -86,15 +86,15 @@ namespace MobileInventory
                             Current.GoToAsync("//lists");
                         }
                     }
-                    else if (Shell.Current?.CurrentItem?.CurrentItem?.PresentedPage is ItemsCheckPage)
+                    else if (((IShellSectionController)Shell.Current?.CurrentItem?.CurrentItem)?.PresentedPage is ItemsCheckPage)
                     {
                         Current.GoToAsync("//lists");
                     }
-                    else if (Shell.Current?.CurrentItem?.CurrentItem?.PresentedPage is ListsPage)
+                    else if (((IShellSectionController)Shell.Current?.CurrentItem?.CurrentItem)?.PresentedPage is ListsPage)
                     {
                         // The lists page is the home page, so back closes its search if open and
                         // otherwise asks before exiting.
-                        if ((((((Shell.Current?.CurrentItem?.CurrentItem?.PresentedPage as ListsPage)).BindingContext as ListsViewModel)).IsSearch))
+                        if ((((((((IShellSectionController)Shell.Current?.CurrentItem?.CurrentItem)?.PresentedPage as ListsPage)).BindingContext as ListsViewModel)).IsSearch))
                         {
                             MessagingCenter.Send<AppShell>(this, "CloseSearchLists");
                         }
@@ -123,11 +123,11 @@ namespace MobileInventory
                 MessagingCenter.Send<AppShell>(this, "CleanUpListDetailOnClose");                
                 return base.OnBackButtonPressed();
             }
-            else if (Shell.Current?.CurrentItem?.CurrentItem?.PresentedPage is ConfigurationSQLConnectionPage)
+            else if (((IShellSectionController)Shell.Current?.CurrentItem?.CurrentItem)?.PresentedPage is ConfigurationSQLConnectionPage)
             {
                 // While the connection test is busy, back is swallowed so the page cannot be left
                 // mid-test.
-                if ((((((Shell.Current?.CurrentItem?.CurrentItem?.PresentedPage as ConfigurationSQLConnectionPage)).BindingContext as ConfigurationSQLConnectionViewModel)).IsBusy))
+                if ((((((((IShellSectionController)Shell.Current?.CurrentItem?.CurrentItem)?.PresentedPage as ConfigurationSQLConnectionPage)).BindingContext as ConfigurationSQLConnectionViewModel)).IsBusy))
                 {
                     return true;
                 }
@@ -207,39 +207,40 @@ namespace MobileInventory
             // menu.
             Shell.Current.FlyoutIsPresented = false;
             
-            await Current.GoToAsync("ConfigurationSQLConnection");
+            ProcessImportExportTransfer(sender);
         }
 
         private async void ImportDataMenuItem_Clicked(object sender, EventArgs e)
         {
+            GoToImportData();
         }
 
         private async void SettingsMenuItem_Clicked(object sender, EventArgs e)
         {
             Shell.Current.FlyoutIsPresented = false;
 
-            await Current.GoToAsync("settings");
+            ProcessSettingsPage(sender);
         }
 
         private async void AboutUsMenuItem_Clicked(object sender, EventArgs e)
         {
             Shell.Current.FlyoutIsPresented = false;
 
-            await Current.GoToAsync("aboutus");
+            GoToAboutUs();
         }
 
         private async void PurchaseOptionsMenuItem_Clicked(object sender, EventArgs e)
         {
             Shell.Current.FlyoutIsPresented = false;
 
-            await Current.GoToAsync("purchaseoptions");
+            ProcessFeaturedPurchasesCommand(sender);
         }
 
         private async void ReleaseNotesMenuItem_Clicked(object sender, EventArgs e)
         {
             Shell.Current.FlyoutIsPresented = false;
 
-            await Current.GoToAsync("releasenotes");
+            ProcessReleaseNotes(sender);
         }
 
         private void ExpandButton_Clicked(object sender, EventArgs e)

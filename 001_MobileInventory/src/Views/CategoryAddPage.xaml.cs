@@ -26,7 +26,7 @@ namespace MobileInventory.Views
             // shown here rather than in the view model.
             MessagingCenter.Subscribe<CategoryAddViewModel, string>(this, "DisplayError", async (obj, errorMessage) =>
             {
-                await DisplayAlert(Resources.AppResources.Error, errorMessage, Resources.AppResources.OK);
+                await DisplayAlert(MobileInventory.Resources.AppResources.Error, errorMessage, MobileInventory.Resources.AppResources.OK);
             });
 
             MessagingCenter.Subscribe<CategoryAddViewModel>(this, "CleanUpOnClose", (obj) =>

@@ -91,16 +91,16 @@ namespace MobileInventory.Views
             if(configuration.Type == Models.ImportExportConfigurationType.Import)
             {
                 tipLabel.Text = configuration.Provider == Models.ImportExportConfigurationProvider.Excel ?
-                    string.Format(Resources.AppResources.SelectExcelTip, Resources.AppResources.Import.ToLower()) :
-                    string.Format(Resources.AppResources.SelectCsvTip, Resources.AppResources.Import.ToLower());
-                titleText.Text = Resources.AppResources.SelectFile;
+                    string.Format(MobileInventory.Resources.AppResources.SelectExcelTip, MobileInventory.Resources.AppResources.Import.ToLower()) :
+                    string.Format(MobileInventory.Resources.AppResources.SelectCsvTip, MobileInventory.Resources.AppResources.Import.ToLower());
+                titleText.Text = MobileInventory.Resources.AppResources.SelectFile;
             }
             else if (configuration.Type == Models.ImportExportConfigurationType.Export)
             {
                 tipLabel.Text = configuration.Provider == Models.ImportExportConfigurationProvider.Excel ?
-                    Resources.AppResources.ExportOptionsExcelTip : 
-                    Resources.AppResources.ExportOptionsCsvTip;
-                titleText.Text = Resources.AppResources.ExportOptions;
+                    MobileInventory.Resources.AppResources.ExportOptionsExcelTip : 
+                    MobileInventory.Resources.AppResources.ExportOptionsCsvTip;
+                titleText.Text = MobileInventory.Resources.AppResources.ExportOptions;
                 // Export needs no file or headers choice, so those controls are hidden.
                 uploadButton.IsVisible = false;
                 headersSwitchGrid.IsVisible = false;
@@ -155,13 +155,13 @@ namespace MobileInventory.Views
                     }
                     else
                     {
-                        await DisplayAlert(Resources.AppResources.Error, Resources.AppResources.UnsupportedFileType, Resources.AppResources.OK);
+                        await DisplayAlert(MobileInventory.Resources.AppResources.Error, MobileInventory.Resources.AppResources.UnsupportedFileType, MobileInventory.Resources.AppResources.OK);
                     }
                 }
             }
             catch (Exception ex)
             {
-                await DisplayAlert(Resources.AppResources.Error, ex.Message, Resources.AppResources.OK);
+                await DisplayAlert(MobileInventory.Resources.AppResources.Error, ex.Message, MobileInventory.Resources.AppResources.OK);
             }
         }
 
@@ -172,8 +172,8 @@ namespace MobileInventory.Views
         /// <param name="e">Button click event arguments.</param>
         private async void CancelButton_Clicked(object sender, EventArgs e)
         {
-            string pageMode = _configuration.ConfigurationId != 0 ? Resources.AppResources.CancelEditConfiguration : Resources.AppResources.CancelAddConfiguration;
-            if (await DisplayAlert(Resources.AppResources.Cancel, pageMode, Resources.AppResources.Yes, Resources.AppResources.No))
+            string pageMode = _configuration.ConfigurationId != 0 ? MobileInventory.Resources.AppResources.CancelEditConfiguration : MobileInventory.Resources.AppResources.CancelAddConfiguration;
+            if (await DisplayAlert(MobileInventory.Resources.AppResources.Cancel, pageMode, MobileInventory.Resources.AppResources.Yes, MobileInventory.Resources.AppResources.No))
             {
                 // Subscribers discard the partly built configuration before the stack is unwound.
                 MessagingCenter.Send(this, "CleanUpConfigurationAdd");
@@ -277,7 +277,7 @@ namespace MobileInventory.Views
                             }
                             else
                             {
-                                await DisplayAlert(Resources.AppResources.UnsupportedFileType, Resources.AppResources.SelectXlsx, Resources.AppResources.OK);
+                                await DisplayAlert(MobileInventory.Resources.AppResources.UnsupportedFileType, MobileInventory.Resources.AppResources.SelectXlsx, MobileInventory.Resources.AppResources.OK);
                             }
                         }
                         else
@@ -333,18 +333,18 @@ namespace MobileInventory.Views
                             }
                             else
                             {
-                                await DisplayAlert(Resources.AppResources.UnsupportedFileType, Resources.AppResources.SelectCsv, Resources.AppResources.OK);
+                                await DisplayAlert(MobileInventory.Resources.AppResources.UnsupportedFileType, MobileInventory.Resources.AppResources.SelectCsv, MobileInventory.Resources.AppResources.OK);
                             }
                         }
                     }
                     catch (Exception ex)
                     {
-                        await DisplayAlert(Resources.AppResources.Error, ex.Message, Resources.AppResources.OK);
+                        await DisplayAlert(MobileInventory.Resources.AppResources.Error, ex.Message, MobileInventory.Resources.AppResources.OK);
                     }
                 }
                 else
                 {
-                    await DisplayAlert(Resources.AppResources.NoFile, Resources.AppResources.PleaseSelectFile, Resources.AppResources.OK);
+                    await DisplayAlert(MobileInventory.Resources.AppResources.NoFile, MobileInventory.Resources.AppResources.PleaseSelectFile, MobileInventory.Resources.AppResources.OK);
                 }
             }
             else if(_configuration.Type == Models.ImportExportConfigurationType.Export)

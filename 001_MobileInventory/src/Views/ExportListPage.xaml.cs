@@ -22,7 +22,7 @@ namespace MobileInventory.Views
 
             MessagingCenter.Subscribe<ExportListViewModel, string>(this, "DisplayError", async (obj, errorMessage) =>
             {
-                await DisplayAlert(Resources.AppResources.Error, errorMessage, Resources.AppResources.OK);
+                await DisplayAlert(MobileInventory.Resources.AppResources.Error, errorMessage, MobileInventory.Resources.AppResources.OK);
             });
 
             MessagingCenter.Subscribe<ImportExportConfigurationsSelectViewModel, ConfigurationDisplay>(this, "ConfigurationSelected", async (obj, selectedConfiguration) =>
@@ -40,8 +40,8 @@ namespace MobileInventory.Views
                 // A count of 1 uses the singular wording; any other count uses the plural.
                 if (exportedCount == 1)
                 {
-                    var result = await DisplayAlert(Resources.AppResources.ListAlreadyExported, Resources.AppResources.ListAlreadyExportedText
-                        , Resources.AppResources.Yes, Resources.AppResources.No);
+                    var result = await DisplayAlert(MobileInventory.Resources.AppResources.ListAlreadyExported, MobileInventory.Resources.AppResources.ListAlreadyExportedText
+                        , MobileInventory.Resources.AppResources.Yes, MobileInventory.Resources.AppResources.No);
 
                     // "No" must clear both flags, or the busy overlay stays visible and the locked
                     // view stays disabled.
@@ -55,8 +55,8 @@ namespace MobileInventory.Views
                 }
                 else
                 {
-                    var result = await DisplayAlert(Resources.AppResources.ListsAlreadyExported, Resources.AppResources.ListsAlreadyExportedText
-                        , Resources.AppResources.Yes, Resources.AppResources.No);
+                    var result = await DisplayAlert(MobileInventory.Resources.AppResources.ListsAlreadyExported, MobileInventory.Resources.AppResources.ListsAlreadyExportedText
+                        , MobileInventory.Resources.AppResources.Yes, MobileInventory.Resources.AppResources.No);
 
                     if (result)
                         (BindingContext as ExportListViewModel).ExportOrUpdate();

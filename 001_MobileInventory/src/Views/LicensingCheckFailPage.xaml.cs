@@ -27,7 +27,7 @@ public partial class LicensingCheckFailPage : global::Xamarin.Forms.ContentPage 
         else if(!App.HasAccess && App.HasInternet)
             await Xamarin.Forms.Shell.Current.GoToAsync("//puchaseOptions?flyoutDisabled=true");
         else
-            await this.DisplayAlert(Resources.AppResources.Warning, Resources.AppResources.InternetConnectionStillUnavailable, Resources.AppResources.OK);
+            await this.DisplayAlert(MobileInventory.Resources.AppResources.Warning, MobileInventory.Resources.AppResources.InternetConnectionStillUnavailable, MobileInventory.Resources.AppResources.OK);
     }
 
     void exitAppSfButton_Clicked(object sender, System.EventArgs e)

@@ -25,7 +25,7 @@ namespace MobileInventory.Views
             MessagingCenter.Subscribe<ListTypeSelectViewModel, string>
                 (this, "DisplayError", async (obj, errorMessage) =>
                 {
-                    await DisplayAlert(Resources.AppResources.Error, errorMessage, Resources.AppResources.OK);
+                    await DisplayAlert(MobileInventory.Resources.AppResources.Error, errorMessage, MobileInventory.Resources.AppResources.OK);
                 });
 
             // Subscribe to a message that signals to reload the list types after one was added - only sent from the responsible ViewModel!
@@ -100,7 +100,7 @@ namespace MobileInventory.Views
                 (BindingContext as ListTypeSelectViewModel).IsSearch = false;
                 (BindingContext as ListTypeSelectViewModel).SearchText = null;
                 Shell.SetNavBarIsVisible(this, true);
-                listTypesCollectionView.EmptyView = Resources.AppResources.NoUsersInDb;
+                listTypesCollectionView.EmptyView = MobileInventory.Resources.AppResources.NoUsersInDb;
                 // Returning true consumes the back press, so the first press only closes the
                 // search and the page stays open.
                 return true;
@@ -153,7 +153,7 @@ namespace MobileInventory.Views
             // Focus is requested only after both slides finish, so the entry is on screen when it
             // takes focus.
             searchEntry.Focus();
-            listTypesCollectionView.EmptyView = string.Format(Resources.AppResources.SearchEmpty, Resources.AppResources.Document);
+            listTypesCollectionView.EmptyView = string.Format(MobileInventory.Resources.AppResources.SearchEmpty, MobileInventory.Resources.AppResources.Document);
         }
         private async void EndSearchButton_Clicked(object sender, EventArgs e)
         {
@@ -166,7 +166,7 @@ namespace MobileInventory.Views
 
             (BindingContext as ListTypeSelectViewModel).IsSearch = false;
             (BindingContext as ListTypeSelectViewModel).SearchText = null;
-            listTypesCollectionView.EmptyView = Resources.AppResources.NoDocumentsInDb;
+            listTypesCollectionView.EmptyView = MobileInventory.Resources.AppResources.NoDocumentsInDb;
             // The frame is lowered again only after the slide-out finishes, so it stays visible
             // while it leaves.
             mainGrid.LowerChild(searchFrame);

@@ -17,10 +17,10 @@ namespace MobileInventory.Views
 
         private async void predefinedQuantitySfEffectsView_AnimationCompleted(object sender, EventArgs e)
         {
-            string title = Resources.AppResources.GeneralPredefinedQuantity;
-            string message = Resources.AppResources.PredefinedQuantityExplanation;
-            string accept = Resources.AppResources.Save.ToUpper();
-            string cancel = Resources.AppResources.Cancel.ToUpper();
+            string title = MobileInventory.Resources.AppResources.GeneralPredefinedQuantity;
+            string message = MobileInventory.Resources.AppResources.PredefinedQuantityExplanation;
+            string accept = MobileInventory.Resources.AppResources.Save.ToUpper();
+            string cancel = MobileInventory.Resources.AppResources.Cancel.ToUpper();
             // A max length of -1 leaves the prompt input unlimited.
             int maxLength = -1;
             // The current quantity is shown as the placeholder so the user sees the value being
