@@ -13,6 +13,7 @@ namespace MobileInventory.ViewModels
         private int? tagId;
         private string name;
         private string badgeText;
+        private string iconText;
         private bool isSelected;
         private bool notSelected;
         private Color backgroundColor;
@@ -54,6 +55,19 @@ namespace MobileInventory.ViewModels
                 if (badgeText != value)
                 {
                     badgeText = value;
+                    OnPropertyChanged();
+                }
+            }
+        }
+
+        public string IconText
+        {
+            get => iconText;
+            set
+            {
+                if (iconText != value)
+                {
+                    iconText = value;
                     OnPropertyChanged();
                 }
             }

@@ -90,6 +90,27 @@ namespace MobileInventory.ViewModels
             LoadUsers();
         }
 
+        /// <summary>
+        /// Loads the users; the current selection comes first, marked as selected.
+        /// </summary>
+        public async void LoadUsers()
+        {
+            var response = await DependencyService.Get<Data.Interfaces.IUserService>().GetUsers();
+            if (response.ResponseType != ResponseType.Success)
+                return;
+            UsersList = ((List<User>)response.ResponseObject).Select(user => new UserDisplay
+            {
+                UserId = user.UserId,
+                Name = user.Name,
+                IconText = user.Name.First().ToString().ToUpper(),
+                IsSelected = user.UserId == currentSelection?.UserId,
+                NotSelected = user.UserId != currentSelection?.UserId,
+                IconBackgroundColor = Color.WhiteSmoke,
+                TextColor = Color.Black
+            }).ToList();
+            SearchItems();
+        }
+
         public void ExecuteUserSelectCommand(UserDisplay tappedItem)
         {
             MessagingCenter.Send(this, "ClearUpOnClose");

@@ -20,6 +20,7 @@ namespace MobileInventory.Views
             BindingContext = new ListTypeSelectViewModel(currentSelection);
 
             InitializeComponent();
+            listTypesCollectionView.ItemTemplate = new DataTemplate(new ListTypeItemTemplate(this).LoadDataTemplate);
 
             // Subscribe to a message to display an error - only sent from the responsible ViewModel!
             MessagingCenter.Subscribe<ListTypeSelectViewModel, string>
