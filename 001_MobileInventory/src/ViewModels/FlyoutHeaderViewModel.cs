@@ -1,3 +1,4 @@
+using MobileInventory.Models;
 using MobileInventory.Data.Interfaces;
 using MobileInventory.Helpers.Classes;
 using MobileInventory.Resources;

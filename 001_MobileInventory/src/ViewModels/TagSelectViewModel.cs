@@ -147,7 +147,7 @@ namespace MobileInventory.ViewModels
             LoadTags(tagsToDisplay);
         }
 
-        public async void LoadTags(List<string> tagsToDisplay)
+        public async void LoadTags(List<string> tagsToDisplay = null)
         {
             List<Tag> tagsListDb = new List<Tag>();
 

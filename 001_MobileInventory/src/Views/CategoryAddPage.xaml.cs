@@ -16,7 +16,7 @@ namespace MobileInventory.Views
         /// </summary>
         private bool isFromSelect;
 
-        public CategoryAddPage(int? categoryId, bool isFromSelect)
+        public CategoryAddPage(int? categoryId = null, bool isFromSelect = false)
         {
             this.isFromSelect = isFromSelect;
             BindingContext = new CategoryAddViewModel(categoryId, isFromSelect);

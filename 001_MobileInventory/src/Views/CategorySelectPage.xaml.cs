@@ -20,7 +20,7 @@ namespace MobileInventory.Views
         /// </summary>
         /// <param name="currentSelection">Categories that are already selected</param>
         /// <param name="categoriesToDisplay">Categories to show in the list</param>
-        public CategorySelectPage(List<CategoryDisplay> currentSelection, List<string> categoriesToDisplay)
+        public CategorySelectPage(List<CategoryDisplay> currentSelection, List<string> categoriesToDisplay = null)
 		{
             // The binding context is set before InitializeComponent, so the XAML bindings see the
             // view model when they are first built.

@@ -15,7 +15,7 @@ namespace MobileInventory.Views
         private bool isFromItemAdd = false;
         private bool isFromListAdd = false;
 
-        public CustomFieldAddPage(int? customFieldId, bool isFromItemAdd, bool isFromListAdd)
+        public CustomFieldAddPage(int? customFieldId = null, bool isFromItemAdd = false, bool isFromListAdd = false)
         {
             this.isFromItemAdd = isFromItemAdd;
             this.isFromListAdd = isFromListAdd;

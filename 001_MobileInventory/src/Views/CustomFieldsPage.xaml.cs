@@ -110,7 +110,7 @@ namespace MobileInventory.Views
             {
                 if (selectedCustomField != null)
                 {
-                    (BindingContext as CustomFieldsViewModel).DeleteCustomField(selectedCustomField.CustomFieldId);
+                    (BindingContext as CustomFieldsViewModel).DeleteCustomField(selectedCustomField.CustomFieldId.Value);
                 }
             });
 

@@ -61,7 +61,7 @@ namespace MobileInventory.Views
         Image itemImage;
         Entry predefinedQuantityEntry;
 
-        public ItemAddPage(List<ItemFull> items, List<ItemCustomField> itemCustomFields, int? itemId)
+        public ItemAddPage(List<ItemFull> items, List<ItemCustomField> itemCustomFields, int? itemId = null)
         {
             this.itemId = itemId;
             BindingContext = new ItemAddViewModel(items, itemCustomFields, itemId);
@@ -265,6 +265,7 @@ namespace MobileInventory.Views
                 }
 
                 (BindingContext as ItemAddViewModel).ImageSource = ImageSource.FromStream(() => new FileStream(imagePath, FileMode.Open));
+                (BindingContext as ItemAddViewModel).EditImagePath = imagePath;
                 (BindingContext as ItemAddViewModel).HasImage = true;
                 (BindingContext as ItemAddViewModel).HasNoImage = false;
 

@@ -34,7 +34,7 @@ namespace MobileInventory.Views
             InitializePage();
         }
 
-        public ItemsPage(Boolean isFromListDetail, Boolean isFromListDetailItemAdd, Boolean isFromItemsCheck)
+        public ItemsPage(Boolean isFromListDetail, Boolean isFromListDetailItemAdd = false, Boolean isFromItemsCheck = false)
         {
             this.isFromListDetail = isFromListDetail;
             this.isFromListDetailItemAdd = isFromListDetailItemAdd;

@@ -45,7 +45,7 @@ namespace MobileInventory.Views
         private Syncfusion.XForms.Buttons.SfButton noteEntryClearButton;
         private Entry predefinedQuantityEntry;
 
-        public ListItemAddPage(ObservableCollection<ListItemDisplay> listItems, int? listItemId, int? listId)
+        public ListItemAddPage(ObservableCollection<ListItemDisplay> listItems, int? listItemId = null, int? listId = null)
         {
             _softwarekeyboardservice = App.Softwarekeyboardservice;
             this.listItemId = listItemId;

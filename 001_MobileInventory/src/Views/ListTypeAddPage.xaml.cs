@@ -11,7 +11,7 @@ namespace MobileInventory.Views
     {
         private bool isFromSelect;
 
-        public ListTypeAddPage(int? listTypeId, bool isFromSelect)
+        public ListTypeAddPage(int? listTypeId = null, bool isFromSelect = false)
         {
             this.isFromSelect = isFromSelect;
             BindingContext = new ListTypeAddViewModel(listTypeId, isFromSelect);

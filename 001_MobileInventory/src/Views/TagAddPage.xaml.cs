@@ -30,7 +30,7 @@ namespace MobileInventory.Views
         /// The binding context is set before InitializeComponent so the XAML bindings resolve
         /// against this view model.
         /// </summary>
-        public TagAddPage (int? tagId, bool isFromSelect)
+        public TagAddPage (int? tagId = null, bool isFromSelect = false)
 		{
             //save property
             this.isFromSelect = isFromSelect;

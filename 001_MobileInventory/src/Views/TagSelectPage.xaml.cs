@@ -14,7 +14,7 @@ namespace MobileInventory.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TagSelectPage : ContentPage
     {
-        public TagSelectPage(List<TagDisplay> currentSelection, List<string> tagsToDisplay)
+        public TagSelectPage(List<TagDisplay> currentSelection, List<string> tagsToDisplay = null)
         {
             // The view model is set before InitializeComponent so XAML bindings resolve against it
             // while the page loads.

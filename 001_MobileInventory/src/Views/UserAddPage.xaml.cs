@@ -16,7 +16,7 @@ namespace MobileInventory.Views
         /// </summary>
         private bool isFromSelect;
 
-        public UserAddPage(int? userId, bool isFromSelect)
+        public UserAddPage(int? userId = null, bool isFromSelect = false)
         {
             this.isFromSelect = isFromSelect;
             BindingContext = new UserAddViewModel(userId, isFromSelect);
