@@ -21,7 +21,7 @@ namespace MobileInventory.Views
 		private object LoadCategoryItemTemplate()
 		{
 			var effectsView = new SfEffectsView();
-			effectsView.SetValue(Layout.PaddingProperty, new Thickness(0));
+			effectsView.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0));
 			effectsView.SetValue(SfEffectsView.CornerRadiusProperty, new Thickness(0));
 			// The row's BindingContext is the category item, so the commands are bound through the
 			// page's BindingContext with the page as source.

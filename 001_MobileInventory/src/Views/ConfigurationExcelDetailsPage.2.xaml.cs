@@ -42,7 +42,7 @@ namespace MobileInventory.Views
             var cancelButton = new CustomButtonFixedFont
             {
                 Text = "\uf00d",
-                FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"],
+                FontFamily = (string)Application.Current.Resources["FontAwesomeLight"],
                 Style = (Style)Application.Current.Resources["MockToolbarButtonLarge"]
             };
             Grid.SetColumn(cancelButton, 0);
@@ -76,7 +76,7 @@ namespace MobileInventory.Views
             var tipIcon = new Label
             {
                 Text = "\uf05a",
-                FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"],
+                FontFamily = (string)Application.Current.Resources["FontAwesomeLight"],
                 FontSize = 40,
                 VerticalOptions = LayoutOptions.Center
             };
@@ -224,7 +224,7 @@ namespace MobileInventory.Views
             var previousIcon = new Label
             {
                 Text = "\uf053",
-                FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeRegular"],
+                FontFamily = (string)Application.Current.Resources["FontAwesomeRegular"],
                 VerticalOptions = LayoutOptions.Center
             };
             Grid.SetColumn(previousIcon, 0);
@@ -262,7 +262,7 @@ namespace MobileInventory.Views
             var nextIcon = new Label
             {
                 Text = "\uf054",
-                FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeRegular"],
+                FontFamily = (string)Application.Current.Resources["FontAwesomeRegular"],
                 VerticalOptions = LayoutOptions.Center
             };
             Grid.SetColumn(nextIcon, 1);

@@ -82,7 +82,7 @@ namespace MobileInventory.Views
                         itemBadgeText.Text = "\uF03E";
                         // The glyph only renders in the icon font, so the font must be set
                         // together with the text.
-                        itemBadgeText.FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"];
+                        itemBadgeText.FontFamily = (string)Application.Current.Resources["FontAwesomeLight"];
                     }
                     itemData1.Text = (selectedItem as ItemDisplay).Barcode;
                     itemData2.Text = "";
@@ -179,7 +179,7 @@ namespace MobileInventory.Views
                     itemBadgeImage.Source = (selectedItem as ConfigurationDisplay).BadgeIcon;
                     // The font is set on the text badge even though that badge is hidden here, and
                     // only the image is shown.
-                    itemBadgeText.FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"];
+                    itemBadgeText.FontFamily = (string)Application.Current.Resources["FontAwesomeLight"];
                     itemData1.Text = (selectedItem as ConfigurationDisplay).Note;
                     itemData2.Text = "";
                     itemData3.Text = "";
@@ -203,7 +203,7 @@ namespace MobileInventory.Views
                     else
                     {
                         itemBadgeText.Text = "\uF03E";
-                        itemBadgeText.FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"];
+                        itemBadgeText.FontFamily = (string)Application.Current.Resources["FontAwesomeLight"];
                     }
                     itemData1.Text = (selectedItem as Models.Item).Barcode;
                     itemData2.Text = "";

@@ -1,5 +1,6 @@
 using MobileInventory.ViewModels;
 using Rg.Plugins.Popup.Services;
+using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Linq;
 using Xamarin.Forms;

@@ -69,7 +69,7 @@ namespace MobileInventory.Views
 				Label IconCalegoriesSortLabel = new Label
 				{
 					Text = "\xf054",
-					FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"],
+					FontFamily = (string)Application.Current.Resources["FontAwesomeLight"],
 					Padding = new Thickness(0, 0, 16, 0),
 					VerticalOptions = LayoutOptions.Center,
 				};
@@ -129,7 +129,7 @@ namespace MobileInventory.Views
 				Label IconSortLabel = new Label
 				{
 					Text = "\xf054",
-					FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"],
+					FontFamily = (string)Application.Current.Resources["FontAwesomeLight"],
 					Padding = new Thickness(0, 0, 16, 0),
 					VerticalOptions = LayoutOptions.Center,
 				};

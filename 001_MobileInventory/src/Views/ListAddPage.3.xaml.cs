@@ -16,7 +16,7 @@ namespace MobileInventory.Views
             {
                 var button = new Button
                 {
-                    CornerRadius = (int)FindStaticResource("ChipButtonCornerRadius"),
+                    CornerRadius = (int)(OnPlatform<int>)FindStaticResource("ChipButtonCornerRadius"),
                     Padding = new Thickness(12, 0),
                     Margin = new Thickness(4),
                     HeightRequest = 32,

@@ -72,7 +72,7 @@ namespace MobileInventory.Views
                 categoriesPickerIcon.SetBinding(Label.TextColorProperty, "SelectedCategoriesString.TextColor");
                 categoriesGrid.Children.Add(categoriesPickerIcon, 0, 1);
 
-                var arrowLabel = new Label { Text = "\uf054", FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"], Padding = new Thickness(0, 0, 16, 0), VerticalOptions = LayoutOptions.Center };
+                var arrowLabel = new Label { Text = "\uf054", FontFamily = (string)Application.Current.Resources["FontAwesomeLight"], Padding = new Thickness(0, 0, 16, 0), VerticalOptions = LayoutOptions.Center };
                 categoriesGrid.Children.Add(arrowLabel, 1, 1);
 
                 categoriesLayout.Content = categoriesGrid;
@@ -124,7 +124,7 @@ namespace MobileInventory.Views
                 tagsPickerIcon.SetBinding(Label.TextColorProperty, "SelectedTagsString.TextColor");
                 tagsGrid.Children.Add(tagsPickerIcon, 0, 1);
 
-                var arrowLabel = new Label { Text = "\uf054", FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"], Padding = new Thickness(0, 0, 16, 0), VerticalOptions = LayoutOptions.Center };
+                var arrowLabel = new Label { Text = "\uf054", FontFamily = (string)Application.Current.Resources["FontAwesomeLight"], Padding = new Thickness(0, 0, 16, 0), VerticalOptions = LayoutOptions.Center };
                 tagsGrid.Children.Add(arrowLabel, 1, 1);
 
                 tagsLayout.Content = tagsGrid;

@@ -106,7 +106,7 @@ namespace MobileInventory.Views
                     (BindingContext as ListDetailViewModel).ApplyFilters();
                     //
                     if ((BindingContext as ListDetailViewModel).FilterFields?[0]?.Value?.Count == 0 && (BindingContext as ListDetailViewModel).FilterFields?[1]?.Value?.Count == 0)
-                        filterToolbarItem.FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"];
+                        filterToolbarItem.FontFamily = (string)Application.Current.Resources["FontAwesomeLight"];
                     else
                         filterToolbarItem.FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["FontAwesomeSolid"];
                     //Hide/show keyboard when searching

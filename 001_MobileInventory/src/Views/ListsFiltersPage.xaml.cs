@@ -76,7 +76,7 @@ namespace MobileInventory.Views
                     itemStockChange.SetBinding(Button.CommandParameterProperty, ".");
                     var imageSourceStock = new FontImageSource
                     {
-                        FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"],
+                        FontFamily = (string)Application.Current.Resources["FontAwesomeLight"],
                         Glyph = Char.ConvertFromUtf32(0xf00c),
                         Size = 16,
                         Color = Color.FromHex("#EEEEEE")
@@ -132,7 +132,7 @@ namespace MobileInventory.Views
                     itemUser.SetBinding(Button.CommandParameterProperty, ".");
                     var imageSourceUser = new FontImageSource
                     {
-                        FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"],
+                        FontFamily = (string)Application.Current.Resources["FontAwesomeLight"],
                         Glyph = Char.ConvertFromUtf32(0xf00c),
                         Size = 16,
                         Color = Color.FromHex("#EEEEEE")
@@ -189,7 +189,7 @@ namespace MobileInventory.Views
                     itemType.SetBinding(Button.CommandParameterProperty, ".");
                     var imageSourceType = new FontImageSource
                     {
-                        FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"],
+                        FontFamily = (string)Application.Current.Resources["FontAwesomeLight"],
                         Glyph = Char.ConvertFromUtf32(0xf00c),
                         Size = 16,
                         Color = Color.FromHex("#EEEEEE")

@@ -13,7 +13,7 @@ namespace MobileInventory.Views
 {
     public partial class ListsPage : ContentPage
     {
-        void FiltersPage_FiltersApplied(ListsFiltersViewModel obj)
+        void ApplyFilters(ListsFiltersViewModel obj)
         {
             // Set before ApplyFilters runs, so the flag is already in effect during it.
             _shouldntReloadItems = true;
@@ -31,7 +31,7 @@ namespace MobileInventory.Views
                     && itemsVM.FilterFields?[4]?.Value?.Count == 0
                     && itemsVM.ShowDeleted.Where(s => s.Name != AppResources.ShowDeleted_No && s.IsActive).FirstOrDefault() == null)
             {
-                filterToolbarItem.FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeLight"];
+                filterToolbarItem.FontFamily = (string)Application.Current.Resources["FontAwesomeLight"];
             }
             else
             {

@@ -28,6 +28,7 @@ namespace MobileInventory.Views
             BindingContext = new ListsViewModel();
 
             InitializeComponent();
+            listsCollectionView.ItemTemplate = new DataTemplate(new qa { root = this, parentValues = new object[] { this } }.LoadDataTemplate);
 
             MessagingCenter.Subscribe<ListsViewModel, string>(this, "DisplayError", async (obj, errorMessage) =>
             {
@@ -159,7 +160,7 @@ namespace MobileInventory.Views
                         (BindingContext as ListsViewModel).IsSelection = false;
                         (BindingContext as ListsViewModel).NotSelection = true;
 
-                        DependencyService.Get<ISystemColorChanger>().ChangeStatusBarColor((Color)Application.Current.Resources["DefaultStatusBarColor"]);
+                        DependencyService.Get<ISystemColorChanger>().ChangeStatusBarColor((Color)(OnPlatform<Color>)Application.Current.Resources["DefaultStatusBarColor"]);
                     }
                 }
             });
@@ -167,7 +168,7 @@ namespace MobileInventory.Views
             MessagingCenter.Subscribe<ListsViewModel>(this, "ListsDeselectAllItems", (obj) =>
             {
                 listsCollectionView.SelectedItems.Clear();
-                DependencyService.Get<ISystemColorChanger>().ChangeStatusBarColor((Color)Application.Current.Resources["DefaultStatusBarColor"]);
+                DependencyService.Get<ISystemColorChanger>().ChangeStatusBarColor((Color)(OnPlatform<Color>)Application.Current.Resources["DefaultStatusBarColor"]);
             });
 
             // More Options
@@ -435,7 +436,7 @@ namespace MobileInventory.Views
                 // After a confirmed delete, the selection is cleared and the status bar returns to
                 // its default colour.
                 this.listsCollectionView.SelectedItems.Clear();
-                DependencyService.Get<ISystemColorChanger>().ChangeStatusBarColor((Color)Application.Current.Resources["DefaultStatusBarColor"]);
+                DependencyService.Get<ISystemColorChanger>().ChangeStatusBarColor((Color)(OnPlatform<Color>)Application.Current.Resources["DefaultStatusBarColor"]);
             }
         }
 

@@ -25,7 +25,7 @@ namespace MobileInventory.Views
 
             var effectsView = new SfEffectsView
             {
-                CornerRadius = (Thickness)FindTemplateResource("DefaultControlCornerRadius"),
+                CornerRadius = (float)FindTemplateResource("DefaultControlCornerRadius"),
             };
             effectsView.SetBinding(SfEffectsView.TouchDownEffectsProperty, "TouchDownEffect");
 

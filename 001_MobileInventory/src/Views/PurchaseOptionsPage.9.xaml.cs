@@ -55,7 +55,7 @@ namespace MobileInventory.Views
 
                 var effectsView = new SfEffectsView
                 {
-                    CornerRadius = (Thickness)FindResource("DefaultControlCornerRadius")
+                    CornerRadius = (float)FindResource("DefaultControlCornerRadius")
                 };
                 effectsView.SetBinding(SfEffectsView.TouchDownEffectsProperty, "TouchDownEffect");
 
@@ -110,7 +110,7 @@ namespace MobileInventory.Views
 
                 var freeTrialLabel = new Label
                 {
-                    Text = Translate("FreeTrial14Days"),
+                    Text = (string)Translate("FreeTrial14Days"),
                     FontSize = 12
                 };
                 freeTrialLabel.SetBinding(VisualElement.IsVisibleProperty, "HasFreeTrial");

@@ -43,7 +43,7 @@ namespace MobileInventory.Views
             {
                 tagsCollectionView.SelectedItems.Clear();
                 Shell.SetNavBarIsVisible(this, true);
-                DependencyService.Get<ISystemColorChanger>().ChangeStatusBarColor((Color)Application.Current.Resources["DefaultStatusBarColor"]);
+                DependencyService.Get<ISystemColorChanger>().ChangeStatusBarColor((Color)(OnPlatform<Color>)Application.Current.Resources["DefaultStatusBarColor"]);
             });
             MessagingCenter.Subscribe<TagsViewModel, TagDisplay>(this, "TagsSelectItem", (obj, item) =>
             {
@@ -66,7 +66,7 @@ namespace MobileInventory.Views
                     (this.BindingContext as TagsViewModel).IsSelection = false;
                     (this.BindingContext as TagsViewModel).NotSelection = true;
                     Shell.SetNavBarIsVisible(this, true);
-                    DependencyService.Get<ISystemColorChanger>().ChangeStatusBarColor((Color)Application.Current.Resources["DefaultStatusBarColor"]);
+                    DependencyService.Get<ISystemColorChanger>().ChangeStatusBarColor((Color)(OnPlatform<Color>)Application.Current.Resources["DefaultStatusBarColor"]);
                 }
             });
             MessagingCenter.Subscribe<ContextMenuPopupPage>(this, "ContextMenuEditTagTapped", (obj) =>
@@ -185,7 +185,7 @@ namespace MobileInventory.Views
                 (this.BindingContext as TagsViewModel).DeleteSelectedTags();
                 tagsCollectionView.SelectedItems.Clear();
                 Shell.SetNavBarIsVisible(this, true);
-                DependencyService.Get<ISystemColorChanger>().ChangeStatusBarColor((Color)Application.Current.Resources["DefaultStatusBarColor"]);
+                DependencyService.Get<ISystemColorChanger>().ChangeStatusBarColor((Color)(OnPlatform<Color>)Application.Current.Resources["DefaultStatusBarColor"]);
             }
         }
         async void MoreOptionsMenu_Clicked(object sender, EventArgs e)
