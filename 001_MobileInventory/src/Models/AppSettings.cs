@@ -21,6 +21,7 @@ namespace MobileInventory.Models
         public bool HandleGtin14Barcodes { get; set; }
         public string ItemFieldsConfiguration { get; set; }
         public string ItemsCardFieldsCustomLayout { get; set; }
+        public string KeepScanning { get; set; }
         public bool KeepScreenOn { get; set; }
         public string KeyboardSearchByFields { get; set; }
         public DateTime LastBackupDate { get; set; }

@@ -23,6 +23,11 @@ namespace MobileInventory.Services
 
         void Read();
 
+        /// <summary>
+        /// Turns the scanner's barcode input on or off, and its continuous mode.
+        /// </summary>
+        void SetBarcodeInput(bool enabled, bool continuous);
+
         void GetDataWedgeVersion();
 		/// <summary>
 		/// Raises OnVersion after GetDataWedgeVersion has asked for it.

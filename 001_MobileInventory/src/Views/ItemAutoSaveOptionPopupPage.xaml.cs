@@ -39,6 +39,20 @@ namespace MobileInventory.Views
             initialToogle = false;
         }
 
+        /// <summary>
+        /// From the page named by source ("ListDetail" for list detail).
+        /// </summary>
+        public ItemAutoSaveOptionPopupPage(string barcode, bool isFromListDetail, string source) : this(barcode, isFromListDetail || source == "ListDetail")
+        {
+        }
+
+        /// <summary>
+        /// For an item picked from the catalogue, by its barcode.
+        /// </summary>
+        public ItemAutoSaveOptionPopupPage(ViewModels.ItemDisplay item, string source) : this(item.Barcode, source == "ListDetail")
+        {
+        }
+
         protected override bool OnBackButtonPressed()
         {
             if (isFromListDetail)

@@ -137,7 +137,7 @@ namespace MobileInventory.Views
         {
             scannerView.SetBinding(ZXingScannerView.IsScanningProperty, "IsBatchScanning");
             scannerView.SetBinding(ZXingScannerView.IsAnalyzingProperty, "IsBatchAnalyzing");
-            scannerView.SetBinding(ZXingScannerView.ResultProperty, " BarcodeScanningResult", BindingMode.TwoWay);
+            scannerView.SetBinding(ZXingScannerView.ResultProperty, "BarcodeScanningResult", BindingMode.TwoWay);
             scannerView.SetBinding(ZXingScannerView.ScanResultCommandProperty, "BarcodeScannedCommand");
             scannerView.SetBinding(ZXingScannerView.IsTorchOnProperty, "IsScannerFlashOn");
             //

@@ -72,7 +72,7 @@ namespace MobileInventory.Views
 
             MessagingCenter.Subscribe<ListDetailViewModel>(this, "GoToAddItemPage", (sender) =>
             {
-                Device.BeginInvokeOnMainThread(async () => await Navigation.PushModalAsync(new ItemAddPage(listId)));
+                Device.BeginInvokeOnMainThread(async () => await Navigation.PushModalAsync(new ItemAddPage(null, null)));
             });
 
             MessagingCenter.Subscribe<ListDetailOptionsPopupPage>(this, "OptionEditListTapped", (sender) =>
@@ -82,7 +82,7 @@ namespace MobileInventory.Views
                 if (!isNavigating)
                 {
                     isNavigating = true;
-                    Device.BeginInvokeOnMainThread(async () => await Navigation.PushModalAsync(new ListEditPage((BindingContext as ListDetailViewModel).List.ListId)));
+                    Device.BeginInvokeOnMainThread(async () => await Navigation.PushModalAsync(new ListAddPage((BindingContext as ListDetailViewModel).List.ListId)));
                 }
             });
 
@@ -179,11 +179,6 @@ namespace MobileInventory.Views
                 // Returns every single and multi entry state flag to its first-entry state so the
                 // next scan starts a new entry.
                 _isFirstEntry = true;
-                _firstEntryBecameSecondEntry = false;
-                _multiEntryIsNavigating = false;
-                _firstEntryOfMultiIsNavigating = false;
-                _isAdjusterTypeMulti = false;
-                _isBarcodeTypeMulti = false;
 
                 Device.InvokeOnMainThreadAsync(() =>
                 {
@@ -195,7 +190,7 @@ namespace MobileInventory.Views
                     _dataWedgeScanner?.SetBarcodeInput(false, false);
                 });
 
-                if (App.IsAndroidDevice)
+                if (Device.RuntimePlatform == Device.Android)
                 {
                     // Only Android devices have the scanner reinitialised here.
                     MessagingCenter.Send<ScannerViewModel>((BindingContext as ListDetailViewModel).ScannerViewModel, "ReInitializeScanner");
@@ -206,7 +201,7 @@ namespace MobileInventory.Views
             {
                 if (clearText)
                 {
-                    (BindingContext as ListDetailViewModel).BatchEntryText = string.Empty;
+                    (BindingContext as ListDetailViewModel).BatchSearchText = string.Empty;
                 }
                 // Resetting these lets the list limit alert show again for the new batch.
                 isFirstTimeCameraBatch = true;
@@ -346,7 +341,6 @@ namespace MobileInventory.Views
                     keepScanningChangesOnce = true;
                 }
 
-                await Utilities.SyncRecentlyAddedListItem(listId);
 
                 if (keepScanningChangesOnce)
                 {
@@ -372,7 +366,7 @@ namespace MobileInventory.Views
 
             MessagingCenter.Subscribe<ListDetailViewModel, ListItemDisplay>(this, "GoToItemEdit", (sender, item) =>
             {
-                Device.BeginInvokeOnMainThread(async () => await Navigation.PushModalAsync(new ItemEditItemTreatmentPage(item)));
+                Device.BeginInvokeOnMainThread(async () => await Navigation.PushModalAsync(new ListItemAddPage((BindingContext as ListDetailViewModel).ListItems, item.ListItemId, listId)));
             });
 
             MessagingCenter.Subscribe<AppShell>(this, "CleanUpListDetailOnClose", (sender) =>
@@ -423,7 +417,6 @@ namespace MobileInventory.Views
                     keepScanningChangesOnce = true;
                 }
 
-                await Utilities.SyncRecentlyAddedListItem(listId);
 
                 if (keepScanningChangesOnce)
                 {

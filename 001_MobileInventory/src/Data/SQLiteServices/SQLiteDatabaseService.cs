@@ -12,8 +12,17 @@ namespace MobileInventory.Data.SQLiteServices
     /// Database-wide operations on the shared connection. Each method reports failure through
     /// ResponseType.Error after showing an alert, and never rethrows.
     /// </summary>
-    public class SQLiteDatabaseService : SQLiteBaseDatabase, IDatabaseService
+    public class SQLiteDatabaseService : SQLiteBaseDatabase, IDatabaseService, IDatabaseConnection
     {
+        /// <summary>
+        /// Runs the table creation again; it keeps what exists and adds what is missing.
+        /// </summary>
+        public Task RecreateTablesAsync()
+        {
+            CreateTables();
+            return Task.CompletedTask;
+        }
+
         public async Task<ServiceResponse> BackupDatabase(string path)
         {
             ServiceResponse response = new ServiceResponse();

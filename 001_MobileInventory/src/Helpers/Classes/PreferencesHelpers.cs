@@ -104,6 +104,17 @@ namespace MobileInventory.Helpers.Classes
         /// <summary>
         /// Default is the name "Single".
         /// </summary>
+        /// <summary>
+        /// The keep-scanning mode: OFF stops after a scan, ONCE keeps on for the next scan.
+        /// </summary>
+        public enum KeepScanningMode
+        {
+            OFF,
+            ONCE
+        }
+
+        public static bool GetKeepScanning() => Preferences.Get(nameof(AppSettings.KeepScanning), KeepScanningMode.OFF.ToString()) != KeepScanningMode.OFF.ToString();
+        public static void SetKeepScanning(KeepScanningMode mode) => Preferences.Set(nameof(AppSettings.KeepScanning), mode.ToString());
         public static string GetFocusedTabOnListDetail() => Preferences.Get(nameof(AppSettings.FocusedTabOnListDetail), nameof(ListDetailTab.Single));
 
         /// <summary>
