@@ -27,13 +27,17 @@ namespace MobileInventory.Services
             set => SetValue(ShowVirtualKeyboardOnFocusProperty, value);
         }
 
+        public bool IsKeyboardVisible { get; private set; }
+
         public void ShowKeyboard()
         {
+            IsKeyboardVisible = true;
             DependencyService.Get<IVirtualKeyboard>()?.ShowKeyboard();
         }
 
         public void HideKeyboard()
         {
+            IsKeyboardVisible = false;
             DependencyService.Get<IVirtualKeyboard>()?.HideKeyboard();
         }
     }

@@ -34,6 +34,8 @@ namespace MobileInventory.Views
             BindingContext = new ListDetailViewModel(listId);
 
             InitializeComponent();
+            listItemsCollectionView.ItemTemplate = new DataTemplate(LoadListItemTemplate);
+            itemsFromDbCollectionView.ItemTemplate = new DataTemplate(() => { var name = new Label(); name.SetBinding(Label.TextProperty, "Name"); return name; });
 
             this.listId = listId;
 

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace MobileInventory.Data.Interfaces
+namespace MobileInventory.Services
 {
     /// <summary>
     /// The app's database connection: makes sure the tables, seed rows and stock triggers are in
