@@ -1,17 +1,43 @@
+using MobileInventory.Helpers.Controls;
+using MobileInventory.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
 namespace MobileInventory.Views
 {
     /// <summary>
     /// The loader the layout (ImportExportConfigurationSelectPage.2) names for its row template
-    /// (gd, ImportExportConfigurationSelectPage.4), and the fields gd reads.
+    /// (gd, ImportExportConfigurationSelectPage.4), the fields gd reads and the named elements
+    /// the layout makes.
     /// </summary>
     public partial class ImportExportConfigurationSelectPage
     {
+        private ImportExportConfigurationSelectPage IEConfSelect;
+        private Grid mainGrid;
+        private Grid navigationGrid;
+        private Frame searchFrame;
+        private CustomEntry searchEntry;
+        private CollectionView importExportConfigurationsCollectionView;
+        private FloatingActionButton addImportExportConfigurationFab;
+
         private sealed class ConfigurationItemTemplateLoader
         {
             internal ImportExportConfigurationSelectPage root;
             internal object[] parentValues;
 
-            internal object LoadDataTemplate() => new gd { root = root, parentValues = parentValues }.LoadDataTemplate();
+            /// <summary>
+            /// The row finds the page by its name, so the page's name is registered first.
+            /// </summary>
+            internal object LoadDataTemplate()
+            {
+                if (NameScope.GetNameScope(root) == null)
+                {
+                    var nameScope = new NameScope();
+                    NameScope.SetNameScope(root, nameScope);
+                    ((INameScope)nameScope).RegisterName("IEConfSelect", root);
+                }
+                return new gd { root = root, parentValues = parentValues }.LoadDataTemplate();
+            }
         }
 
         private sealed partial class gd

@@ -1,0 +1,36 @@
+using Telerik.XamarinForms.DataControls;
+using Xamarin.Forms;
+
+namespace MobileInventory.Views
+{
+    /// <summary>
+    /// The named elements the layout (ConfigurationMappingsPage.cs) makes, and the templates it
+    /// names: the picker's header (ConfigurationMappingsPage.2), the mapping row
+    /// (ConfigurationMappingsPage.3) and the chosen and offered destination fields.
+    /// </summary>
+    public partial class ConfigurationMappingsPage
+    {
+        private ConfigurationMappingsPage Mappings;
+        private Switch headersSwitch;
+        private RadListView destinationFieldsListView;
+
+        private object CreateHeaderTemplate() => CreateMappingHeaderTemplate().CreateContent();
+
+        private object CreateDestinationFieldTemplate() => CreateMappingCell();
+
+        private object LoadDestinationDisplayTemplate() => DestinationLabel("ConnectedField");
+
+        private object LoadDestinationItemTemplate() => DestinationLabel(".");
+
+        /// <summary>
+        /// A destination field's name, coloured by whether it is mapped.
+        /// </summary>
+        private View DestinationLabel(string path)
+        {
+            var label = new Label { VerticalOptions = LayoutOptions.Center, Padding = new Thickness(16, 8) };
+            label.SetBinding(Label.TextProperty, path);
+            label.SetBinding(Label.TextColorProperty, new Binding(path, converter: (IValueConverter)FindResource("StringToColorConverter")));
+            return label;
+        }
+    }
+}
