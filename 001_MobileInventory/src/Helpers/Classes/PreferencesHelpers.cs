@@ -98,7 +98,7 @@ namespace MobileInventory.Helpers.Classes
         /// <summary>
         /// Default is the property name "Quantity" of ListItemAddViewModel.
         /// </summary>
-        public static string GetFocusedFieldOnNewListItem() => Preferences.Get(nameof(AppSettings.FocusedFieldOnNewListItem), "Quantity");
+        public static string GetFocusedFieldOnNewListItem() => Preferences.Get(nameof(AppSettings.FocusedFieldOnNewListItem), nameof(ListItemAddViewModel.Quantity));
         public static bool GetRemoveGs1Separators() => Preferences.Get(nameof(AppSettings.RemoveGs1Separators), false);
         public static bool GetUseWildcardCharacterBarcode() => Preferences.Get(nameof(AppSettings.UseWildcardCharacterBarcode), false);
         /// <summary>
