@@ -49,7 +49,7 @@ namespace MobileInventory.Device
         {
             for (var i = 0; i < 20; i++)
             {
-                Platform.Loop.Settle(TimeSpan.FromMilliseconds(250), TimeSpan.FromSeconds(30));
+                Platform.Loop.Settle(TimeSpan.FromMilliseconds(500), TimeSpan.FromSeconds(30));
                 if (App.MainPage is Shell shell && shell.CurrentItem?.CurrentItem?.CurrentItem is IShellContentController content)
                     Enable(content.GetOrCreateContent());
                 var top = (Page)PopupNavigation.Instance.PopupStack.LastOrDefault() ?? TopPage();
@@ -105,7 +105,11 @@ namespace MobileInventory.Device
                 case "date": text = Rest(out name); SetDate(Find(name), DateTime.ParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture)); break;
                 case "answer": Answer(arg); break;
                 case "back": Back(); break;
-                case "flyout": flyoutOpen = true; break;
+                case "flyout":
+                    flyoutOpen = true;
+                    if (flyoutHeader == null && (Shell.FlyoutHeader as Element ?? Shell.FlyoutHeaderTemplate?.CreateContent() as Element) is Element header)
+                        flyoutHeader = Attach(header, Shell);
+                    break;
                 case "go": _ = Shell.GoToAsync(arg); break;
                 case "scan": Scan(arg); break;
                 case "file": Xamarin.Essentials.FilePicker.NextPick = arg; break;
@@ -125,8 +129,8 @@ namespace MobileInventory.Device
             if (flyoutOpen)
             {
                 screen.AppendLine("== flyout");
-                if ((Shell.FlyoutHeader as Element ?? Shell.FlyoutHeaderTemplate?.CreateContent() as Element) is Element header)
-                    Print(flyoutHeader = flyoutHeader ?? Attach(header, Shell), screen, Names(flyoutHeader));
+                if (flyoutHeader != null)
+                    Print(flyoutHeader, screen, Names(flyoutHeader));
                 foreach (var row in FlyoutRows())
                     screen.AppendLine("  " + row.Text);
                 return screen.ToString();
@@ -174,6 +178,8 @@ namespace MobileInventory.Device
                     Print(row, line, Names(row));
                     screen.AppendLine($"{prefix}{(names.TryGetValue(element, out var list) ? list : "list")}[{index++}]: {line.ToString().Trim().Replace(Environment.NewLine, " | ")}");
                 }
+                if (index == 0 && EmptyView(element) is View empty)
+                    Print(empty, screen, names, prefix);
                 return;
             }
             foreach (var child in Children(element))
@@ -222,6 +228,15 @@ namespace MobileInventory.Device
         private static IEnumerable<Element> Descendants(Element element) =>
             Children(element).SelectMany(c => Enumerable.Prepend(Descendants(c), c));
 
+        private static View EmptyView(Element list)
+        {
+            if (!(list is ItemsView items) || !(items.EmptyView is View empty))
+                return null;
+            if (empty.Parent == null)
+                empty.Parent = list;
+            return empty;
+        }
+
         private static bool IsList(Element element) => element.GetType().GetProperty("ItemsSource")?.GetValue(element) != null && element.GetType().GetProperty("ItemTemplate") != null && !(element is Picker);
 
         /// <summary>A list's rows as its template makes them, one a item, kept while the item is.</summary>
@@ -251,7 +266,7 @@ namespace MobileInventory.Device
             if (element is VisualElement visual && !visual.IsVisible)
                 yield break;
             yield return element;
-            foreach (var child in IsList(element) ? Rows(element) : Children(element))
+            foreach (var child in IsList(element) ? Rows(element).Concat(EmptyView(element) is View empty && !Rows(element).Any() ? new[] { empty } : new Element[0]) : Children(element))
                 foreach (var inner in Visible(child))
                     yield return inner;
         }

@@ -1,0 +1,81 @@
+using System.Threading.Tasks;
+using MobileInventory.Device;
+using Xunit;
+
+namespace MobileInventory.Tests
+{
+    /// <summary>The jobs as a user does them: the app started by the phone, driven by its typed commands.</summary>
+    public class AppTests : IsolatedTest
+    {
+        private static Phone StartPastTips()
+        {
+            var phone = Phone.Start();
+            phone.Execute("tap skipButton");
+            return phone;
+        }
+
+        private static string CreateList(Phone phone, string name)
+        {
+            phone.Execute("tap addListFab");
+            phone.Execute("type nameEntry " + name);
+            phone.Execute("tap NEXT ACTION");
+            return phone.Execute("back");
+        }
+
+        [Fact]
+        public void First_start_shows_the_tips_then_the_lists_and_the_flyout_reaches_each_page() => Run(() =>
+        {
+            var phone = Phone.Start();
+            Assert.StartsWith("== TipsPage", phone.Show());
+
+            Assert.Contains("Nothing in lists", phone.Execute("tap skipButton"));
+            var flyout = phone.Execute("flyout");
+            foreach (var entry in new[] { "Limited access", "Main storage", "Lists", "Import export configurations", "Import data", "Data sets", "Settings", "About us", "Release notes" })
+                Assert.Contains(entry, flyout);
+
+            Assert.StartsWith("== SettingsPage", phone.Execute("tap Settings"));
+            phone.Execute("flyout");
+            phone.Execute("tap Data sets");
+            Assert.StartsWith("== StoragesPage", phone.Execute("tap Storages"));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void Without_a_purchase_the_app_is_limited_to_one_list() => Run(() =>
+        {
+            var phone = StartPastTips();
+            Assert.True(App.IsLimited);
+
+            Assert.Contains("listsCollectionView[0]: 0 | Count A", CreateList(phone, "Count A"));
+            var screen = phone.Execute("tap addListFab");
+            Assert.StartsWith("== ListsPage", screen);
+            Assert.Contains("[alert] Limited access: Lists limit reached: 1", screen);
+            Assert.StartsWith("== PurchaseOptionsPage", phone.Execute("answer BUY LICENSE"));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void The_store_does_not_complete_a_purchase() => Run(() =>
+        {
+            var phone = StartPastTips();
+            Assert.StartsWith("== PurchaseOptionsPage", phone.Execute("tap BUY LICENSE"));
+
+            Assert.Contains("[alert] Error: Payment not allowed", phone.Execute("tap GET IT"));
+            phone.Execute("answer OK");
+            Assert.True(App.IsLimited);
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void A_new_list_is_listed_and_found_by_its_title() => Run(() =>
+        {
+            var phone = StartPastTips();
+            Assert.Contains("Count A", CreateList(phone, "Count A"));
+
+            phone.Execute("tap startSearchButton");
+            Assert.Contains("Count A", phone.Execute("type searchEntry count"));
+            Assert.DoesNotContain("Count A", phone.Execute("type searchEntry other"));
+            return Task.CompletedTask;
+        });
+    }
+}
