@@ -448,14 +448,8 @@ namespace MobileInventory.Device
                     _ = PopupNavigation.Instance.PopAsync();
                 return;
             }
-            var behavior = Shell.GetBackButtonBehavior(Page);
-            if (behavior?.Command != null)
-            {
-                behavior.Command.Execute(behavior.CommandParameter);
-                return;
-            }
-            if (!Page.SendBackButtonPressed() && Shell.Navigation.NavigationStack.Count > 1)
-                _ = Shell.Navigation.PopAsync();
+            if (!App.MainPage.SendBackButtonPressed())
+                Xamarin.Forms.Device.PlatformServices.QuitApplication();
         }
 
         /// <summary>A scan: the open camera screen or camera view reads it, else a Zebra's DataWedge, else the keyboard-wedge scanner types it into the entry that waits for scans.</summary>

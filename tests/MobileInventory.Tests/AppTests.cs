@@ -41,6 +41,19 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
+        public void Finishing_the_tips_goes_to_the_lists_and_stops_them_showing() => Run(() =>
+        {
+            var phone = Phone.Start();
+            for (var card = 0; card < 3; card++)
+                Assert.StartsWith("== TipsPage", phone.Execute("tap nextButton"));
+            Assert.True(MobileInventory.Helpers.Classes.PreferencesHelpers.GetShouldShowTips());
+
+            Assert.StartsWith("== ListsPage", phone.Execute("tap nextButton"));
+            Assert.False(MobileInventory.Helpers.Classes.PreferencesHelpers.GetShouldShowTips());
+            return Task.CompletedTask;
+        });
+
+        [Fact]
         public void Without_a_purchase_the_app_is_limited_to_one_list() => Run(() =>
         {
             var phone = StartPastTips();
@@ -75,6 +88,24 @@ namespace MobileInventory.Tests
             phone.Execute("tap startSearchButton");
             Assert.Contains("Count A", phone.Execute("type searchEntry count"));
             Assert.DoesNotContain("Count A", phone.Execute("type searchEntry other"));
+            return Task.CompletedTask;
+        });
+    
+        [Fact]
+        public void Back_closes_the_flyout_then_the_search_then_asks_before_leaving() => Run(() =>
+        {
+            var phone = StartPastTips();
+            phone.Execute("flyout");
+            Assert.StartsWith("== ListsPage", phone.Execute("back"));
+            Assert.Contains("searchEntry", phone.Execute("tap startSearchButton"));
+            Assert.DoesNotContain("searchEntry", phone.Execute("back"));
+
+            Assert.Contains("[alert] Exit app", phone.Execute("back"));
+            phone.Execute("answer No");
+            Assert.False(Platform.Loop.QuitRequested);
+            phone.Execute("back");
+            phone.Execute("answer Yes");
+            Assert.True(Platform.Loop.QuitRequested);
             return Task.CompletedTask;
         });
     }
