@@ -108,5 +108,28 @@ namespace MobileInventory.Tests
             Assert.True(Platform.Loop.QuitRequested);
             return Task.CompletedTask;
         });
+    
+        [Fact]
+        public void A_deleted_list_is_hidden_still_counts_to_the_limit_and_is_restored() => Run(() =>
+        {
+            const string contextMenu = "\uf142";
+            var phone = StartPastTips();
+            CreateList(phone, "Count A");
+            phone.Execute("tap " + contextMenu);
+            Assert.Contains("[alert] Delete", phone.Execute("tap Delete"));
+            Assert.Contains("Nothing in lists", phone.Execute("answer Yes"));
+            Assert.Contains("Lists limit reached", phone.Execute("tap addListFab"));
+            phone.Execute("answer CANCEL");
+
+            phone.Execute("tap filterToolbarItem");
+            phone.Execute("tap Yes");
+            Assert.Contains("listsCollectionView[0]: 0 | Count A", phone.Execute("tap APPLY"));
+            phone.Execute("tap " + contextMenu);
+            phone.Execute("tap Return");
+            phone.Execute("tap filterToolbarItem");
+            phone.Execute("tap No");
+            Assert.Contains("listsCollectionView[0]: 0 | Count A", phone.Execute("tap APPLY"));
+            return Task.CompletedTask;
+        });
     }
 }
