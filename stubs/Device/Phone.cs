@@ -57,6 +57,8 @@ namespace MobileInventory.Device
                     return;
                 if (shown != null && !(top is Rg.Plugins.Popup.Pages.PopupPage))
                     ((IPageController)shown).SendDisappearing();
+                if (shown != null && flyoutOpen)
+                    flyoutOpen = false;
                 shown = top;
                 Enable(top);
                 ((IPageController)top).SendAppearing();
@@ -358,9 +360,10 @@ namespace MobileInventory.Device
             var element = (Element)list;
             var item = ((IEnumerable)element.GetType().GetProperty("ItemsSource").GetValue(element)).Cast<object>().ElementAt(index);
             var row = Rows(element).ElementAt(index);
-            foreach (var part in Visible(row))
-                if (Touch(part, longPress))
-                    return;
+            for (var level = new List<Element> { row }; level.Count > 0; level = level.SelectMany(Children).Where(e => !(e is VisualElement v) || v.IsVisible).ToList())
+                foreach (var part in level)
+                    if (Touch(part, longPress))
+                        return;
             switch (element)
             {
                 case CollectionView collection when collection.SelectionMode == SelectionMode.Multiple:

@@ -41,6 +41,23 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
+        public void The_flyout_header_switches_the_current_storage() => Run(() =>
+        {
+            var phone = StartPastTips();
+            phone.Execute("flyout");
+            phone.Execute("tap Data sets");
+            phone.Execute("tap Storages");
+            phone.Execute("tap addStorageFab");
+            phone.Execute("type nameEntry Back room");
+
+            phone.Execute("flyout");
+            Assert.Contains("storagesCollectionView[1]: B | Back room", phone.Execute("tap Main storage"));
+            phone.Execute("tapitem storagesCollectionView 1");
+            Assert.Contains("Back room", phone.Execute("flyout").Split("  Lists")[0]);
+            return Task.CompletedTask;
+        });
+
+        [Fact]
         public void Finishing_the_tips_goes_to_the_lists_and_stops_them_showing() => Run(() =>
         {
             var phone = Phone.Start();

@@ -1,3 +1,6 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
 namespace MobileInventory.Views
 {
     /// <summary>
@@ -6,7 +9,17 @@ namespace MobileInventory.Views
     /// </summary>
     public partial class StoragesPage
     {
-        private object LoadDataTemplate() => new uc { root = this }.LoadDataTemplate();
+        private object LoadDataTemplate()
+        {
+            // The row's commands bind through the page registered as "Storages".
+            if (NameScope.GetNameScope(this) == null)
+            {
+                var nameScope = new NameScope();
+                NameScope.SetNameScope(this, nameScope);
+                ((INameScope)nameScope).RegisterName("Storages", this);
+            }
+            return new uc { root = this }.LoadDataTemplate();
+        }
 
         private sealed partial class uc
         {
