@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using MobileInventory.Device;
 using Xunit;
@@ -104,7 +105,8 @@ namespace MobileInventory.Tests
 
             phone.Execute("tap startSearchButton");
             Assert.Contains("Count A", phone.Execute("type searchEntry count"));
-            Assert.DoesNotContain("Count A", phone.Execute("type searchEntry other"));
+            Assert.Contains("Count A", phone.Execute("type searchEntry a  COUNT"));
+            Assert.DoesNotContain("Count A", phone.Execute("type searchEntry count b"));
             return Task.CompletedTask;
         });
     
@@ -126,6 +128,31 @@ namespace MobileInventory.Tests
             return Task.CompletedTask;
         });
     
+        [Fact]
+        public void A_list_is_created_with_a_new_user_and_document_and_its_header_edited() => Run(() =>
+        {
+            var phone = StartPastTips();
+            phone.Execute("tap addListFab");
+            phone.Execute("tap User");
+            phone.Execute("tap ADD");
+            Assert.Contains("usersCollectionView[0]: A | Ann", phone.Execute("type nameEntry Ann"));
+            phone.Execute("tapitem usersCollectionView 0");
+            phone.Execute("tap Document");
+            phone.Execute("tap ADD");
+            phone.Execute("type nameEntry Invoice");
+            Assert.Contains("listTypesCollectionView[0]: I | Invoice", phone.Execute("tap SAVE"));
+            phone.Execute("tapitem listTypesCollectionView 0");
+            phone.Execute("type nameEntry Count A");
+            phone.Execute("tap NEXT ACTION");
+            Assert.Contains("listsCollectionView[0]: 0 | Count A | " + DateTime.Today.ToString("MM/dd/yyyy") + " • Ann • Invoice", phone.Execute("back"));
+
+            phone.Execute("tap \uf142");
+            Assert.Contains("nameEntry: <> 'Count A'", phone.Execute("tap Edit"));
+            phone.Execute("type nameEntry Count B");
+            Assert.Contains("listsCollectionView[0]: 0 | Count B", phone.Execute("tap SAVE"));
+            return Task.CompletedTask;
+        });
+
         [Fact]
         public void A_deleted_list_is_hidden_still_counts_to_the_limit_and_is_restored() => Run(() =>
         {
