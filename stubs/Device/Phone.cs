@@ -204,6 +204,7 @@ namespace MobileInventory.Device
                 case Picker picker: return $"{picker.Title}: {picker.SelectedItem}";
                 case DatePicker date: return date.Date.ToString("yyyy-MM-dd");
                 case ActivityIndicator busy: return busy.IsRunning ? "(busy)" : null;
+                case ZXing.Net.Mobile.Forms.ZXingScannerView camera: return camera.IsScanning ? "(camera scanning)" : "(camera)";
             }
             if (element.GetType().Namespace?.StartsWith("Xamarin.Forms") == true)
                 return null;
@@ -455,7 +456,7 @@ namespace MobileInventory.Device
                 Xamarin.Forms.Device.PlatformServices.QuitApplication();
         }
 
-        /// <summary>A scan: the open camera screen or camera view reads it, else a Zebra's DataWedge, else the keyboard-wedge scanner types it into the entry that waits for scans.</summary>
+        /// <summary>A scan: the open camera screen or camera view reads it, else a Zebra's DataWedge, else the keyboard-wedge scanner types it, with the newline that ends it, into the entry that waits for scans.</summary>
         private void Scan(string code)
         {
             if (PlatformServices.Camera.IsOpen)
@@ -476,7 +477,7 @@ namespace MobileInventory.Device
             }
             var entry = Roots(Page).SelectMany(Visible).OfType<Entry>().FirstOrDefault(e => e.IsFocused) ?? Roots(Page).SelectMany(Visible).OfType<Services.CustomKeyboardlessEntry>().FirstOrDefault()
                 ?? throw new ArgumentException("nothing on the screen reads a scan");
-            TypeInto(entry, code);
+            entry.Text = code + "\n";
         }
 
         /// <summary>The flyout's rows: each item through its own template where it has one (rows that show nothing are left out), else its title.</summary>

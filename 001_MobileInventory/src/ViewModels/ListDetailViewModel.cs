@@ -134,8 +134,14 @@ namespace MobileInventory.ViewModels
             {
                 await PopupNavigation.Instance.PopAllAsync();
                 SaveNewItem(_unknownBarcode);
+                // The page takes scans again as after Cancel.
+                MessagingCenter.Send(sender, "ReenableScanner");
             });
-            MessagingCenter.Subscribe<ItemQuantityChangePopupPage>(this, "ItemQuantityChangeFinished", sender => RefreshItems());
+            MessagingCenter.Subscribe<ItemQuantityChangePopupPage>(this, "ItemQuantityChangeFinished", async sender =>
+            {
+                await PopupNavigation.Instance.PopAsync();
+                RefreshItems();
+            });
         }
 
         /// <summary>

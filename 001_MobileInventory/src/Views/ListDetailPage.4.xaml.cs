@@ -115,9 +115,10 @@ namespace MobileInventory.Views
                 // view in the grid.
                 if (isFirstTimeCameraBatch)
                 {
-                    var scannerView = new ZXingScannerView();
+                    scannerView = new ZXingScannerView();
 
-                    var scannerViewOverlay = new ZXingDefaultOverlay();
+                    scannerViewOverlay = new ZXingDefaultOverlay();
+                    SetupZXingScanner();
 
                     await Task.Run(() =>
                     {

@@ -220,6 +220,7 @@ namespace MobileInventory.Views
             {
                 isFirstTimeCameraBatch = true;
                 isSearchBatch = true;
+                OpenCloseBatchAddPopup();
             });
 
             MessagingCenter.Subscribe<ItemsViewModel, ItemDisplay>(this, "ListDetailItemSelected", async (obj, item) =>

@@ -1,0 +1,102 @@
+using System.Threading.Tasks;
+using MobileInventory.Device;
+using Xunit;
+
+namespace MobileInventory.Tests
+{
+    /// <summary>Counting on a list's detail page, started from the lists tab as the user does.</summary>
+    public class ListDetailTests : IsolatedTest
+    {
+        /// <summary>A new list's detail page, on its batch tab when asked.</summary>
+        private static Phone OnNewList(string tab)
+        {
+            var phone = Phone.Start();
+            phone.Execute("tap skipButton");
+            phone.Execute("tap addListFab");
+            phone.Execute("type nameEntry Count A");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("tap " + tab);
+            return phone;
+        }
+
+        /// <summary>Scans an unknown code and keeps the new-item options from asking again.</summary>
+        private static string ScanFirstUnknown(Phone phone, string code)
+        {
+            Assert.Contains("Item not found", phone.Execute("scan " + code));
+            phone.Execute("toggle doNotShowAgainSwitch");
+            return phone.Execute("tap OK");
+        }
+
+        private static string Row(string screen, int index) =>
+            System.Array.Find(screen.Split('\n'), l => l.StartsWith($"listItemsCollectionView[{index}]:")) ?? "";
+
+        [Fact]
+        public void Batch_scans_add_unknown_codes_as_items_and_repeats_to_the_quantity() => Run(() =>
+        {
+            var phone = OnNewList("Batch entry");
+            Assert.Contains("| 4001 | 4001 · pcs | 1", Row(ScanFirstUnknown(phone, "4001"), 0));
+
+            Assert.Contains("| 4001 | 4001 · pcs | 2", Row(phone.Execute("scan 4001"), 0));
+            var screen = phone.Execute("scan 4002");
+            Assert.Contains("| 4002 | 4002 · pcs | 1", Row(screen, 0));
+            Assert.Contains("Quantity\n3\n", screen.Replace("\r", ""));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void The_camera_reads_codes_while_its_tab_is_open() => Run(() =>
+        {
+            var phone = OnNewList("Camera batch");
+            Assert.Contains("(camera scanning)", phone.Show());
+            phone.Execute("scan 4001");
+            phone.Execute("tap OK");
+            Assert.Contains("| 4001 | 4001 · pcs | 2", Row(phone.Execute("scan 4001"), 0));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void In_limited_mode_a_list_holds_ten_items() => Run(() =>
+        {
+            var phone = OnNewList("Batch entry");
+            ScanFirstUnknown(phone, "5000");
+            for (var code = 5001; code < 5010; code++)
+                phone.Execute("scan " + code);
+            var screen = phone.Execute("scan 5010");
+            Assert.Contains("listItemsCollectionView[9]:", screen);
+            Assert.DoesNotContain("5010", screen.Replace("scan 5010", ""));
+            Assert.Contains("[alert] List limit reached", screen);
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void A_rows_quantity_is_changed_from_its_popup() => Run(() =>
+        {
+            var phone = OnNewList("Batch entry");
+            ScanFirstUnknown(phone, "4001");
+            Assert.Contains("quantityEntry: 1", phone.Execute("tapitem listItemsCollectionView 0"));
+            Assert.Contains("| 4001 | 4001 · pcs | 7", Row(phone.Execute("type quantityEntry 7"), 0));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void Selected_rows_are_deleted_and_the_list_is_filled_with_all_items() => Run(() =>
+        {
+            var phone = OnNewList("Batch entry");
+            ScanFirstUnknown(phone, "4001");
+            phone.Execute("scan 4002");
+            phone.Execute("longpressitem listItemsCollectionView 0");
+            Assert.Contains("[alert] Delete", phone.Execute("tap deleteSelectedButton"));
+            var screen = phone.Execute("answer Yes");
+            Assert.DoesNotContain("| 4002 |", screen);
+            Assert.Contains("| 4001", Row(screen, 0));
+
+            phone.Execute("tap moreOptionsButton");
+            phone.Execute("tap Fill with all items");
+            phone.Execute("answer Yes");
+            screen = phone.Execute("answer No");
+            Assert.Contains("| 4002 | 4002 · pcs | 0", Row(screen, 0));
+            Assert.Contains("| 4001 | 4001 · pcs | 1", Row(screen, 1));
+            return Task.CompletedTask;
+        });
+    }
+}
