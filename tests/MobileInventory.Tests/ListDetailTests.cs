@@ -98,5 +98,53 @@ namespace MobileInventory.Tests
             Assert.Contains("| 4001 | 4001 · pcs | 1", Row(screen, 1));
             return Task.CompletedTask;
         });
+    
+        [Fact]
+        public void Counting_on_a_list_that_adds_to_stock_raises_the_items_stock() => Run(() =>
+        {
+            var phone = Phone.Start();
+            phone.Execute("tap skipButton");
+            phone.Execute("tap addListFab");
+            phone.Execute("tap Add");
+            phone.Execute("type nameEntry Delivery");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("tap Batch entry");
+            ScanFirstUnknown(phone, "4001");
+            phone.Execute("scan 4001");
+            phone.Execute("scan 4001");
+            phone.Execute("back");
+
+            Assert.Contains("itemsCollectionView[0]: 4001 | 4001 | Stock | 3 | pcs", phone.Execute("tap Items"));
+            return Task.CompletedTask;
+        });
+    
+        [Fact]
+        public void An_item_found_by_part_of_its_code_is_added_with_its_quantity_summed() => Run(() =>
+        {
+            var phone = OnNewList("Batch entry");
+            ScanFirstUnknown(phone, "4001");
+            phone.Execute("tap Single entry");
+            phone.Execute("tap addListItemFab");
+
+            Assert.Contains("barcodeEntry: <> '4001'", phone.Execute("type searchEntry 400"));
+            var screen = phone.Execute("type quantityEntry 5");
+            Assert.StartsWith("== ListDetailPage", screen);
+            Assert.Contains("| 4001 | 4001 · pcs | 6", Row(screen, 0));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void A_scan_on_the_add_page_fills_the_item() => Run(() =>
+        {
+            var phone = OnNewList("Batch entry");
+            ScanFirstUnknown(phone, "4001");
+            phone.Execute("tap Single entry");
+            phone.Execute("tap addListItemFab");
+
+            var screen = phone.Execute("scan 4001");
+            Assert.Contains("nameEntry: <> '4001'", screen);
+            Assert.Contains("quantityEntry: <> '1'", screen);
+            return Task.CompletedTask;
+        });
     }
 }
