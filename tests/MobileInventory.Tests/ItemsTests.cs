@@ -1,0 +1,89 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using MobileInventory.Device;
+using Xunit;
+
+namespace MobileInventory.Tests
+{
+    /// <summary>The item catalogue on the items tab, as the user works it.</summary>
+    public class ItemsTests : IsolatedTest
+    {
+        private static Phone OnItems()
+        {
+            var phone = Phone.Start();
+            phone.Execute("tap skipButton");
+            phone.Execute("tap Items");
+            return phone;
+        }
+
+        private static string AddItem(Phone phone, string barcode, string name)
+        {
+            phone.Execute("tap addItemFab");
+            phone.Execute("type barcodeEntry " + barcode);
+            phone.Execute("type nameEntry " + name);
+            return phone.Execute("tap SAVE");
+        }
+
+        [Fact]
+        public void Added_items_are_listed_and_found_by_name_or_barcode() => Run(() =>
+        {
+            var phone = OnItems();
+            AddItem(phone, "111", "Milk");
+            Assert.Contains("itemsCollectionView[1]: Milk | 111 | Stock | 0 | pcs", AddItem(phone, "222", "Bread"));
+
+            phone.Execute("tap startSearchButton");
+            var screen = phone.Execute("type searchEntry mil");
+            Assert.Contains("itemsCollectionView[0]: Milk", screen);
+            Assert.DoesNotContain("Bread", screen);
+            screen = phone.Execute("type searchEntry 222");
+            Assert.Contains("itemsCollectionView[0]: Bread", screen);
+            Assert.DoesNotContain("Milk", screen);
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void An_item_is_edited_then_deleted() => Run(() =>
+        {
+            var phone = OnItems();
+            AddItem(phone, "111", "Milk");
+            Assert.Contains("nameEntry: <> 'Milk'", phone.Execute("tapitem itemsCollectionView 0"));
+            phone.Execute("type nameEntry Milk 1L");
+            Assert.Contains("itemsCollectionView[0]: Milk 1L | 111", phone.Execute("tap SAVE"));
+
+            phone.Execute("longpressitem itemsCollectionView 0");
+            Assert.Contains("[alert] Delete", phone.Execute("tap deleteSelectedButton"));
+            Assert.DoesNotContain("itemsCollectionView[0]", phone.Execute("answer Yes"));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void The_catalogue_is_exported_to_a_shared_csv_file() => Run(() =>
+        {
+            var phone = OnItems();
+            AddItem(phone, "111", "Milk");
+            phone.Execute("tap moreOptionsButton");
+            phone.Execute("tap Export items");
+            var file = Directory.GetFiles(Xamarin.Essentials.FileSystem.AppDataDirectory, "Items_*.csv");
+            Assert.Empty(file);
+            phone.Execute("answer Yes");
+
+            var lines = File.ReadAllLines(Directory.GetFiles(Xamarin.Essentials.FileSystem.AppDataDirectory, "Items_*.csv").Single());
+            Assert.Equal("Barcode,Name,Code,Price,Stock,MeasurementUnit,Category,Tags,Note,PredefinedQuantity", lines[0]);
+            Assert.StartsWith("111,Milk,,0,0,pcs", lines[1]);
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void In_limited_mode_the_eleventh_item_is_refused() => Run(() =>
+        {
+            var phone = OnItems();
+            for (var i = 0; i < 10; i++)
+                AddItem(phone, "10" + i, "Item " + i);
+            var screen = phone.Execute("tap addItemFab");
+            Assert.Contains("[alert] Limited access", screen);
+            Assert.Contains("itemsCollectionView[9]:", screen);
+            return Task.CompletedTask;
+        });
+    }
+}
