@@ -40,9 +40,10 @@ namespace MobileInventory.Device
         public static void Print(string text) => Console.WriteLine(text);
     }
 
+    /// <summary>The phone's language is this machine's.</summary>
     public class Localize : ILocalize
     {
-        public CultureInfo GetCurrentCultureInfo() => new CultureInfo("en-US");
+        public CultureInfo GetCurrentCultureInfo() => CultureInfo.CurrentUICulture;
         public void SetLocale(CultureInfo ci) => Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = ci;
     }
 
