@@ -288,7 +288,7 @@ namespace MobileInventory.Device
                 if (inHeader != null)
                     return inHeader;
             }
-            if (!(Page is Rg.Plugins.Popup.Pages.PopupPage) && Shell?.CurrentItem?.Items.FirstOrDefault(t => t.Title == name && t.IsVisible && Shell.CurrentItem.Items.Count > 1) is ShellSection tab)
+            if (!(Page is Rg.Plugins.Popup.Pages.PopupPage) && Shell.GetTabBarIsVisible(Page) && Shell?.CurrentItem?.Items.FirstOrDefault(t => t.Title == name && t.IsVisible && Shell.CurrentItem.Items.Count > 1) is ShellSection tab)
                 return tab;
             var toolbar = Page.ToolbarItems.FirstOrDefault(t => t.Text == name);
             if (toolbar != null)
