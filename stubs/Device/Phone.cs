@@ -196,7 +196,8 @@ namespace MobileInventory.Device
             switch (element)
             {
                 case Label label: return string.IsNullOrEmpty(label.Text ?? label.FormattedText?.ToString()) ? null : label.Text ?? label.FormattedText.ToString();
-                case Button button: return $"[{button.Text}]";
+                case Button _:
+                case ImageButton _: return $"[{Label(element)}]";
                 case InputView input: return $"<{(input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder ?? (input as SearchBar)?.Placeholder}> '{input.Text}'";
                 case Switch toggle: return toggle.IsToggled ? "(on)" : "(off)";
                 case CheckBox check: return check.IsChecked ? "[x]" : "[ ]";
@@ -304,6 +305,8 @@ namespace MobileInventory.Device
         private static string Label(Element element) => element switch
         {
             Label label => label.Text,
+            Button button when string.IsNullOrEmpty(button.Text) && button.ImageSource is FileImageSource image => image.File,
+            ImageButton button when button.Source is FileImageSource image => image.File,
             Button button => button.Text,
             _ => element.GetType().GetProperty("Text")?.GetValue(element) as string
         };

@@ -58,6 +58,7 @@ namespace MobileInventory.Tests
         public static int Main(string[] args)
         {
             Platform.Init();
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
             try
             {
                 var type = typeof(Program).Assembly.GetType(args[0]);
