@@ -152,12 +152,13 @@ namespace MobileInventory.Device
         }
     }
 
+    /// <summary>Makes a file known to the phone's storage: it is made if missing, and what it holds is kept.</summary>
     public class FileCreator : ICreateFile
     {
         public Task CreateFile(string path)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, Array.Empty<byte>());
+            using (File.Open(path, FileMode.OpenOrCreate)) { }
             return Task.CompletedTask;
         }
     }

@@ -1,0 +1,75 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading.Tasks;
+using MobileInventory.Data.SQLiteServices;
+using MobileInventory.Device;
+using MobileInventory.Models;
+using Xunit;
+
+namespace MobileInventory.Tests
+{
+    /// <summary>Settings → Backup and restore.</summary>
+    public class BackupTests : IsolatedTest
+    {
+        /// <summary>The app with the list Count A, backed up; returns the backup file.</summary>
+        private static string BackUpOneList(Phone phone)
+        {
+            phone.Execute("tap skipButton");
+            phone.Execute("tap addListFab");
+            phone.Execute("type nameEntry Count A");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("back");
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            phone.Execute("tap Backup and restore");
+            phone.Execute("tap Backup");
+            Assert.Contains("[alert] Backup", phone.Execute("tap mainButton"));
+            phone.Execute("answer Yes");
+            phone.Execute("answer Not now");
+            return Directory.GetFiles(App.FilesDirectory, "MobileInventory_*.bck").Single();
+        }
+
+        [Fact]
+        public void A_backup_is_a_zip_with_the_database_settings_and_configurations() => Run(() =>
+        {
+            var backup = BackUpOneList(Phone.Start());
+            using var zip = ZipFile.OpenRead(backup);
+            Assert.Contains(zip.Entries, e => e.FullName.EndsWith(".db3"));
+            Assert.True(zip.Entries.Count > 1);
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void A_restore_brings_back_the_backed_up_data_and_closes_the_app() => Run(async () =>
+        {
+            var phone = Phone.Start();
+            var backup = BackUpOneList(phone);
+            phone.Execute("back");
+            phone.Execute("back");
+            phone.Execute("back");
+            phone.Execute("tap \uf142");
+            phone.Execute("tap Delete");
+            phone.Execute("answer Yes");
+            Assert.True(((System.Collections.Generic.List<List>)(await new SQLiteListsService().GetLists()).ResponseObject).Single().IsDeleted);
+
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            phone.Execute("tap Backup and restore");
+            phone.Execute("tap Restore");
+            var plain = Path.Combine(Path.GetDirectoryName(backup), "notes.zip");
+            File.Copy(backup, plain);
+            phone.Execute("file " + plain);
+            Assert.Contains("[alert] Error", phone.Execute("tap Browse"));
+            phone.Execute("answer OK");
+
+            phone.Execute("file " + backup);
+            phone.Execute("tap Browse");
+            phone.Execute("tap mainButton");
+            Assert.Contains("[alert] Restart", phone.Execute("answer Yes"));
+            phone.Execute("answer OK");
+            Assert.True(Platform.Loop.QuitRequested);
+            Assert.False(((System.Collections.Generic.List<List>)(await new SQLiteListsService().GetLists()).ResponseObject).Single().IsDeleted);
+        });
+    }
+}
