@@ -1,0 +1,74 @@
+using System.Linq;
+using System.Threading.Tasks;
+using MobileInventory.Data.SQLiteServices;
+using MobileInventory.Device;
+using MobileInventory.Models;
+using Xunit;
+
+namespace MobileInventory.Tests
+{
+    /// <summary>Settings pages, each seen in the job that reads it.</summary>
+    public class SettingsTests : IsolatedTest
+    {
+        /// <summary>Changes a setting from the flyout's Settings and comes back to the lists.</summary>
+        private static Phone WithSetting(string page, string toggle)
+        {
+            var phone = Phone.Start();
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            phone.Execute("tap " + page);
+            phone.Execute("toggle " + toggle);
+            phone.Execute("back");
+            phone.Execute("back");
+            return phone;
+        }
+
+        /// <summary>A new list on its batch tab with 4001 counted once.</summary>
+        private static void CountOnce(Phone phone)
+        {
+            phone.Execute("tap addListFab");
+            phone.Execute("type nameEntry Count A");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("tap Batch entry");
+            phone.Execute("scan 4001");
+            phone.Execute("toggle doNotShowAgainSwitch");
+            phone.Execute("tap OK");
+        }
+
+        [Fact]
+        public void Trimming_leading_zeros_finds_the_item_of_a_padded_scan() => Run(() =>
+        {
+            var phone = WithSetting("Scan settings", "trimLeadingZeros");
+            CountOnce(phone);
+            var screen = phone.Execute("scan 0004001");
+            Assert.Contains("| 4001 | 4001 · pcs | 2", screen);
+            Assert.DoesNotContain("0004001 |", screen.Replace("> scan", ""));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void Without_summing_a_repeated_scan_gets_its_own_row() => Run(() =>
+        {
+            var phone = WithSetting("List", "sumExistingListItemQuantity");
+            CountOnce(phone);
+            var screen = phone.Execute("scan 4001");
+            Assert.Contains("listItemsCollectionView[1]:", screen);
+            Assert.Contains("Quantity\n2\n", screen.Replace("\r", ""));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void Deleting_on_export_removes_the_exported_list() => Run(async () =>
+        {
+            var phone = WithSetting("Export", "deleteListOnExport");
+            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration { Name = "Out", Type = ImportExportConfigurationType.Export, Provider = ImportExportConfigurationProvider.Csv, IsDefault = true, ConfigurationSpecific = new ConfigurationCsv { Fields = new() { "Barcode" }, ConnectedFields = new() { "Code" } } });
+            CountOnce(phone);
+            phone.Execute("back");
+            phone.Execute("tap \uf142");
+            phone.Execute("tap Export action");
+            Assert.Contains("Nothing in lists", phone.Execute("tap Export"));
+            Assert.True(((System.Collections.Generic.List<List>)(await new SQLiteListsService().GetLists()).ResponseObject).Single().IsDeleted);
+        });
+    }
+}
