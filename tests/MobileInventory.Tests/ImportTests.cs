@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using MobileInventory.Data.SQLiteServices;
+using MobileInventory.Device;
+using MobileInventory.Models;
+using Xunit;
+
+namespace MobileInventory.Tests
+{
+    /// <summary>The flyout's Import data with a file and the default import configuration.</summary>
+    public class ImportTests : IsolatedTest
+    {
+        [Fact]
+        public void Items_are_imported_from_a_csv_file_through_the_mapping() => Run(async () =>
+        {
+            var phone = Phone.Start();
+            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration
+            {
+                Name = "In", Type = ImportExportConfigurationType.Import, Provider = ImportExportConfigurationProvider.Csv, IsDefault = true,
+                ConfigurationSpecific = new ConfigurationCsv { Fields = new List<string> { "Barcode", "Name", "Category" }, ConnectedFields = new List<string> { "code", "title", "group" }, Separator = ";", IsFirstRowHeaders = true }
+            });
+            var file = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "stock.csv");
+            File.WriteAllText(file, "title;code;group\nMilk;111;Dairy\nBread;222;Bakery\n");
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            Assert.Contains("In", phone.Execute("tap Import data"));
+            phone.Execute("file " + file);
+            Assert.Contains("stock.csv", phone.Execute("tap BROWSE"));
+            Assert.Contains("[alert] Import", phone.Execute("tap IMPORT"));
+            var screen = phone.Execute("answer Yes");
+            if (screen.Contains("[alert]"))
+                phone.Execute("answer OK");
+
+            screen = phone.Execute("tap Items");
+            Assert.Contains("Milk | 111", screen);
+            Assert.Contains("Bread | 222", screen);
+            var categories = (List<Category>)(await new SQLiteCategoriesService().GetCategories()).ResponseObject;
+            Assert.Equal(new[] { "Bakery", "Dairy" }, categories.ConvertAll(c => c.Name).ToArray().OrderBy(n => n));
+        });
+    }
+}
