@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using MobileInventory.Device;
 using Xunit;
@@ -173,6 +174,25 @@ namespace MobileInventory.Tests
             phone.Execute("tap filterToolbarItem");
             phone.Execute("tap No");
             Assert.Contains("listsCollectionView[0]: 0 | Count A", phone.Execute("tap APPLY"));
+            return Task.CompletedTask;
+        });
+    
+        [Fact]
+        public void A_deleted_list_is_deleted_forever() => Run(() =>
+        {
+            const string contextMenu = "\uf142";
+            var phone = StartPastTips();
+            CreateList(phone, "Count A");
+            phone.Execute("tap " + contextMenu);
+            phone.Execute("tap Delete");
+            phone.Execute("answer Yes");
+            phone.Execute("tap filterToolbarItem");
+            phone.Execute("tap Yes");
+            phone.Execute("tap APPLY");
+            phone.Execute("tap " + contextMenu);
+            Assert.Contains("[alert]", phone.Execute("tap Delete forever"));
+            phone.Execute("answer Yes");
+            Assert.Empty((System.Collections.Generic.List<MobileInventory.Models.List>)new MobileInventory.Data.SQLiteServices.SQLiteListsService().GetLists().Result.ResponseObject);
             return Task.CompletedTask;
         });
     }
