@@ -91,5 +91,39 @@ namespace MobileInventory.Tests
             Assert.Equal(new[] { "List", "Item", "Code", "Qty" }, Enumerable.Range(1, 4).Select(c => sheet.Range[1, c].Value));
             Assert.Equal(new[] { "Count A", "4001", "4001", "2" }, Enumerable.Range(1, 4).Select(c => sheet.Range[3, c].Value));
         });
+    
+        /// <summary>The PostgreSQL server that .ci/run starts on this machine.</summary>
+        private const string PostgresConnection = "Host=127.0.0.1;Port=5432;Database=stock;Username=postgres;Password=inventory";
+
+        [Fact]
+        public void A_list_is_inserted_into_a_postgresql_table_with_typed_values() => Run(async () =>
+        {
+            var table = "counts_" + System.Guid.NewGuid().ToString("N");
+            using (var connection = new Npgsql.NpgsqlConnection(PostgresConnection))
+            {
+                connection.Open();
+                using var create = connection.CreateCommand();
+                create.CommandText = $"CREATE TABLE {table} (list varchar(255), item varchar(255), code varchar(255), qty decimal(10,2))";
+                create.ExecuteNonQuery();
+            }
+            var phone = await CountedList(ImportExportConfigurationProvider.PostgreSQL, new ConfigurationSQL
+            {
+                Server = "127.0.0.1:5432", Database = "stock", Username = "postgres", Password = "inventory", Table = table,
+                Fields = Fields, ConnectedFields = new List<string> { "list", "item", "code", "qty" }
+            });
+            Assert.StartsWith("== ListsPage", Export(phone));
+
+            using (var connection = new Npgsql.NpgsqlConnection(PostgresConnection))
+            {
+                connection.Open();
+                using var read = connection.CreateCommand();
+                read.CommandText = $"SELECT list, item, code, qty FROM {table} ORDER BY code";
+                using var reader = read.ExecuteReader();
+                var rows = new List<string>();
+                while (reader.Read())
+                    rows.Add($"{reader.GetString(0)};{reader.GetString(1)};{reader.GetString(2)};{reader.GetDecimal(3)}");
+                Assert.Equal(new[] { "Count A;4001;4001;2.00", "Count A;4002;4002;1.00" }, rows);
+            }
+        });
     }
 }

@@ -197,6 +197,21 @@ namespace MobileInventory.ViewModels
         }
 
         /// <summary>
+        /// A field's value as the database column takes it: the list's date as a date, quantities
+        /// and prices as numbers, the rest as text.
+        /// </summary>
+        private static object Typed(string field, string value)
+        {
+            if (value == null)
+                return DBNull.Value;
+            if (field == "Date")
+                return DateTime.Parse(value, CultureInfo.InvariantCulture);
+            if (new[] { "Price", "Quantity", "Stock", "PredefinedQuantity" }.Contains(field))
+                return decimal.Parse(value, CultureInfo.InvariantCulture);
+            return value;
+        }
+
+        /// <summary>
         /// Inserts each row into the configuration's table, or, for an update configuration, runs
         /// its query once a row with the row's fields as parameters (@Barcode, @Quantity, …).
         /// </summary>
@@ -218,7 +233,7 @@ namespace MobileInventory.ViewModels
                         {
                             var parameter = command.CreateParameter();
                             parameter.ParameterName = configuration.Type == ImportExportConfigurationType.Update ? "@" + parameters[i].Field : "@p" + i;
-                            parameter.Value = (object)(row.TryGetValue(parameters[i].Field, out var value) ? value : null) ?? DBNull.Value;
+                            parameter.Value = Typed(parameters[i].Field, row.TryGetValue(parameters[i].Field, out var value) ? value : null);
                             command.Parameters.Add(parameter);
                         }
                         if (configuration.Type != ImportExportConfigurationType.Update || command.CommandText.Contains("@"))
