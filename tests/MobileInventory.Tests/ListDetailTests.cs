@@ -146,5 +146,19 @@ namespace MobileInventory.Tests
             Assert.Contains("quantityEntry: <> '1'", screen);
             return Task.CompletedTask;
         });
+    
+        [Fact]
+        public void The_lists_rows_are_searched_with_the_totals_kept() => Run(() =>
+        {
+            var phone = OnNewList("Batch entry");
+            ScanFirstUnknown(phone, "4001");
+            phone.Execute("scan 4002");
+            phone.Execute("tap searchButton");
+            var screen = phone.Execute("type searchEntry 4002");
+            Assert.Contains("| 4002 |", Row(screen, 0));
+            Assert.Equal("", Row(screen, 1));
+            Assert.Contains("Quantity\n2\n", screen.Replace("\r", ""));
+            return Task.CompletedTask;
+        });
     }
 }
