@@ -71,5 +71,27 @@ namespace MobileInventory.Tests
             Assert.True(Platform.Loop.QuitRequested);
             Assert.False(((System.Collections.Generic.List<List>)(await new SQLiteListsService().GetLists()).ResponseObject).Single().IsDeleted);
         });
+    
+        [Fact]
+        public void A_backup_from_a_newer_app_version_is_refused() => Run(() =>
+        {
+            var phone = Phone.Start();
+            var backup = BackUpOneList(phone);
+            var unpacked = Path.Combine(Path.GetDirectoryName(backup), "newer");
+            ZipFile.ExtractToDirectory(backup, unpacked);
+            var database = Directory.GetFiles(unpacked, "*.db3", SearchOption.AllDirectories).Single();
+            using (var connection = new SQLite.SQLiteConnection(database))
+                connection.Execute("UPDATE Setting SET Value = '99.0.0' WHERE Name = 'AppVersion'");
+            File.Delete(backup);
+            ZipFile.CreateFromDirectory(unpacked, backup);
+
+            phone.Execute("back");
+            phone.Execute("tap Restore");
+            phone.Execute("file " + backup);
+            phone.Execute("tap Browse");
+            phone.Execute("tap mainButton");
+            Assert.Contains("[alert] Error: " + MobileInventory.Resources.AppResources.BackupVersionGreaterThanAppVersion, phone.Execute("answer Yes"));
+            return Task.CompletedTask;
+        });
     }
 }
