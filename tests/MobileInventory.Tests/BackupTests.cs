@@ -93,5 +93,26 @@ namespace MobileInventory.Tests
             Assert.Contains("[alert] Error: " + MobileInventory.Resources.AppResources.BackupVersionGreaterThanAppVersion, phone.Execute("answer Yes"));
             return Task.CompletedTask;
         });
+    
+        [Fact]
+        public void A_backup_entry_pointing_outside_the_restore_folder_is_not_written() => Run(() =>
+        {
+            var phone = Phone.Start();
+            var backup = BackUpOneList(phone);
+            using (var zip = ZipFile.Open(backup, ZipArchiveMode.Update))
+            using (var writer = new StreamWriter(zip.CreateEntry("../../evil.txt").Open()))
+                writer.Write("outside");
+
+            phone.Execute("back");
+            phone.Execute("tap Restore");
+            phone.Execute("file " + backup);
+            phone.Execute("tap Browse");
+            phone.Execute("tap mainButton");
+            // On this Android version the platform's extraction refuses the entry itself.
+            var refused = Record.Exception(() => phone.Execute("answer Yes"));
+            Assert.Contains("outside the specified destination directory", refused?.ToString());
+            Assert.Empty(Directory.GetFiles(Xamarin.Essentials.FileSystem.AppDataDirectory, "evil.txt", SearchOption.AllDirectories));
+            return Task.CompletedTask;
+        });
     }
 }
