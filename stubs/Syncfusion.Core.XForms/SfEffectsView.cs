@@ -49,11 +49,13 @@ namespace Syncfusion.XForms.EffectsView
             AnimationCompleted?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>The device's long press.</summary>
+        /// <summary>The device's long press, ended by the finger lifting (the touch-up).</summary>
         public void SendLongPressed()
         {
             if (LongPressedCommand?.CanExecute(LongPressedCommandParameter) == true)
                 LongPressedCommand.Execute(LongPressedCommandParameter);
+            if (TouchUpCommand?.CanExecute(TouchUpCommandParameter) == true)
+                TouchUpCommand.Execute(TouchUpCommandParameter);
         }
     }
 }

@@ -195,5 +195,23 @@ namespace MobileInventory.Tests
             Assert.Empty((System.Collections.Generic.List<MobileInventory.Models.List>)new MobileInventory.Data.SQLiteServices.SQLiteListsService().GetLists().Result.ResponseObject);
             return Task.CompletedTask;
         });
+    
+        [Fact]
+        public void With_a_licence_several_lists_are_selected_and_deleted_together() => Run(() =>
+        {
+            var phone = StartPastTips();
+            var yearly = phone.Execute("tap BUY LICENSE").Split('\n').Select(l => l.Trim()).First(l => l.EndsWith(".oneyear"));
+            Plugin.InAppBilling.CrossInAppBilling.Current.Purchases.Add((Plugin.InAppBilling.ItemType.Subscription, new Plugin.InAppBilling.InAppBillingPurchase { ProductId = yearly, PurchaseToken = "t", State = Plugin.InAppBilling.PurchaseState.Purchased, TransactionDateUtc = DateTime.UtcNow }));
+            phone.Execute("resume");
+            phone.Execute("go //lists");
+            CreateList(phone, "Beta");
+            CreateList(phone, "Alpha");
+
+            phone.Execute("longpressitem listsCollectionView 0");
+            Assert.Contains("2\nSelected", phone.Execute("tapitem listsCollectionView 1").Replace("\r", ""));
+            phone.Execute("tap deleteSelectedButton");
+            Assert.Contains("Nothing in lists", phone.Execute("answer Yes"));
+            return Task.CompletedTask;
+        });
     }
 }
