@@ -160,5 +160,20 @@ namespace MobileInventory.Tests
             Assert.Contains("Quantity\n2\n", screen.Replace("\r", ""));
             return Task.CompletedTask;
         });
+    
+        [Fact]
+        public void A_quantity_over_the_maximum_asks_first() => Run(() =>
+        {
+            var phone = OnNewList("Batch entry");
+            ScanFirstUnknown(phone, "4001");
+            phone.Execute("tap Single entry");
+            phone.Execute("tap addListItemFab");
+            phone.Execute("type searchEntry 400");
+
+            Assert.Contains("[alert] Warning", phone.Execute("type quantityEntry 10000000"));
+            Assert.StartsWith("== ListItemAddPage", phone.Execute("answer No"));
+            Assert.Contains("| 4001 | 4001 · pcs | 6", Row(phone.Execute("type quantityEntry 5"), 0));
+            return Task.CompletedTask;
+        });
     }
 }
