@@ -70,5 +70,23 @@ namespace MobileInventory.Tests
             Assert.Contains("Nothing in lists", phone.Execute("tap Export"));
             Assert.True(((System.Collections.Generic.List<List>)(await new SQLiteListsService().GetLists()).ResponseObject).Single().IsDeleted);
         });
+    
+        [Fact]
+        public void With_gtin14_handling_a_case_code_finds_its_ean13_item() => Run(() =>
+        {
+            var phone = WithSetting("Scan settings", "handleGtin14BarcodesSwitch");
+            phone.Execute("tap addListFab");
+            phone.Execute("type nameEntry Count A");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("tap Batch entry");
+            phone.Execute("scan 4006381333931");
+            phone.Execute("toggle doNotShowAgainSwitch");
+            phone.Execute("tap OK");
+
+            var screen = phone.Execute("scan 14006381333938");
+            Assert.Contains("| 4006381333931 | 4006381333931 · pcs | 2", screen);
+            Assert.DoesNotContain("listItemsCollectionView[1]", screen);
+            return Task.CompletedTask;
+        });
     }
 }
