@@ -39,5 +39,34 @@ namespace MobileInventory.Tests
             var categories = (List<Category>)(await new SQLiteCategoriesService().GetCategories()).ResponseObject;
             Assert.Equal(new[] { "Bakery", "Dairy" }, categories.ConvertAll(c => c.Name).ToArray().OrderBy(n => n));
         });
+    
+        [Fact]
+        public void Items_are_imported_from_a_postgresql_table() => Run(async () =>
+        {
+            var table = "goods_" + System.Guid.NewGuid().ToString("N");
+            using (var connection = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=stock;Username=postgres;Password=inventory"))
+            {
+                connection.Open();
+                using var create = connection.CreateCommand();
+                create.CommandText = $"CREATE TABLE {table} (code varchar(20), title varchar(50), price decimal(10,2)); INSERT INTO {table} VALUES ('111', 'Milk', 1.25), ('222', 'Bread', 2.50)";
+                create.ExecuteNonQuery();
+            }
+            var phone = Phone.Start();
+            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration
+            {
+                Name = "Warehouse", Type = ImportExportConfigurationType.Import, Provider = ImportExportConfigurationProvider.PostgreSQL, IsDefault = true,
+                ConfigurationSpecific = new ConfigurationSQL { Server = "127.0.0.1:5432", Database = "stock", Username = "postgres", Password = "inventory", Table = table, Fields = new List<string> { "Barcode", "Name", "Price" }, ConnectedFields = new List<string> { "code", "title", "price" } }
+            });
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            Assert.Contains("Warehouse", phone.Execute("tap Import data"));
+            Assert.Contains("[alert] Import", phone.Execute("tap IMPORT"));
+            if (phone.Execute("answer Yes").Contains("[alert]"))
+                phone.Execute("answer OK");
+
+            var screen = phone.Execute("tap Items");
+            Assert.Contains("Milk | 111", screen);
+            Assert.Contains("Bread | 222", screen);
+        });
     }
 }
