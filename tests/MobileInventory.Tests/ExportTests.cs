@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -57,6 +58,20 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
+        public void An_empty_list_is_refused_before_the_export_page() => Run(() =>
+        {
+            var phone = Phone.Start();
+            phone.Execute("tap skipButton");
+            phone.Execute("tap addListFab");
+            phone.Execute("type nameEntry Empty");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("back");
+            phone.Execute("tap \uf142");
+            Assert.Contains("[alert] " + MobileInventory.Resources.AppResources.ExportFailed, phone.Execute("tap Export action"));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
         public void A_list_is_posted_as_json_to_the_configurations_url() => Run(async () =>
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
@@ -92,38 +107,68 @@ namespace MobileInventory.Tests
             Assert.Equal(new[] { "Count A", "4001", "4001", "2" }, Enumerable.Range(1, 4).Select(c => sheet.Range[3, c].Value));
         });
     
-        /// <summary>The PostgreSQL server that .ci/run starts on this machine.</summary>
-        private const string PostgresConnection = "Host=127.0.0.1;Port=5432;Database=stock;Username=postgres;Password=inventory";
+        /// <summary>The PostgreSQL and MariaDB servers that .ci/run starts on this machine.</summary>
+        private static DbConnection Open(ImportExportConfigurationProvider provider)
+        {
+            var connection = provider == ImportExportConfigurationProvider.MySQL
+                ? (DbConnection)new MySqlConnector.MySqlConnection("Server=127.0.0.1;Port=3306;Database=stock;User ID=root;Password=inventory")
+                : new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=stock;Username=postgres;Password=inventory");
+            connection.Open();
+            return connection;
+        }
 
-        [Fact]
-        public void A_list_is_inserted_into_a_postgresql_table_with_typed_values() => Run(async () =>
+        /// <summary>Runs <paramref name="sql"/> and gives back each row's columns joined by ';'.</summary>
+        private static List<string> Query(ImportExportConfigurationProvider provider, string sql)
+        {
+            using var connection = Open(provider);
+            using var command = connection.CreateCommand();
+            command.CommandText = sql;
+            using var reader = command.ExecuteReader();
+            var rows = new List<string>();
+            while (reader.Read())
+                rows.Add(string.Join(";", Enumerable.Range(0, reader.FieldCount).Select(i => System.Convert.ToString(reader.GetValue(i), System.Globalization.CultureInfo.InvariantCulture))));
+            return rows;
+        }
+
+        private static ConfigurationSQL Server(ImportExportConfigurationProvider provider, string table) => provider == ImportExportConfigurationProvider.MySQL
+            ? new ConfigurationSQL { Server = "127.0.0.1:3306", Database = "stock", Username = "root", Password = "inventory", Table = table }
+            : new ConfigurationSQL { Server = "127.0.0.1:5432", Database = "stock", Username = "postgres", Password = "inventory", Table = table };
+
+        private static async Task ListIsInsertedIntoATable(ImportExportConfigurationProvider provider)
         {
             var table = "counts_" + System.Guid.NewGuid().ToString("N");
-            using (var connection = new Npgsql.NpgsqlConnection(PostgresConnection))
-            {
-                connection.Open();
-                using var create = connection.CreateCommand();
-                create.CommandText = $"CREATE TABLE {table} (list varchar(255), item varchar(255), code varchar(255), qty decimal(10,2))";
-                create.ExecuteNonQuery();
-            }
-            var phone = await CountedList(ImportExportConfigurationProvider.PostgreSQL, new ConfigurationSQL
-            {
-                Server = "127.0.0.1:5432", Database = "stock", Username = "postgres", Password = "inventory", Table = table,
-                Fields = Fields, ConnectedFields = new List<string> { "list", "item", "code", "qty" }
-            });
+            Query(provider, $"CREATE TABLE {table} (list varchar(255), item varchar(255), code varchar(255), qty decimal(10,2))");
+            var settings = Server(provider, table);
+            settings.Fields = Fields;
+            settings.ConnectedFields = new List<string> { "list", "item", "code", "qty" };
+            var phone = await CountedList(provider, settings);
             Assert.StartsWith("== ListsPage", Export(phone));
 
-            using (var connection = new Npgsql.NpgsqlConnection(PostgresConnection))
-            {
-                connection.Open();
-                using var read = connection.CreateCommand();
-                read.CommandText = $"SELECT list, item, code, qty FROM {table} ORDER BY code";
-                using var reader = read.ExecuteReader();
-                var rows = new List<string>();
-                while (reader.Read())
-                    rows.Add($"{reader.GetString(0)};{reader.GetString(1)};{reader.GetString(2)};{reader.GetDecimal(3)}");
-                Assert.Equal(new[] { "Count A;4001;4001;2.00", "Count A;4002;4002;1.00" }, rows);
-            }
+            Assert.Equal(new[] { "Count A;4001;4001;2.00", "Count A;4002;4002;1.00" }, Query(provider, $"SELECT list, item, code, qty FROM {table} ORDER BY code"));
+        }
+
+        [Fact]
+        public void A_list_is_inserted_into_a_postgresql_table_with_typed_values() => Run(() => ListIsInsertedIntoATable(ImportExportConfigurationProvider.PostgreSQL));
+
+        [Fact]
+        public void A_list_is_inserted_into_a_mariadb_table() => Run(() => ListIsInsertedIntoATable(ImportExportConfigurationProvider.MySQL));
+
+        [Fact]
+        public void An_update_configuration_chosen_on_the_export_page_runs_its_query_for_each_row() => Run(async () =>
+        {
+            var table = "stock_" + System.Guid.NewGuid().ToString("N");
+            Query(ImportExportConfigurationProvider.PostgreSQL, $"CREATE TABLE {table} (code varchar(255), qty decimal(10,2)); INSERT INTO {table} VALUES ('4001', 0), ('4002', 0), ('4003', 0)");
+            var update = Server(ImportExportConfigurationProvider.PostgreSQL, null);
+            update.Query = $"UPDATE {table} SET qty = @Quantity WHERE code = @Barcode";
+            var phone = await CountedList(ImportExportConfigurationProvider.Csv, new ConfigurationCsv { Fields = Fields, ConnectedFields = Columns });
+            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration { Name = "Stock update", Type = ImportExportConfigurationType.Update, Provider = ImportExportConfigurationProvider.PostgreSQL, ConfigurationSpecific = update });
+            phone.Execute("tap \uf142");
+            phone.Execute("tap Export action");
+            phone.Execute("tap Out");
+            phone.Execute("tap Stock update");
+            Assert.StartsWith("== ListsPage", phone.Execute("tap Export"));
+
+            Assert.Equal(new[] { "4001;2.00", "4002;1.00", "4003;0.00" }, Query(ImportExportConfigurationProvider.PostgreSQL, $"SELECT code, qty FROM {table} ORDER BY code"));
         });
     }
 }

@@ -59,6 +59,20 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
+        public void Export_sums_the_rows_that_a_repeated_scan_gave_without_summing() => Run(async () =>
+        {
+            var phone = WithSetting("List", "sumExistingListItemQuantity");
+            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration { Name = "Out", Type = ImportExportConfigurationType.Export, Provider = ImportExportConfigurationProvider.Csv, IsDefault = true, ConfigurationSpecific = new ConfigurationCsv { Fields = new() { "Barcode", "Quantity" }, ConnectedFields = new() { "Code", "Qty" }, RecordDelimiter = "\n" } });
+            CountOnce(phone);
+            phone.Execute("scan 4001");
+            phone.Execute("back");
+            phone.Execute("tap \uf142");
+            phone.Execute("tap Export action");
+            phone.Execute("tap Export");
+            Assert.Equal("4001,2\n", System.IO.File.ReadAllText(System.IO.Directory.GetFiles(App.FilesDirectory, "Out_*.csv").Single()));
+        });
+
+        [Fact]
         public void Deleting_on_export_removes_the_exported_list() => Run(async () =>
         {
             var phone = WithSetting("Export", "deleteListOnExport");
