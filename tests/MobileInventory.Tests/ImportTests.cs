@@ -68,5 +68,40 @@ namespace MobileInventory.Tests
             Assert.Contains("Milk | 111", screen);
             Assert.Contains("Bread | 222", screen);
         });
+
+        [Fact]
+        public void Counting_searches_the_items_directly_in_the_default_postgresql_table() => Run(async () =>
+        {
+            var table = "goods_" + System.Guid.NewGuid().ToString("N");
+            using (var connection = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=stock;Username=postgres;Password=inventory"))
+            {
+                connection.Open();
+                using var create = connection.CreateCommand();
+                create.CommandText = $"CREATE TABLE {table} (code varchar(20), title varchar(50)); INSERT INTO {table} VALUES ('111', 'Milk'), ('222', 'Bread')";
+                create.ExecuteNonQuery();
+            }
+            var phone = Phone.Start();
+            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration
+            {
+                Name = "Warehouse", Type = ImportExportConfigurationType.Import, Provider = ImportExportConfigurationProvider.PostgreSQL, IsDefault = true,
+                ConfigurationSpecific = new ConfigurationSQL { Server = "127.0.0.1:5432", Database = "stock", Username = "postgres", Password = "inventory", Table = "public." + table, Fields = new List<string> { "Barcode", "Name", "Code" }, ConnectedFields = new List<string> { "code", "title", null } }
+            });
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            phone.Execute("tap Search settings");
+            phone.Execute("toggle searchItemsDirectlyOnDbSwitch");
+            phone.Execute("back");
+            phone.Execute("back");
+            phone.Execute("tap addListFab");
+            phone.Execute("type nameEntry Count A");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("tap Single entry");
+            phone.Execute("tap addListItemFab");
+            var screen = phone.Execute("type searchEntry Bre");
+            Assert.Contains("barcodeEntry: <> '222'", screen);
+            Assert.Contains("nameEntry: <> 'Bread'", screen);
+            Assert.Contains("| Bread | 222 · pcs | 3 |", phone.Execute("type quantityEntry 3"));
+        });
     }
 }

@@ -98,7 +98,8 @@ namespace MobileInventory.ViewModels
                         connection.Open();
                         return connection.GetSchema("Tables").Rows.Cast<DataRow>()
                             .Where(row => !row.Table.Columns.Contains("TABLE_TYPE") || !row["TABLE_TYPE"].ToString().Contains("VIEW"))
-                            .Select(row => row["TABLE_NAME"].ToString())
+                            // PostgreSQL tables keep their schema: SqlService reads them as Database.Table.
+                            .Select(row => _configuration.Provider == ImportExportConfigurationProvider.PostgreSQL ? row["TABLE_SCHEMA"] + "." + row["TABLE_NAME"] : row["TABLE_NAME"].ToString())
                             .ToList();
                     }
                 });
