@@ -103,5 +103,88 @@ namespace MobileInventory.Tests
             Assert.Contains("nameEntry: <> 'Bread'", screen);
             Assert.Contains("| Bread | 222 · pcs | 3 |", phone.Execute("type quantityEntry 3"));
         });
+
+        /// <summary>Imports <paramref name="file"/> from the flyout's Import data through the default configuration.</summary>
+        private static string ImportFile(Phone phone, string file)
+        {
+            phone.Execute("flyout");
+            phone.Execute("tap Import data");
+            phone.Execute("file " + file);
+            phone.Execute("tap BROWSE");
+            phone.Execute("tap IMPORT");
+            return phone.Execute("answer Yes");
+        }
+
+        [Fact]
+        public void An_excel_import_replaces_the_items_of_the_storage() => Run(async () =>
+        {
+            var phone = Phone.Start();
+            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration
+            {
+                Name = "Sheet", Type = ImportExportConfigurationType.Import, Provider = ImportExportConfigurationProvider.Excel, IsDefault = true,
+                ConfigurationSpecific = new ConfigurationExcel { Fields = new List<string> { "Barcode", "Name", "Price" }, ConnectedFields = new List<string> { "A", "B", "C" } }
+            });
+            await new SQLiteItemsService().InsertItem(new Item { Barcode = "999", Name = "Old", StorageId = 1 });
+            var file = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "stock.xlsx");
+            using (var engine = new Syncfusion.XlsIO.ExcelEngine())
+            {
+                var workbook = engine.Excel.Workbooks.Create(1);
+                var rows = new[] { new[] { "111", "Milk", "1.25" }, new[] { "", "", "9" }, new[] { "222", "Bread", "2.5" } };
+                for (var r = 0; r < rows.Length; r++)
+                    for (var c = 0; c < 3; c++)
+                        workbook.Worksheets[0].Range[r + 1, c + 1].Value = rows[r][c];
+                using var stream = File.Create(file);
+                workbook.SaveAs(stream);
+            }
+            phone.Execute("tap skipButton");
+            ImportFile(phone, file);
+
+            var items = (List<Item>)(await new SQLiteItemsService().GetItems(new[] { "" })).ResponseObject;
+            Assert.Equal(new[] { "Bread 222 2.5", "Milk 111 1.25" }, items.Select(i => $"{i.Name} {i.Barcode} {i.Price}").OrderBy(t => t));
+        });
+
+        [Fact]
+        public void A_limited_import_stops_at_the_item_limit_and_offers_the_licence() => Run(async () =>
+        {
+            var phone = Phone.Start();
+            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration
+            {
+                Name = "In", Type = ImportExportConfigurationType.Import, Provider = ImportExportConfigurationProvider.Csv, IsDefault = true,
+                ConfigurationSpecific = new ConfigurationCsv { Fields = new List<string> { "Barcode" }, ConnectedFields = new List<string> { "A" }, Separator = ";" }
+            });
+            var file = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "stock.csv");
+            File.WriteAllLines(file, Enumerable.Range(101, 12).Select(n => n.ToString()));
+            phone.Execute("tap skipButton");
+
+            Assert.Contains("[alert] Limited access", ImportFile(phone, file));
+            Assert.Equal(10, (int)(await new SQLiteItemsService().GetItemsCount()).ResponseObject);
+        });
+
+        [Fact]
+        public void Without_deleting_an_import_updates_the_item_of_a_known_barcode_and_its_custom_field() => Run(async () =>
+        {
+            var phone = Phone.Start();
+            await new SQLiteCustomFieldsService().InsertCustomField(new CustomField { Name = "Shelf", Type = CustomFieldType.Text, CustomFieldFor = CustomFieldFor.Item });
+            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration
+            {
+                Name = "In", Type = ImportExportConfigurationType.Import, Provider = ImportExportConfigurationProvider.Csv, IsDefault = true,
+                ConfigurationSpecific = new ConfigurationCsv { Fields = new List<string> { "Barcode", "Name", "Custom_1" }, ConnectedFields = new List<string> { "A", "B", "C" }, Separator = ";" }
+            });
+            await new SQLiteItemsService().InsertItem(new Item { Barcode = "111", Name = "Old", Price = 3, StorageId = 1 });
+            var file = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "stock.csv");
+            File.WriteAllText(file, "111;Milk;A3\n");
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            phone.Execute("tap Import");
+            phone.Execute("toggle deleteItemsOnImportSwitch");
+            phone.Execute("back");
+            phone.Execute("back");
+            ImportFile(phone, file);
+
+            var item = ((List<Item>)(await new SQLiteItemsService().GetItems(new[] { "" })).ResponseObject).Single();
+            Assert.Equal("Milk 111 3", $"{item.Name} {item.Barcode} {item.Price}");
+            Assert.Equal("A3", ((ItemCustomField)(await new SQLiteCustomFieldsService().GetItemCustomField(item.ItemId, 1)).ResponseObject).Value);
+        });
     }
 }

@@ -110,8 +110,9 @@ namespace MobileInventory.ViewModels
                         item = new Item { StorageId = storageId };
                     }
                     await Fill(item, Value);
-                    var saved = item.ItemId == 0 ? await items.InsertItem(item) : await items.UpdateItem(item);
-                    if (saved.ResponseType == ResponseType.Success && item.ItemId != 0)
+                    var isNew = item.ItemId == 0;
+                    var saved = isNew ? await items.InsertItem(item) : await items.UpdateItem(item);
+                    if (saved.ResponseType == ResponseType.Success && isNew)
                         count++;
                     foreach (var field in mapping.Fields.Where(f => f.StartsWith("Custom_")))
                         await SaveCustomField(item.ItemId, int.Parse(field.Substring(7)), Value(field));
