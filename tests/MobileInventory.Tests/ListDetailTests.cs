@@ -134,6 +134,16 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
+        public void An_unknown_code_kept_out_of_the_items_is_counted_on_the_list_alone() => Run(async () =>
+        {
+            var phone = OnNewList("Batch entry");
+            phone.Execute("scan 4001");
+            phone.Execute("toggle addToItemsSwitch");
+            Assert.Contains("| 4001 | 4001 | 1 |", Row(phone.Execute("tap OK"), 0));
+            Assert.Equal(0, (int)(await new MobileInventory.Data.SQLiteServices.SQLiteItemsService().GetItemsCount()).ResponseObject);
+        });
+
+        [Fact]
         public void A_scan_on_the_add_page_fills_the_item() => Run(() =>
         {
             var phone = OnNewList("Batch entry");
