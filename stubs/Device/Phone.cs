@@ -101,6 +101,7 @@ namespace MobileInventory.Device
                 case "longpress": Tap(Find(arg), true); break;
                 case "tapitem": text = Rest(out var list); TapRow(Find(list), int.Parse(text), false); break;
                 case "longpressitem": text = Rest(out list); TapRow(Find(list), int.Parse(text), true); break;
+                case "tapin": text = Rest(out list); var at = text.Split(' ', 2); Tap(Visible(Rows((Element)Find(list)).ElementAt(int.Parse(at[0]))).First(e => Label(e) == at[1]), false); break;
                 case "type": text = Rest(out var name); TypeInto(Find(name), text); break;
                 case "toggle": Tap(Find(arg), false); break;
                 case "pick": text = Rest(out name); Pick(Find(name), text); break;

@@ -47,6 +47,9 @@ namespace Rg.Plugins.Popup.Pages
         /// <summary>True when the popup is to close, as Rg's does.</summary>
         protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
 
+        /// <summary>A popup keeps no back press itself: the device then closes it.</summary>
+        protected override bool OnBackButtonPressed() => false;
+
         /// <summary>The device taps outside the popup: it closes when the page says so.</summary>
         public bool SendBackgroundClick()
         {

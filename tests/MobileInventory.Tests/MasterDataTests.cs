@@ -1,5 +1,7 @@
 using System.Threading.Tasks;
+using MobileInventory.Data.SQLiteServices;
 using MobileInventory.Device;
+using MobileInventory.Models;
 using Xunit;
 
 namespace MobileInventory.Tests
@@ -89,6 +91,43 @@ namespace MobileInventory.Tests
             var menu = phone.Execute("tap \uf142");
             Assert.Contains("Set as current storage", menu);
             Assert.DoesNotContain("Delete", menu);
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void Deleting_the_current_storage_takes_its_items_and_lists_and_makes_the_first_current() => Run(async () =>
+        {
+            var phone = Started();
+            Add(phone, "Storages", "Back");
+            await new SQLiteItemsService().InsertItem(new Item { Barcode = "1", Name = "One", StorageId = 1 });
+            await new SQLiteItemsService().InsertItem(new Item { Barcode = "7", Name = "Seven", StorageId = 2 });
+            await new SQLiteListsService().InsertList(new List { Title = "Back count", StorageId = 2 });
+            phone.Execute("tapin storagesCollectionView 1 \uf142");
+            phone.Execute("tap Set as current storage");
+            Assert.Matches("storagesCollectionView\\[1\\]: B \\| Back .*Currently selected", phone.Execute("answer Yes"));
+
+            phone.Execute("tapin storagesCollectionView 1 \uf142");
+            phone.Execute("tap Delete");
+            var screen = phone.Execute("answer Yes");
+            Assert.Matches("storagesCollectionView\\[0\\]: M \\| Main storage .*Currently selected", screen);
+            Assert.DoesNotContain("Back", screen);
+            Assert.Equal(1, (int)(await new SQLiteItemsService().GetItemsCount()).ResponseObject);
+            Xamarin.Essentials.Preferences.Set(nameof(AppSettings.CurrentStorageId), 2);
+            Assert.Equal(0, (int)(await new SQLiteItemsService().GetItemsCount()).ResponseObject);
+            Assert.Empty((System.Collections.Generic.List<List>)(await new SQLiteListsService().GetLists()).ResponseObject);
+        });
+
+        [Fact]
+        public void A_unit_set_as_default_fills_a_new_items_form() => Run(() =>
+        {
+            var phone = Started();
+            Add(phone, "Measurement units", "box");
+            phone.Execute("tapin measurementUnitsCollectionView 1 \uf142");
+            phone.Execute("tap Set as default");
+            phone.Execute("answer Yes");
+            phone.Execute("back");
+            phone.Execute("tap Items");
+            Assert.Contains("Measurement unit\nbox\n", phone.Execute("tap addItemFab").Replace("\r", ""));
             return Task.CompletedTask;
         });
     }
