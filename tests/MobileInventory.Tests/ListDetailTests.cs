@@ -185,5 +185,39 @@ namespace MobileInventory.Tests
             Assert.Contains("| 4001 | 4001 · pcs | 6", Row(phone.Execute("type quantityEntry 5"), 0));
             return Task.CompletedTask;
         });
+
+        [Fact]
+        public void The_filters_show_the_items_of_a_chosen_category_or_tag() => Run(async () =>
+        {
+            var phone = Phone.Start();
+            await new MobileInventory.Data.SQLiteServices.SQLiteCategoriesService().InsertCategory(new MobileInventory.Models.Category { Name = "Dairy" });
+            await new MobileInventory.Data.SQLiteServices.SQLiteTagsService().InsertTag(new MobileInventory.Models.Tag { Name = "Fresh" });
+            var items = new MobileInventory.Data.SQLiteServices.SQLiteItemsService();
+            await items.InsertItem(new MobileInventory.Models.Item { Barcode = "4001", Name = "Milk", CategoryId = 1, StorageId = 1 });
+            await items.InsertItem(new MobileInventory.Models.Item { Barcode = "4002", Name = "Bread", Tags = "Fresh", StorageId = 1 });
+            phone.Execute("tap skipButton");
+            phone.Execute("tap addListFab");
+            phone.Execute("type nameEntry Count A");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("tap Batch entry");
+            phone.Execute("scan 4001");
+            phone.Execute("scan 4002");
+
+            phone.Execute("tap filterToolbarItem");
+            phone.Execute("tap Categories");
+            phone.Execute("tapitem categoriesCollectionView 0");
+            var screen = phone.Execute("tap APPLY");
+            Assert.Contains("| Milk |", Row(screen, 0));
+            Assert.DoesNotContain("listItemsCollectionView[1]", screen);
+
+            phone.Execute("tap filterToolbarItem");
+            phone.Execute("tap RESET");
+            phone.Execute("tap filterToolbarItem");
+            phone.Execute("tap Tags");
+            phone.Execute("tapitem tagsCollectionView 0");
+            screen = phone.Execute("tap APPLY");
+            Assert.Contains("| Bread |", Row(screen, 0));
+            Assert.DoesNotContain("listItemsCollectionView[1]", screen);
+        });
     }
 }

@@ -128,6 +128,8 @@ namespace MobileInventory.Views
             MessagingCenter.Subscribe<ListDetailFiltersPage>(this, "ApplyFiltersListDetail", (sender) =>
             {
                 (BindingContext as ListDetailViewModel).FilterItems();
+                if (Navigation.ModalStack.Count > 0)
+                    Navigation.PopModalAsync();
 
                 // The filter button is highlighted whenever a filter is active and goes back to
                 // the theme color when none is.
