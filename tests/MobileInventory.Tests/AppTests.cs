@@ -213,5 +213,37 @@ namespace MobileInventory.Tests
             Assert.Contains("Nothing in lists", phone.Execute("answer Yes"));
             return Task.CompletedTask;
         });
+
+        [Fact]
+        public void Lists_are_sorted_by_title_and_filtered_by_type() => Run(() =>
+        {
+            var phone = StartPastTips();
+            var yearly = phone.Execute("tap BUY LICENSE").Split('\n').Select(l => l.Trim()).First(l => l.EndsWith(".oneyear"));
+            Plugin.InAppBilling.CrossInAppBilling.Current.Purchases.Add((Plugin.InAppBilling.ItemType.Subscription, new Plugin.InAppBilling.InAppBillingPurchase { ProductId = yearly, PurchaseToken = "t", State = Plugin.InAppBilling.PurchaseState.Purchased, TransactionDateUtc = DateTime.UtcNow }));
+            phone.Execute("resume");
+            phone.Execute("go //lists");
+            phone.Execute("tap addListFab");
+            phone.Execute("tap Add");
+            phone.Execute("type nameEntry Alpha");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("back");
+            Assert.Contains("listsCollectionView[0]: 0 | Beta", CreateList(phone, "Beta"));
+
+            phone.Execute("tap filterToolbarItem");
+            phone.Execute("tap Title");
+            phone.Execute("tap Ascending");
+            var screen = phone.Execute("tap APPLY");
+            Assert.Contains("listsCollectionView[0]: 0 | Alpha", screen);
+            Assert.Contains("listsCollectionView[1]: 0 | Beta", screen);
+
+            phone.Execute("tap filterToolbarItem");
+            phone.Execute("tap RESET");
+            phone.Execute("tap filterToolbarItem");
+            phone.Execute("tap Add");
+            screen = phone.Execute("tap APPLY");
+            Assert.Contains("listsCollectionView[0]: 0 | Alpha", screen);
+            Assert.DoesNotContain("Beta", screen);
+            return Task.CompletedTask;
+        });
     }
 }

@@ -879,6 +879,12 @@ namespace MobileInventory.ViewModels
                         }
                     }
                 }
+                else
+                {
+                    var sortField = SortFields.Where(s => s.IsActive == true).FirstOrDefault().Name;
+                    Func<ListDisplay, object> sortKey = l => sortField == "Date" ? DateTime.Parse(l.Date) : l.GetType().GetProperty(sortField).GetValue(l, null);
+                    data = SortOrders.Where(s => s.IsActive == true).FirstOrDefault().Name == Resources.AppResources.Descending ? data.OrderByDescending(sortKey).ToList() : data.OrderBy(sortKey).ToList();
+                }
 
                 Lists = new ObservableCollection<ListDisplay>(data);
                 OnPropertyChanged(nameof(Lists));
