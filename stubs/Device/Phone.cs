@@ -300,6 +300,7 @@ namespace MobileInventory.Device
             return elements.FirstOrDefault(e => names.TryGetValue(e, out var n) && n == name)
                 ?? elements.FirstOrDefault(e => Names(e).Any(n => n.Value == name && n.Key == e))
                 ?? elements.FirstOrDefault(e => Label(e) == name)
+                ?? (elements.OfType<Syncfusion.SfImageEditor.XForms.SfImageEditor>().FirstOrDefault() is { } editor ? (object)(editor, name) : null)
                 ?? throw new ArgumentException("nothing on the screen is named " + name);
         }
 
@@ -321,6 +322,7 @@ namespace MobileInventory.Device
                 case ShellSection section: ((ShellItem)section.Parent).CurrentItem = section; return;
                 case ShellContent content: flyoutOpen = false; ((ShellSection)content.Parent).CurrentItem = content; Shell.CurrentItem = (ShellItem)content.Parent.Parent; return;
                 case MenuItem menu: flyoutOpen = false; ((IMenuItemController)menu).Activate(); return;
+                case ValueTuple<Syncfusion.SfImageEditor.XForms.SfImageEditor, string> tool: tool.Item1.SelectToolbarItem(tool.Item2); return;
                 case ValueTuple<Element, Element> row:
                     for (var part = row.Item2; part != null && part != row.Item1; part = part.Parent)
                         if (Touch(part, longPress))

@@ -85,5 +85,30 @@ namespace MobileInventory.Tests
             Assert.Contains("itemsCollectionView[9]:", screen);
             return Task.CompletedTask;
         });
+
+        [Fact]
+        public void A_picked_photo_is_saved_through_the_editor_with_the_item_and_removed_again() => Run(async () =>
+        {
+            var phone = OnItems();
+            var photo = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "milk.png");
+            var png = System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+            File.WriteAllBytes(photo, png);
+            phone.Execute("tap addItemFab");
+            phone.Execute("type barcodeEntry 111");
+            phone.Execute("type nameEntry Milk");
+            phone.Execute("file " + photo);
+            Assert.StartsWith("== ImageEditorPage", phone.Execute("tap ADD IMAGE"));
+            Assert.Contains("[REMOVE IMAGE]", phone.Execute("tap Save"));
+            phone.Execute("tap SAVE");
+
+            var item = (Models.Item)(await new Data.SQLiteServices.SQLiteItemsService().GetItem("111")).ResponseObject;
+            Assert.Equal(png, File.ReadAllBytes(item.ImagePath));
+
+            phone.Execute("tapitem itemsCollectionView 0");
+            phone.Execute("tap REMOVE IMAGE");
+            phone.Execute("tap SAVE");
+            item = (Models.Item)(await new Data.SQLiteServices.SQLiteItemsService().GetItem("111")).ResponseObject;
+            Assert.True(string.IsNullOrEmpty(item.ImagePath));
+        });
     }
 }
