@@ -110,5 +110,28 @@ namespace MobileInventory.Tests
             item = (Models.Item)(await new Data.SQLiteServices.SQLiteItemsService().GetItem("111")).ResponseObject;
             Assert.True(string.IsNullOrEmpty(item.ImagePath));
         });
+
+        [Fact]
+        public void The_category_filter_shows_its_items_and_delete_all_empties_the_storage() => Run(async () =>
+        {
+            var phone = Phone.Start();
+            await new Data.SQLiteServices.SQLiteCategoriesService().InsertCategory(new Models.Category { Name = "Dairy" });
+            await new Data.SQLiteServices.SQLiteItemsService().InsertItem(new Models.Item { Barcode = "111", Name = "Milk", CategoryId = 1, StorageId = 1 });
+            await new Data.SQLiteServices.SQLiteItemsService().InsertItem(new Models.Item { Barcode = "222", Name = "Bread", StorageId = 1 });
+            phone.Execute("tap skipButton");
+            phone.Execute("tap Items");
+            phone.Execute("tap filterToolbarItem");
+            phone.Execute("tap Categories");
+            phone.Execute("tapitem categoriesCollectionView 0");
+            var screen = phone.Execute("tap APPLY");
+            Assert.Contains("itemsCollectionView[0]: Milk", screen);
+            Assert.DoesNotContain("Bread", screen);
+
+            phone.Execute("longpressitem itemsCollectionView 0");
+            phone.Execute("tap \uf142");
+            Assert.Contains("[alert] Delete: Delete all items", phone.Execute("tap Delete all"));
+            Assert.Contains("Nothing in items", phone.Execute("answer Yes"));
+            Assert.Equal(0, (int)(await new Data.SQLiteServices.SQLiteItemsService().GetItemsCount()).ResponseObject);
+        });
     }
 }
