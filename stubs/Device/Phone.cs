@@ -458,6 +458,12 @@ namespace MobileInventory.Device
                     _ = PopupNavigation.Instance.PopAsync();
                 return;
             }
+            if (App.MainPage.Navigation.ModalStack.LastOrDefault() is Page modal)
+            {
+                if (!modal.SendBackButtonPressed())
+                    _ = App.MainPage.Navigation.PopModalAsync();
+                return;
+            }
             if (!App.MainPage.SendBackButtonPressed())
                 Xamarin.Forms.Device.PlatformServices.QuitApplication();
         }

@@ -29,6 +29,10 @@ namespace MobileInventory.Tests
         public void Added_items_are_listed_and_found_by_name_or_barcode() => Run(() =>
         {
             var phone = OnItems();
+            phone.Execute("tap addItemFab");
+            Assert.Contains("[alert] Error: Required", phone.Execute("tap SAVE"));
+            phone.Execute("answer OK");
+            phone.Execute("back");
             AddItem(phone, "111", "Milk");
             Assert.Contains("itemsCollectionView[1]: Milk | 111 | Stock | 0 | pcs", AddItem(phone, "222", "Bread"));
 
@@ -132,6 +136,19 @@ namespace MobileInventory.Tests
             Assert.Contains("[alert] Delete: Delete all items", phone.Execute("tap Delete all"));
             Assert.Contains("Nothing in items", phone.Execute("answer Yes"));
             Assert.Equal(0, (int)(await new Data.SQLiteServices.SQLiteItemsService().GetItemsCount()).ResponseObject);
+        });
+
+        [Fact]
+        public void A_camera_scan_searches_the_items_by_barcode() => Run(() =>
+        {
+            var phone = OnItems();
+            AddItem(phone, "111", "Milk");
+            AddItem(phone, "222", "Bread");
+            phone.Execute("tap searchByCameraButton");
+            var screen = phone.Execute("scan 222");
+            Assert.Contains("itemsCollectionView[0]: Bread | 222", screen);
+            Assert.DoesNotContain("Milk", screen);
+            return Task.CompletedTask;
         });
     }
 }
