@@ -102,5 +102,28 @@ namespace MobileInventory.Tests
             Assert.DoesNotContain("listItemsCollectionView[1]", screen);
             return Task.CompletedTask;
         });
+
+        [Fact]
+        public void The_device_id_is_kept_over_a_sleep_and_exported_with_each_row() => Run(async () =>
+        {
+            var phone = Phone.Start();
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            phone.Execute("tap System");
+            phone.Execute("tap Device id");
+            Assert.Contains("Phone-7", phone.Execute("answer Phone-7"));
+            phone.Execute("back");
+            phone.Execute("back");
+            phone.Execute("sleep");
+            phone.Execute("resume");
+            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration { Name = "Out", Type = ImportExportConfigurationType.Export, Provider = ImportExportConfigurationProvider.Csv, IsDefault = true, ConfigurationSpecific = new ConfigurationCsv { Fields = new() { "DeviceId", "Barcode" }, ConnectedFields = new() { "Device", "Code" }, RecordDelimiter = "\n" } });
+            CountOnce(phone);
+            phone.Execute("back");
+            phone.Execute("tap \uf142");
+            phone.Execute("tap Export action");
+            phone.Execute("tap Export");
+            Assert.Equal("Phone-7,4001\n", System.IO.File.ReadAllText(System.IO.Directory.GetFiles(App.FilesDirectory, "Out_*.csv").Single()));
+        });
     }
 }
