@@ -103,6 +103,7 @@ namespace MobileInventory.Device
                 case "longpressitem": text = Rest(out list); TapRow(Find(list), int.Parse(text), true); break;
                 case "tapin": text = Rest(out list); var at = text.Split(' ', 2); Tap(Visible(Rows((Element)Find(list)).ElementAt(int.Parse(at[0]))).First(e => Label(e) == at[1]), false); break;
                 case "type": text = Rest(out var name); TypeInto(Find(name), text); break;
+                case "write": text = Rest(out name); ((InputView)Find(name)).Text = text; break;
                 case "toggle": Tap(Find(arg), false); break;
                 case "pick": text = Rest(out name); Pick(Find(name), text); break;
                 case "date": text = Rest(out name); SetDate(Find(name), DateTime.ParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture)); break;

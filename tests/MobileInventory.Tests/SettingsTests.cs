@@ -125,5 +125,27 @@ namespace MobileInventory.Tests
             phone.Execute("tap Export");
             Assert.Equal("Phone-7,4001\n", System.IO.File.ReadAllText(System.IO.Directory.GetFiles(App.FilesDirectory, "Out_*.csv").Single()));
         });
+
+        [Fact]
+        public void The_number_of_results_takes_only_a_number_and_caps_a_search() => Run(async () =>
+        {
+            var phone = Phone.Start();
+            foreach (var code in new[] { "4001", "4002", "4003" })
+                await new SQLiteItemsService().InsertItem(new Item { Barcode = code, Name = "Milk " + code, StorageId = 1 });
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            var before = phone.Execute("tap Search settings");
+            phone.Execute("tap Show specific number of results on search");
+            Assert.Equal(before, phone.Execute("answer many"));
+            phone.Execute("tap Show specific number of results on search");
+            phone.Execute("answer 2");
+            phone.Execute("back");
+            phone.Execute("back");
+            phone.Execute("tap Check items");
+            var screen = phone.Execute("write searchEntry milk");
+            Assert.Contains("itemsFromDbCollectionView[1]", screen);
+            Assert.DoesNotContain("itemsFromDbCollectionView[2]", screen);
+        });
     }
 }
