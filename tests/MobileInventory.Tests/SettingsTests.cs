@@ -147,5 +147,22 @@ namespace MobileInventory.Tests
             Assert.Contains("itemsFromDbCollectionView[1]", screen);
             Assert.DoesNotContain("itemsFromDbCollectionView[2]", screen);
         });
+
+        [Fact]
+        public void A_new_list_opens_on_the_tab_chosen_in_the_list_settings() => Run(() =>
+        {
+            var phone = Phone.Start();
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            phone.Execute("tap List");
+            phone.Execute("tap Focused tab on list detail");
+            Assert.Contains("Focused tab on list detail\nBatch entry", phone.Execute("tapitem tabsCollectionView 1").Replace("\r", ""));
+            phone.Execute("back");
+            phone.Execute("back");
+            phone.Execute("tap addListFab");
+            Assert.Contains("batchSearchEntry:", phone.Execute("tap NEXT ACTION"));
+            return Task.CompletedTask;
+        });
     }
 }
