@@ -164,5 +164,25 @@ namespace MobileInventory.Tests
             Assert.Contains("batchSearchEntry:", phone.Execute("tap NEXT ACTION"));
             return Task.CompletedTask;
         });
+
+        [Fact]
+        public void A_field_switched_off_in_the_item_settings_leaves_the_item_form() => Run(() =>
+        {
+            var phone = Phone.Start();
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            phone.Execute("tap Item");
+            phone.Execute("tap Items custom layout");
+            Assert.Contains("itemFieldsListView[2]: Code | (off)", phone.Execute("tapitem itemFieldsListView 2"));
+            phone.Execute("tap SAVE");
+            phone.Execute("back");
+            phone.Execute("back");
+            phone.Execute("tap Items");
+            var screen = phone.Execute("tap addItemFab");
+            Assert.Contains("nameEntry:", screen);
+            Assert.DoesNotContain("\ncodeEntry:", screen.Replace("\r", ""));
+            return Task.CompletedTask;
+        });
     }
 }
