@@ -184,5 +184,26 @@ namespace MobileInventory.Tests
             Assert.DoesNotContain("\ncodeEntry:", screen.Replace("\r", ""));
             return Task.CompletedTask;
         });
+
+        [Fact]
+        public void On_a_zebra_the_datawedge_page_is_offered_and_its_scans_reach_the_list() => Run(() =>
+        {
+            System.Environment.SetEnvironmentVariable("DEVICE_MANUFACTURER", "Zebra");
+            var phone = Phone.Start();
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            phone.Execute("tap Scan settings");
+            Assert.Contains("useDataWedge: (on)", phone.Execute("tap Zebra data wedge integration"));
+            phone.Execute("back");
+            phone.Execute("back");
+            phone.Execute("back");
+            phone.Execute("tap addListFab");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("tap Batch entry");
+            Assert.Contains("batchSearchEntry: <Waiting for scan>", phone.Execute("tap keyboardScannerToggleButton"));
+            Assert.Contains("itemNameLabel: 4001", phone.Execute("scan 4001"));
+            return Task.CompletedTask;
+        });
     }
 }
