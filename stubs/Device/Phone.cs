@@ -94,6 +94,7 @@ namespace MobileInventory.Device
             var arg = parts.Length > 1 ? parts[1] : "";
             string Rest(out string first) { var p = arg.Split(' ', 2); first = p[0]; return p.Length > 1 ? p[1] : ""; }
             string text;
+            string[] at;
             switch (parts[0])
             {
                 case "show": return Show();
@@ -101,11 +102,12 @@ namespace MobileInventory.Device
                 case "longpress": Tap(Find(arg), true); break;
                 case "tapitem": text = Rest(out var list); TapRow(Find(list), int.Parse(text), false); break;
                 case "longpressitem": text = Rest(out list); TapRow(Find(list), int.Parse(text), true); break;
-                case "tapin": text = Rest(out list); var at = text.Split(' ', 2); Tap(Visible(Rows((Element)Find(list)).ElementAt(int.Parse(at[0]))).First(e => Label(e) == at[1]), false); break;
+                case "tapin": text = Rest(out list); at = text.Split(' ', 2); Tap(Visible(Rows((Element)Find(list)).ElementAt(int.Parse(at[0]))).First(e => Label(e) == at[1]), false); break;
                 case "type": text = Rest(out var name); TypeInto(Find(name), text); break;
                 case "write": text = Rest(out name); ((InputView)Find(name)).Text = text; break;
                 case "toggle": Tap(Find(arg), false); break;
                 case "pick": text = Rest(out name); Pick(Find(name), text); break;
+                case "pickin": text = Rest(out list); at = text.Split(' ', 2); Pick(Visible(Rows((Element)Find(list)).ElementAt(int.Parse(at[0]))).First(e => e is Picker || e.GetType().GetProperty("SelectedItem") != null), at[1]); break;
                 case "date": text = Rest(out name); SetDate(Find(name), DateTime.ParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture)); break;
                 case "answer": Answer(arg); break;
                 case "back": Back(); break;

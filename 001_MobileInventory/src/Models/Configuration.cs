@@ -27,7 +27,7 @@ namespace MobileInventory.Models
             set { configurationJson = value; configurationSpecific = null; }
         }
 
-        [Ignore]
+        [Ignore, JsonIgnore]
         public object ConfigurationSpecific
         {
             get

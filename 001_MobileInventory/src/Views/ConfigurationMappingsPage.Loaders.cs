@@ -18,7 +18,15 @@ namespace MobileInventory.Views
 
         private object CreateDestinationFieldTemplate() => CreateMappingCell();
 
-        private object LoadDestinationDisplayTemplate() => DestinationLabel("ConnectedField");
+        /// <summary>
+        /// The row's field, with the source field chosen for it below.
+        /// </summary>
+        private object LoadDestinationDisplayTemplate()
+        {
+            var field = new Label { TextColor = Color.Black, Padding = new Thickness(16, 8, 16, 0) };
+            field.SetBinding(Label.TextProperty, "Field");
+            return new StackLayout { Spacing = 0, Children = { field, DestinationLabel("ConnectedField") } };
+        }
 
         private object LoadDestinationItemTemplate() => DestinationLabel(".");
 
