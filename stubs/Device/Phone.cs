@@ -350,6 +350,7 @@ namespace MobileInventory.Device
                 case Switch toggle: toggle.IsToggled = !toggle.IsToggled; return true;
                 case CheckBox check: check.IsChecked = !check.IsChecked; return true;
                 case RadioButton radio: radio.IsChecked = true; return true;
+                case Syncfusion.XForms.Buttons.SfRadioButton radio: radio.IsChecked = true; return true;
                 case IButtonController button when !longPress: button.SendClicked(); return true;
             }
             var method = element.GetType().GetMethod(longPress ? "SendLongPressed" : element.GetType().GetMethod("SendTapped", Type.EmptyTypes) != null ? "SendTapped" : "SendClicked", Type.EmptyTypes);

@@ -69,21 +69,43 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
-        public void Scratch() => Run(() =>
+        public void A_postgresql_import_configuration_tests_its_connection_picks_a_table_and_imports_from_it() => Run(() =>
         {
-            var phone = Phone.Start();
-            var file = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "sample.csv");
-            File.WriteAllText(file, "code;title\n111;Milk\n");
-            phone.Execute("tap skipButton");
-            phone.Execute("flyout");
-            foreach (var line in File.ReadAllLines("/tmp/scr/cmds"))
+            var table = "wizard_" + System.Guid.NewGuid().ToString("N");
+            using (var connection = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=stock;Username=postgres;Password=inventory"))
             {
-                if (line == "") continue;
-                if (line.StartsWith("!")) { System.Console.WriteLine("> " + line + "\n" + phone.Show() + string.Join("\n", ((List<Configuration>)new SQLiteConfigurationsService().GetConfigurations().Result.ResponseObject).Select(c => $"{c.ConfigurationId} {c.Name} {c.Type} {c.IsDefault}"))); continue; }
-                try { var o = phone.Execute(line.Replace("/PLACEHOLDER", file).Replace("\\uf142", "\uf142").Replace("\\uF56F", "\uF56F").Replace("/SHARED", Path.Combine(System.Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "Shop.json"))); System.Console.WriteLine("> " + line + "\n" + (line.StartsWith("#") ? "" : o)); }
-                catch (System.Exception e) { System.Console.WriteLine("> " + line + "\nERROR " + e.Message); break; }
+                connection.Open();
+                using var create = connection.CreateCommand();
+                create.CommandText = $"CREATE TABLE {table} (code varchar(20), title varchar(50)); INSERT INTO {table} VALUES ('111', 'Milk')";
+                create.ExecuteNonQuery();
             }
-            Assert.True(false);
+            var phone = OnConfigurations();
+            phone.Execute("tap ADD NEW CONFIGURATION");
+            phone.Execute("tap Provider");
+            phone.Execute("tap Postgre SQL");
+            phone.Execute("tap NEXT");
+            phone.Execute("type serverEntry 127.0.0.1:5432");
+            phone.Execute("type databaseEntry stock");
+            phone.Execute("type usernameEntry postgres");
+            Assert.Contains("password authentication failed", phone.Execute("type passwordEntry wrong"));
+            phone.Execute("answer OK");
+            Assert.StartsWith("== ConfigurationSQLQueryPage", phone.Execute("type passwordEntry inventory"));
+            phone.Execute("tap Table");
+            var row = phone.Execute("tap selectTableEffectsView").Split('\n').First(l => l.EndsWith("public." + table));
+            phone.Execute("tapitem tablesCollectionView " + row.Substring("tablesCollectionView[".Length, row.IndexOf(']') - "tablesCollectionView[".Length));
+            Assert.Contains("list[1]: code | list[2]: title", phone.Execute("tap Next"));
+            phone.Execute("pickin destinationFieldsListView 0 code");
+            phone.Execute("pickin destinationFieldsListView 1 title");
+            phone.Execute("tap SAVE");
+            phone.Execute("answer Warehouse");
+            Assert.Equal("public." + table, ((ConfigurationSQL)Saved().Single().ConfigurationSpecific).Table);
+
+            phone.Execute("back");
+            phone.Execute("flyout");
+            Assert.Contains("Warehouse", phone.Execute("tap Import data"));
+            phone.Execute("tap IMPORT");
+            phone.Execute("answer Yes");
+            Assert.Contains("Milk | 111", phone.Execute("tap Items"));
             return Task.CompletedTask;
         });
     }

@@ -95,6 +95,7 @@ namespace MobileInventory.ViewModels
                     MessagingCenter.Send(this, "GoToJsonExportConfigurationDetails", configuration);
                     break;
                 default:
+                    configuration.ConfigurationSpecific = configuration.ConfigurationSpecific as ConfigurationSQL ?? new ConfigurationSQL();
                     MessagingCenter.Send(this, type == ImportExportConfigurationType.Export ? "GoToSQLExportConfigurationDetails" : type == ImportExportConfigurationType.Update ? "GoToSQLUpdateConfigurationDetails" : "GoToSQLImportConfigurationDetails", configuration);
                     break;
             }
