@@ -108,5 +108,43 @@ namespace MobileInventory.Tests
             Assert.Contains("Milk | 111", phone.Execute("tap Items"));
             return Task.CompletedTask;
         });
+
+        [Fact]
+        public void A_csv_export_configuration_writes_its_separator_and_line_ending_and_is_edited() => Run(() =>
+        {
+            var phone = OnConfigurations();
+            phone.Execute("tap ADD NEW CONFIGURATION");
+            phone.Execute("tap Export");
+            phone.Execute("tap Provider");
+            phone.Execute("tap Csv");
+            phone.Execute("tap NEXT");
+            phone.Execute("tap LF");
+            phone.Execute("type separatorEntry ,");
+            Assert.Contains("destinationFieldsListView[7]: Item barcode", phone.Execute("tap NEXT"));
+            phone.Execute("tap SAVE");
+            phone.Execute("answer Out");
+
+            phone.Execute("tapitem importExportConfigurationsCollectionView 0");
+            phone.Execute("toggle headersSwitch");
+            phone.Execute("tap SAVE");
+            phone.Execute("answer Out");
+            Assert.False(((ConfigurationCsv)Saved().Single().ConfigurationSpecific).ExportWithHeaders);
+
+            phone.Execute("back");
+            phone.Execute("tap addListFab");
+            phone.Execute("type nameEntry Count A");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("tap Batch entry");
+            phone.Execute("scan 4001");
+            phone.Execute("tap OK");
+            phone.Execute("back");
+            phone.Execute("tap \uf142");
+            phone.Execute("tap Export action");
+            phone.Execute("tap Export");
+            var text = File.ReadAllText(Directory.GetFiles(App.FilesDirectory, "Out_*.csv").Single());
+            Assert.StartsWith("Count A,", text);
+            Assert.EndsWith(",Phone,4001,4001,,pcs,0,,1,0,0\n", text);
+            return Task.CompletedTask;
+        });
     }
 }
