@@ -146,5 +146,28 @@ namespace MobileInventory.Tests
             Assert.EndsWith(",Phone,4001,4001,,pcs,0,,1,0,0\n", text);
             return Task.CompletedTask;
         });
+
+        [Fact]
+        public void A_json_export_configuration_keeps_its_url_and_fields_and_is_found_by_its_name() => Run(() =>
+        {
+            var phone = OnConfigurations();
+            phone.Execute("tap ADD NEW CONFIGURATION");
+            phone.Execute("tap Export");
+            phone.Execute("tap Provider");
+            phone.Execute("tap Json");
+            phone.Execute("tap NEXT");
+            phone.Execute("type urlEntry http://127.0.0.1:8080/stock");
+            phone.Execute("tap NEXT");
+            phone.Execute("tap SAVE");
+            Assert.Contains("importExportConfigurationsCollectionView[0]: Post", phone.Execute("answer Post"));
+            var json = (ConfigurationJson)Saved().Single().ConfigurationSpecific;
+            Assert.Equal("http://127.0.0.1:8080/stock", json.Url);
+            Assert.Equal("Barcode", json.Fields[7]);
+
+            phone.Execute("tap \uf002");
+            Assert.DoesNotContain("importExportConfigurationsCollectionView[0]", phone.Execute("type searchEntry csv"));
+            Assert.Contains("importExportConfigurationsCollectionView[0]: Post", phone.Execute("type searchEntry pos"));
+            return Task.CompletedTask;
+        });
     }
 }
