@@ -169,5 +169,66 @@ namespace MobileInventory.Tests
             Assert.Contains("importExportConfigurationsCollectionView[0]: Post", phone.Execute("type searchEntry pos"));
             return Task.CompletedTask;
         });
+
+        [Fact]
+        public void A_mariadb_export_configuration_creates_its_new_table_which_an_export_fills() => Run(() =>
+        {
+            var table = "wizard_" + System.Guid.NewGuid().ToString("N");
+            var phone = OnConfigurations();
+            phone.Execute("tap ADD NEW CONFIGURATION");
+            phone.Execute("tap Export");
+            phone.Execute("tap Provider");
+            phone.Execute("tap My SQL");
+            phone.Execute("tap NEXT");
+            phone.Execute("type serverEntry 127.0.0.1:3306");
+            phone.Execute("type databaseEntry stock");
+            phone.Execute("type usernameEntry root");
+            phone.Execute("type passwordEntry inventory");
+            phone.Execute("tap New table");
+            phone.Execute("type newTableNameEntry " + table);
+            Assert.Contains("list[7]: Itembarcode", phone.Execute("tap Next"));
+            phone.Execute("pickin destinationFieldsListView 7 Itembarcode");
+            phone.Execute("pickin destinationFieldsListView 12 Itemquantity");
+            phone.Execute("tap SAVE");
+            phone.Execute("answer Maria");
+
+            phone.Execute("back");
+            phone.Execute("tap addListFab");
+            phone.Execute("type nameEntry Count A");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("tap Batch entry");
+            phone.Execute("scan 4001");
+            phone.Execute("toggle doNotShowAgainSwitch");
+            phone.Execute("tap OK");
+            phone.Execute("scan 4001");
+            phone.Execute("back");
+            phone.Execute("tap \uf142");
+            phone.Execute("tap Export action");
+            Assert.StartsWith("== ListsPage", phone.Execute("tap Export"));
+
+            using var connection = new MySqlConnector.MySqlConnection("Server=127.0.0.1;Port=3306;Database=stock;User ID=root;Password=inventory");
+            connection.Open();
+            using var read = connection.CreateCommand();
+            read.CommandText = $"SELECT Itembarcode, Itemquantity, Itemname FROM {table}";
+            using var reader = read.ExecuteReader();
+            Assert.True(reader.Read());
+            Assert.Equal("4001 2.00 ", $"{reader.GetString(0)} {reader.GetDecimal(1).ToString(System.Globalization.CultureInfo.InvariantCulture)} {(reader.IsDBNull(2) ? "" : "?")}");
+            Assert.False(reader.Read());
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void Connection_strings_put_the_port_where_each_provider_wants_it_and_a_custom_one_wins()
+        {
+            string For(ImportExportConfigurationProvider provider, string custom = null) => Helpers.SqlConnectionHelpers.GetConnectionString(new Configuration
+            {
+                Provider = provider, ConfigurationSpecific = new ConfigurationSQL { Server = "db:1433", Database = "d", Username = "u", Password = "p", CustomConnectionString = custom }
+            });
+            Assert.StartsWith("Server=db,1433; Database=d;User Id=u;Password=p", For(ImportExportConfigurationProvider.MSSQL));
+            Assert.StartsWith("Server=db; Port=1433; Database=d; User ID=u; Password=p", For(ImportExportConfigurationProvider.MySQL));
+            Assert.StartsWith("Server=db; Port=1433; Database=d; User Id=u; Password=p", For(ImportExportConfigurationProvider.PostgreSQL));
+            Assert.Equal("Host=x", For(ImportExportConfigurationProvider.PostgreSQL, "Host=x"));
+            Assert.Null(For(ImportExportConfigurationProvider.Csv));
+        }
     }
 }
