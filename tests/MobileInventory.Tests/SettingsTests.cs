@@ -205,5 +205,29 @@ namespace MobileInventory.Tests
             Assert.Contains("itemNameLabel: 4001", phone.Execute("scan 4001"));
             return Task.CompletedTask;
         });
+
+        [Fact]
+        public void Without_the_nonexistent_item_options_an_unknown_scan_is_counted_without_asking_or_saving_the_item() => Run(async () =>
+        {
+            var phone = Phone.Start();
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            phone.Execute("tap Search settings");
+            phone.Execute("tap Nonexistent item options");
+            phone.Execute("toggle showSaveItemOptionsSwitch");
+            phone.Execute("toggle addNewItemToItemsSwitch");
+            phone.Execute("back");
+            phone.Execute("back");
+            phone.Execute("back");
+            phone.Execute("tap addListFab");
+            phone.Execute("type nameEntry Count A");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("tap Batch entry");
+            var screen = phone.Execute("scan 4001");
+            Assert.StartsWith("== ListDetailPage", screen.Substring(screen.IndexOf("==")));
+            Assert.Contains("| 4001 | 4001 | 1 |", screen);
+            Assert.Equal(0, (int)(await new SQLiteItemsService().GetItemsCount()).ResponseObject);
+        });
     }
 }
