@@ -25,16 +25,23 @@ namespace MobileInventory.Tests
             return phone;
         }
 
+        /// <summary>Starts a new configuration of the type and provider and goes on to the provider's details.</summary>
+        private static string NewConfiguration(Phone phone, string type, string provider)
+        {
+            phone.Execute("tap ADD NEW CONFIGURATION");
+            phone.Execute("tap " + type);
+            phone.Execute("tap Provider");
+            phone.Execute("tap " + provider);
+            return phone.Execute("tap NEXT");
+        }
+
         [Fact]
         public void A_csv_import_configuration_is_made_from_a_sample_then_copied_made_default_exported_imported_and_deleted() => Run(() =>
         {
             var phone = OnConfigurations();
             var sample = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "sample.csv");
             File.WriteAllText(sample, "code;title\n111;Milk\n");
-            phone.Execute("tap ADD NEW CONFIGURATION");
-            phone.Execute("tap Provider");
-            phone.Execute("tap Csv");
-            phone.Execute("tap NEXT");
+            NewConfiguration(phone, "Import", "Csv");
             phone.Execute("file " + sample);
             Assert.Contains("loadedFilePath: sample.csv", phone.Execute("tap BROWSE"));
             Assert.Contains("list[1]: code | list[2]: title", phone.Execute("tap NEXT"));
@@ -80,10 +87,7 @@ namespace MobileInventory.Tests
                 create.ExecuteNonQuery();
             }
             var phone = OnConfigurations();
-            phone.Execute("tap ADD NEW CONFIGURATION");
-            phone.Execute("tap Provider");
-            phone.Execute("tap Postgre SQL");
-            phone.Execute("tap NEXT");
+            NewConfiguration(phone, "Import", "Postgre SQL");
             phone.Execute("type serverEntry 127.0.0.1:5432");
             phone.Execute("type databaseEntry stock");
             phone.Execute("type usernameEntry postgres");
@@ -113,11 +117,7 @@ namespace MobileInventory.Tests
         public void A_csv_export_configuration_writes_its_separator_and_line_ending_and_is_edited() => Run(() =>
         {
             var phone = OnConfigurations();
-            phone.Execute("tap ADD NEW CONFIGURATION");
-            phone.Execute("tap Export");
-            phone.Execute("tap Provider");
-            phone.Execute("tap Csv");
-            phone.Execute("tap NEXT");
+            NewConfiguration(phone, "Export", "Csv");
             phone.Execute("tap LF");
             phone.Execute("type separatorEntry ,");
             Assert.Contains("destinationFieldsListView[7]: Item barcode", phone.Execute("tap NEXT"));
@@ -131,16 +131,11 @@ namespace MobileInventory.Tests
             Assert.False(((ConfigurationCsv)Saved().Single().ConfigurationSpecific).ExportWithHeaders);
 
             phone.Execute("back");
-            phone.Execute("tap addListFab");
-            phone.Execute("type nameEntry Count A");
-            phone.Execute("tap NEXT ACTION");
-            phone.Execute("tap Batch entry");
+            NewListOnBatchTab(phone);
             phone.Execute("scan 4001");
             phone.Execute("tap OK");
             phone.Execute("back");
-            phone.Execute("tap \uf142");
-            phone.Execute("tap Export action");
-            phone.Execute("tap Export");
+            ExportFirstList(phone);
             var text = File.ReadAllText(Directory.GetFiles(App.FilesDirectory, "Out_*.csv").Single());
             Assert.StartsWith("Count A,", text);
             Assert.EndsWith(",Phone,4001,4001,,pcs,0,,1,0,0\n", text);
@@ -151,11 +146,7 @@ namespace MobileInventory.Tests
         public void A_json_export_configuration_keeps_its_url_and_fields_and_is_found_by_its_name() => Run(() =>
         {
             var phone = OnConfigurations();
-            phone.Execute("tap ADD NEW CONFIGURATION");
-            phone.Execute("tap Export");
-            phone.Execute("tap Provider");
-            phone.Execute("tap Json");
-            phone.Execute("tap NEXT");
+            NewConfiguration(phone, "Export", "Json");
             phone.Execute("type urlEntry http://127.0.0.1:8080/stock");
             phone.Execute("tap NEXT");
             phone.Execute("tap SAVE");
@@ -175,11 +166,7 @@ namespace MobileInventory.Tests
         {
             var table = "wizard_" + System.Guid.NewGuid().ToString("N");
             var phone = OnConfigurations();
-            phone.Execute("tap ADD NEW CONFIGURATION");
-            phone.Execute("tap Export");
-            phone.Execute("tap Provider");
-            phone.Execute("tap My SQL");
-            phone.Execute("tap NEXT");
+            NewConfiguration(phone, "Export", "My SQL");
             phone.Execute("type serverEntry 127.0.0.1:3306");
             phone.Execute("type databaseEntry stock");
             phone.Execute("type usernameEntry root");
@@ -193,18 +180,13 @@ namespace MobileInventory.Tests
             phone.Execute("answer Maria");
 
             phone.Execute("back");
-            phone.Execute("tap addListFab");
-            phone.Execute("type nameEntry Count A");
-            phone.Execute("tap NEXT ACTION");
-            phone.Execute("tap Batch entry");
+            NewListOnBatchTab(phone);
             phone.Execute("scan 4001");
             phone.Execute("toggle doNotShowAgainSwitch");
             phone.Execute("tap OK");
             phone.Execute("scan 4001");
             phone.Execute("back");
-            phone.Execute("tap \uf142");
-            phone.Execute("tap Export action");
-            Assert.StartsWith("== ListsPage", phone.Execute("tap Export"));
+            Assert.StartsWith("== ListsPage", ExportFirstList(phone));
 
             using var connection = new MySqlConnector.MySqlConnection("Server=127.0.0.1;Port=3306;Database=stock;User ID=root;Password=inventory");
             connection.Open();

@@ -24,10 +24,7 @@ namespace MobileInventory.Tests
             var phone = Phone.Start();
             await new SQLiteConfigurationsService().InsertConfiguration(new Configuration { Name = "Out", Type = ImportExportConfigurationType.Export, Provider = provider, IsDefault = true, ConfigurationSpecific = settings });
             phone.Execute("tap skipButton");
-            phone.Execute("tap addListFab");
-            phone.Execute("type nameEntry Count A");
-            phone.Execute("tap NEXT ACTION");
-            phone.Execute("tap Batch entry");
+            NewListOnBatchTab(phone);
             phone.Execute("scan 4001");
             phone.Execute("toggle doNotShowAgainSwitch");
             phone.Execute("tap OK");

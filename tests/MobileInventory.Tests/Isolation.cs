@@ -40,6 +40,23 @@ namespace MobileInventory.Tests
             Directory.Delete(dataFolder, true);
         }
 
+        /// <summary>Opens a new list, "Count A", on its batch tab.</summary>
+        protected static void NewListOnBatchTab(Phone phone)
+        {
+            phone.Execute("tap addListFab");
+            phone.Execute("type nameEntry Count A");
+            phone.Execute("tap NEXT ACTION");
+            phone.Execute("tap Batch entry");
+        }
+
+        /// <summary>Exports the first list through the default export configuration; the screen after.</summary>
+        protected static string ExportFirstList(Phone phone)
+        {
+            phone.Execute("tap \uf142");
+            phone.Execute("tap Export action");
+            return phone.Execute("tap Export");
+        }
+
         /// <summary>Waits on the main loop until <paramref name="condition"/> holds.</summary>
         protected static async Task WaitFor(Func<bool> condition, int seconds = 20)
         {

@@ -27,10 +27,7 @@ namespace MobileInventory.Tests
         /// <summary>A new list on its batch tab with 4001 counted once.</summary>
         private static void CountOnce(Phone phone)
         {
-            phone.Execute("tap addListFab");
-            phone.Execute("type nameEntry Count A");
-            phone.Execute("tap NEXT ACTION");
-            phone.Execute("tap Batch entry");
+            NewListOnBatchTab(phone);
             phone.Execute("scan 4001");
             phone.Execute("toggle doNotShowAgainSwitch");
             phone.Execute("tap OK");
@@ -66,9 +63,7 @@ namespace MobileInventory.Tests
             CountOnce(phone);
             phone.Execute("scan 4001");
             phone.Execute("back");
-            phone.Execute("tap \uf142");
-            phone.Execute("tap Export action");
-            phone.Execute("tap Export");
+            ExportFirstList(phone);
             Assert.Equal("4001,2\n", System.IO.File.ReadAllText(System.IO.Directory.GetFiles(App.FilesDirectory, "Out_*.csv").Single()));
         });
 
@@ -79,9 +74,7 @@ namespace MobileInventory.Tests
             await new SQLiteConfigurationsService().InsertConfiguration(new Configuration { Name = "Out", Type = ImportExportConfigurationType.Export, Provider = ImportExportConfigurationProvider.Csv, IsDefault = true, ConfigurationSpecific = new ConfigurationCsv { Fields = new() { "Barcode" }, ConnectedFields = new() { "Code" } } });
             CountOnce(phone);
             phone.Execute("back");
-            phone.Execute("tap \uf142");
-            phone.Execute("tap Export action");
-            Assert.Contains("Nothing in lists", phone.Execute("tap Export"));
+            Assert.Contains("Nothing in lists", ExportFirstList(phone));
             Assert.True(((System.Collections.Generic.List<List>)(await new SQLiteListsService().GetLists()).ResponseObject).Single().IsDeleted);
         });
     
@@ -89,10 +82,7 @@ namespace MobileInventory.Tests
         public void With_gtin14_handling_a_case_code_finds_its_ean13_item() => Run(() =>
         {
             var phone = WithSetting("Scan settings", "handleGtin14BarcodesSwitch");
-            phone.Execute("tap addListFab");
-            phone.Execute("type nameEntry Count A");
-            phone.Execute("tap NEXT ACTION");
-            phone.Execute("tap Batch entry");
+            NewListOnBatchTab(phone);
             phone.Execute("scan 4006381333931");
             phone.Execute("toggle doNotShowAgainSwitch");
             phone.Execute("tap OK");
@@ -120,9 +110,7 @@ namespace MobileInventory.Tests
             await new SQLiteConfigurationsService().InsertConfiguration(new Configuration { Name = "Out", Type = ImportExportConfigurationType.Export, Provider = ImportExportConfigurationProvider.Csv, IsDefault = true, ConfigurationSpecific = new ConfigurationCsv { Fields = new() { "DeviceId", "Barcode" }, ConnectedFields = new() { "Device", "Code" }, RecordDelimiter = "\n" } });
             CountOnce(phone);
             phone.Execute("back");
-            phone.Execute("tap \uf142");
-            phone.Execute("tap Export action");
-            phone.Execute("tap Export");
+            ExportFirstList(phone);
             Assert.Equal("Phone-7,4001\n", System.IO.File.ReadAllText(System.IO.Directory.GetFiles(App.FilesDirectory, "Out_*.csv").Single()));
         });
 
@@ -220,10 +208,7 @@ namespace MobileInventory.Tests
             phone.Execute("back");
             phone.Execute("back");
             phone.Execute("back");
-            phone.Execute("tap addListFab");
-            phone.Execute("type nameEntry Count A");
-            phone.Execute("tap NEXT ACTION");
-            phone.Execute("tap Batch entry");
+            NewListOnBatchTab(phone);
             var screen = phone.Execute("scan 4001");
             Assert.StartsWith("== ListDetailPage", screen.Substring(screen.IndexOf("==")));
             Assert.Contains("| 4001 | 4001 | 1 |", screen);
