@@ -212,5 +212,32 @@ namespace MobileInventory.Tests
             Assert.Equal("Host=x", For(ImportExportConfigurationProvider.PostgreSQL, "Host=x"));
             Assert.Null(For(ImportExportConfigurationProvider.Csv));
         }
+
+        [Fact]
+        public void An_excel_sample_gives_its_header_row_as_the_fields_to_map() => Run(() =>
+        {
+            var sample = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "sample.xlsx");
+            using (var engine = new Syncfusion.XlsIO.ExcelEngine())
+            {
+                var workbook = engine.Excel.Workbooks.Create(1);
+                workbook.Worksheets[0].Range[1, 1].Value = "EAN";
+                workbook.Worksheets[0].Range[1, 2].Value = "Article";
+                using var stream = File.Create(sample);
+                workbook.SaveAs(stream);
+            }
+            var phone = OnConfigurations();
+            NewConfiguration(phone, "Import", "Excel");
+            phone.Execute("file " + sample);
+            Assert.Contains("loadedFilePath: sample.xlsx", phone.Execute("tap BROWSE"));
+            Assert.Contains("list[1]: EAN | list[2]: Article", phone.Execute("tap NEXT"));
+            phone.Execute("pickin destinationFieldsListView 0 EAN");
+            phone.Execute("pickin destinationFieldsListView 1 Article");
+            phone.Execute("tap SAVE");
+            phone.Execute("answer Sheet");
+            var excel = (ConfigurationExcel)Saved().Single().ConfigurationSpecific;
+            Assert.Equal(new[] { "EAN", "Article" }, excel.ConnectedFields.Take(2));
+            Assert.True(excel.IsFirstRowHeaders);
+            return Task.CompletedTask;
+        });
     }
 }
