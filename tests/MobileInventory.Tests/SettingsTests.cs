@@ -214,5 +214,24 @@ namespace MobileInventory.Tests
             Assert.Contains("| 4001 | 4001 | 1 |", screen);
             Assert.Equal(0, (int)(await new SQLiteItemsService().GetItemsCount()).ResponseObject);
         });
+
+        [Fact]
+        public void A_field_left_out_of_the_keyboard_search_finds_nothing() => Run(async () =>
+        {
+            var phone = Phone.Start();
+            await new SQLiteItemsService().InsertItem(new Item { Barcode = "111", Name = "Milk", StorageId = 1 });
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            phone.Execute("tap Search settings");
+            phone.Execute("tap Keyboard search by fields");
+            phone.Execute("tap Name");
+            Assert.Contains("Keyboard search by fields\nBarcode, Code", phone.Execute("tap SAVE").Replace("\r", ""));
+            phone.Execute("back");
+            phone.Execute("back");
+            phone.Execute("tap Check items");
+            Assert.DoesNotContain("itemsFromDbCollectionView[0]", phone.Execute("write searchEntry milk"));
+            Assert.Contains("itemsFromDbCollectionView[0]", phone.Execute("write searchEntry 111"));
+        });
     }
 }
