@@ -233,5 +233,14 @@ namespace MobileInventory.Tests
             Assert.DoesNotContain("itemsFromDbCollectionView[0]", phone.Execute("write searchEntry milk"));
             Assert.Contains("itemsFromDbCollectionView[0]", phone.Execute("write searchEntry 111"));
         });
+
+        [Fact]
+        public void With_the_wildcard_a_scan_finds_the_item_whose_barcode_pattern_it_fits() => Run(async () =>
+        {
+            var phone = WithSetting("Search settings", "useWildcardCharacterBarcodeSwitch");
+            await new SQLiteItemsService().InsertItem(new Item { Barcode = "400%", Name = "Loose", StorageId = 1 });
+            phone.Execute("tap Check items");
+            Assert.Contains("Loose", phone.Execute("scan 4007"));
+        });
     }
 }
