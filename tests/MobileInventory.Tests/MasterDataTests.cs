@@ -43,6 +43,23 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
+        public void Categories_are_renamed_from_their_menu_and_deleted_together() => Run(() =>
+        {
+            var phone = Started();
+            Add(phone, "Categories", "Dairy");
+            phone.Execute("tap " + AddButton);
+            phone.Execute("type nameEntry Bakery");
+            phone.Execute("tapin categoriesCollectionView 0 \uf142");
+            phone.Execute("tap Edit");
+            Assert.Contains("categoriesCollectionView[0]: B | Bread", phone.Execute("type nameEntry Bread"));
+            phone.Execute("longpressitem categoriesCollectionView 0");
+            phone.Execute("tapitem categoriesCollectionView 1");
+            phone.Execute("tap \uf2ed");
+            Assert.DoesNotContain("categoriesCollectionView[0]", phone.Execute("answer Yes"));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
         public void A_new_tag_is_listed() => Run(() =>
         {
             Assert.Contains("tagsCollectionView[0]: F | Fresh", Add(Started(), "Tags", "Fresh"));
