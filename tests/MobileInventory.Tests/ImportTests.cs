@@ -186,5 +186,28 @@ namespace MobileInventory.Tests
             Assert.Equal("Milk 111 3", $"{item.Name} {item.Barcode} {item.Price}");
             Assert.Equal("A3", ((ItemCustomField)(await new SQLiteCustomFieldsService().GetItemCustomField(item.ItemId, 1)).ResponseObject).Value);
         });
+
+        [Fact]
+        public void A_configuration_chosen_on_the_import_page_is_the_one_used() => Run(async () =>
+        {
+            var phone = Phone.Start();
+            var configurations = new SQLiteConfigurationsService();
+            await configurations.InsertConfiguration(new Configuration { Name = "In", Type = ImportExportConfigurationType.Import, Provider = ImportExportConfigurationProvider.Csv, IsDefault = true, ConfigurationSpecific = new ConfigurationCsv { Fields = new List<string> { "Name" }, ConnectedFields = new List<string> { "A" }, Separator = ";" } });
+            await configurations.InsertConfiguration(new Configuration { Name = "Other", Type = ImportExportConfigurationType.Import, Provider = ImportExportConfigurationProvider.Csv, ConfigurationSpecific = new ConfigurationCsv { Fields = new List<string> { "Barcode", "Name" }, ConnectedFields = new List<string> { "A", "B" }, Separator = ";" } });
+            var file = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "stock.csv");
+            File.WriteAllText(file, "111;Milk\n");
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            phone.Execute("tap Import data");
+            phone.Execute("tap In");
+            Assert.Contains("Other", phone.Execute("tap Other"));
+            phone.Execute("file " + file);
+            phone.Execute("tap BROWSE");
+            phone.Execute("tap IMPORT");
+            phone.Execute("answer Yes");
+
+            var item = ((List<Item>)(await new SQLiteItemsService().GetItems(new[] { "" })).ResponseObject).Single();
+            Assert.Equal("111 Milk", $"{item.Barcode} {item.Name}");
+        });
     }
 }
