@@ -40,11 +40,15 @@ namespace MobileInventory.Tests
             Assert.Equal(new[] { "Bakery", "Dairy" }, categories.ConvertAll(c => c.Name).ToArray().OrderBy(n => n));
         });
     
-        [Fact]
-        public void Items_are_imported_from_a_postgresql_table() => Run(async () =>
+        private static async Task ItemsAreImportedFromATable(ImportExportConfigurationProvider provider)
         {
             var table = "goods_" + System.Guid.NewGuid().ToString("N");
-            using (var connection = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=stock;Username=postgres;Password=inventory"))
+            var server = provider == ImportExportConfigurationProvider.MySQL
+                ? new ConfigurationSQL { Server = "127.0.0.1:3306", Database = "stock", Username = "root", Password = "inventory", Table = table }
+                : new ConfigurationSQL { Server = "127.0.0.1:5432", Database = "stock", Username = "postgres", Password = "inventory", Table = table };
+            using (var connection = provider == ImportExportConfigurationProvider.MySQL
+                ? (System.Data.Common.DbConnection)new MySqlConnector.MySqlConnection(Helpers.SqlConnectionHelpers.GetConnectionString(new Configuration { Provider = provider, ConfigurationSpecific = server }))
+                : new Npgsql.NpgsqlConnection(Helpers.SqlConnectionHelpers.GetConnectionString(new Configuration { Provider = provider, ConfigurationSpecific = server })))
             {
                 connection.Open();
                 using var create = connection.CreateCommand();
@@ -52,11 +56,9 @@ namespace MobileInventory.Tests
                 create.ExecuteNonQuery();
             }
             var phone = Phone.Start();
-            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration
-            {
-                Name = "Warehouse", Type = ImportExportConfigurationType.Import, Provider = ImportExportConfigurationProvider.PostgreSQL, IsDefault = true,
-                ConfigurationSpecific = new ConfigurationSQL { Server = "127.0.0.1:5432", Database = "stock", Username = "postgres", Password = "inventory", Table = table, Fields = new List<string> { "Barcode", "Name", "Price" }, ConnectedFields = new List<string> { "code", "title", "price" } }
-            });
+            server.Fields = new List<string> { "Barcode", "Name", "Price" };
+            server.ConnectedFields = new List<string> { "code", "title", "price" };
+            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration { Name = "Warehouse", Type = ImportExportConfigurationType.Import, Provider = provider, IsDefault = true, ConfigurationSpecific = server });
             phone.Execute("tap skipButton");
             phone.Execute("flyout");
             Assert.Contains("Warehouse", phone.Execute("tap Import data"));
@@ -67,7 +69,13 @@ namespace MobileInventory.Tests
             var screen = phone.Execute("tap Items");
             Assert.Contains("Milk | 111", screen);
             Assert.Contains("Bread | 222", screen);
-        });
+        }
+
+        [Fact]
+        public void Items_are_imported_from_a_postgresql_table() => Run(() => ItemsAreImportedFromATable(ImportExportConfigurationProvider.PostgreSQL));
+
+        [Fact]
+        public void Items_are_imported_from_a_mariadb_table() => Run(() => ItemsAreImportedFromATable(ImportExportConfigurationProvider.MySQL));
 
         [Fact]
         public void Counting_searches_the_items_directly_in_the_default_postgresql_table() => Run(async () =>
