@@ -60,10 +60,19 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
-        public void A_new_tag_is_listed() => Run(() =>
+        public void A_new_tag_is_listed_and_picked_on_an_item() => Run(async () =>
         {
-            Assert.Contains("tagsCollectionView[0]: F | Fresh", Add(Started(), "Tags", "Fresh"));
-            return Task.CompletedTask;
+            var phone = Started();
+            Assert.Contains("tagsCollectionView[0]: F | Fresh", Add(phone, "Tags", "Fresh"));
+            phone.Execute("back");
+            phone.Execute("tap Items");
+            phone.Execute("tap addItemFab");
+            phone.Execute("type barcodeEntry 111");
+            phone.Execute("type nameEntry Milk");
+            phone.Execute("tap Tags");
+            Assert.Contains("Tags\nFresh", phone.Execute("tapitem tagsCollectionView 0").Replace("\r", ""));
+            phone.Execute("tap SAVE");
+            Assert.Equal("Fresh", ((Item)(await new SQLiteItemsService().GetItem("111")).ResponseObject).Tags);
         });
 
         [Fact]
