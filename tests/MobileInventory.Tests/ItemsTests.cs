@@ -150,5 +150,22 @@ namespace MobileInventory.Tests
             Assert.DoesNotContain("Milk", screen);
             return Task.CompletedTask;
         });
+
+        [Fact]
+        public void Items_are_sorted_by_the_chosen_field_and_order() => Run(() =>
+        {
+            var phone = OnItems();
+            AddItem(phone, "222", "Apple");
+            AddItem(phone, "111", "Cherry");
+            AddItem(phone, "333", "Bread");
+            phone.Execute("tap filterToolbarItem");
+            phone.Execute("tap Barcode");
+            phone.Execute("tap Ascending");
+            var screen = phone.Execute("tap APPLY");
+            Assert.Contains("itemsCollectionView[0]: Cherry | 111", screen);
+            Assert.Contains("itemsCollectionView[1]: Apple | 222", screen);
+            Assert.Contains("itemsCollectionView[2]: Bread | 333", screen);
+            return Task.CompletedTask;
+        });
     }
 }
