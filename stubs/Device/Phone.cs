@@ -103,7 +103,7 @@ namespace MobileInventory.Device
                 case "tapitem": text = Rest(out var list); TapRow(Find(list), int.Parse(text), false); break;
                 case "longpressitem": text = Rest(out list); TapRow(Find(list), int.Parse(text), true); break;
                 case "tapin": text = Rest(out list); at = text.Split(' ', 2); Tap(Visible(Rows((Element)Find(list)).ElementAt(int.Parse(at[0]))).First(e => Label(e) == at[1]), false); break;
-                case "type": text = Rest(out var name); TypeInto(Find(name), text); break;
+                case "type": text = Rest(out var name); var field = Find(name); TypeInto(field is Label || field.GetType().GetProperty("Hint") != null ? Roots(Page).SelectMany(Visible).SkipWhile(e => e != field).OfType<InputView>().First() : field, text); break;
                 case "write": text = Rest(out name); ((InputView)Find(name)).Text = text; break;
                 case "toggle": Tap(Find(arg), false); break;
                 case "pick": text = Rest(out name); Pick(Find(name), text); break;
@@ -313,7 +313,7 @@ namespace MobileInventory.Device
             Button button when string.IsNullOrEmpty(button.Text) && button.ImageSource is FileImageSource image => image.File,
             ImageButton button when button.Source is FileImageSource image => image.File,
             Button button => button.Text,
-            _ => element.GetType().GetProperty("Text")?.GetValue(element) as string
+            _ => (element.GetType().GetProperty("Text") ?? element.GetType().GetProperty("Hint"))?.GetValue(element) as string
         };
 
         private void Tap(object target, bool longPress)

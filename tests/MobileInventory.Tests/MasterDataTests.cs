@@ -99,12 +99,21 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
-        public void A_new_custom_field_is_listed() => Run(() =>
+        public void A_new_custom_field_is_listed_and_filled_on_an_item() => Run(async () =>
         {
-            var screen = Add(Started(), "Custom fields", "Expiry", tapSave: true);
+            var phone = Started();
+            var screen = Add(phone, "Custom fields", "Shelf", tapSave: true);
             Assert.StartsWith("== CustomFieldsPage", screen);
-            Assert.Contains("Expiry", screen);
-            return Task.CompletedTask;
+            Assert.Contains("Shelf | Text", screen);
+            phone.Execute("back");
+            phone.Execute("tap Items");
+            phone.Execute("tap addItemFab");
+            phone.Execute("type barcodeEntry 111");
+            phone.Execute("type nameEntry Milk");
+            phone.Execute("type Shelf A3");
+            phone.Execute("tap SAVE");
+            var item = (Item)(await new SQLiteItemsService().GetItem("111")).ResponseObject;
+            Assert.Equal("A3", ((ItemCustomField)(await new SQLiteCustomFieldsService().GetItemCustomField(item.ItemId, 1)).ResponseObject).Value);
         });
 
         [Fact]
