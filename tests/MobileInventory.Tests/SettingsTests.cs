@@ -242,5 +242,18 @@ namespace MobileInventory.Tests
             phone.Execute("tap Check items");
             Assert.Contains("Loose", phone.Execute("scan 4007"));
         });
+
+        [Fact]
+        public void Without_closing_on_save_the_add_page_stays_for_the_next_item() => Run(async () =>
+        {
+            var phone = WithSetting("List", "closeListItemAddOnSaveSwitch");
+            CountOnce(phone);
+            phone.Execute("tap Single entry");
+            phone.Execute("tap addListItemFab");
+            phone.Execute("type searchEntry 4001");
+            Assert.StartsWith("== ListItemAddPage", phone.Execute("type quantityEntry 5"));
+            var items = (System.Collections.Generic.List<ListItem>)(await new SQLiteListsService().GetListItems(1)).ResponseObject;
+            Assert.Equal(6, items.Sum(i => i.Quantity));
+        });
     }
 }
