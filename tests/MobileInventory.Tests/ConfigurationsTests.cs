@@ -79,13 +79,7 @@ namespace MobileInventory.Tests
         public void A_postgresql_import_configuration_tests_its_connection_picks_a_table_and_imports_from_it() => Run(() =>
         {
             var table = "wizard_" + System.Guid.NewGuid().ToString("N");
-            using (var connection = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=stock;Username=postgres;Password=inventory"))
-            {
-                connection.Open();
-                using var create = connection.CreateCommand();
-                create.CommandText = $"CREATE TABLE {table} (code varchar(20), title varchar(50)); INSERT INTO {table} VALUES ('111', 'Milk')";
-                create.ExecuteNonQuery();
-            }
+            Query(ImportExportConfigurationProvider.PostgreSQL, $"CREATE TABLE {table} (code varchar(20), title varchar(50)); INSERT INTO {table} VALUES ('111', 'Milk')");
             var phone = OnConfigurations();
             NewConfiguration(phone, "Import", "Postgre SQL");
             phone.Execute("type serverEntry 127.0.0.1:5432");
@@ -188,14 +182,7 @@ namespace MobileInventory.Tests
             phone.Execute("back");
             Assert.StartsWith("== ListsPage", ExportFirstList(phone));
 
-            using var connection = new MySqlConnector.MySqlConnection("Server=127.0.0.1;Port=3306;Database=stock;User ID=root;Password=inventory");
-            connection.Open();
-            using var read = connection.CreateCommand();
-            read.CommandText = $"SELECT Itembarcode, Itemquantity, Itemname FROM {table}";
-            using var reader = read.ExecuteReader();
-            Assert.True(reader.Read());
-            Assert.Equal("4001 2.00 ", $"{reader.GetString(0)} {reader.GetDecimal(1).ToString(System.Globalization.CultureInfo.InvariantCulture)} {(reader.IsDBNull(2) ? "" : "?")}");
-            Assert.False(reader.Read());
+            Assert.Equal(new[] { "4001;2.00;" }, Query(ImportExportConfigurationProvider.MySQL, $"SELECT Itembarcode, Itemquantity, Itemname FROM {table}"));
             return Task.CompletedTask;
         });
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -104,33 +103,6 @@ namespace MobileInventory.Tests
             Assert.Equal(new[] { "Count A", "4001", "4001", "2" }, Enumerable.Range(1, 4).Select(c => sheet.Range[3, c].Value));
         });
     
-        /// <summary>The PostgreSQL and MariaDB servers that .ci/run starts on this machine.</summary>
-        private static DbConnection Open(ImportExportConfigurationProvider provider)
-        {
-            var connection = provider == ImportExportConfigurationProvider.MySQL
-                ? (DbConnection)new MySqlConnector.MySqlConnection("Server=127.0.0.1;Port=3306;Database=stock;User ID=root;Password=inventory")
-                : new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=stock;Username=postgres;Password=inventory");
-            connection.Open();
-            return connection;
-        }
-
-        /// <summary>Runs <paramref name="sql"/> and gives back each row's columns joined by ';'.</summary>
-        private static List<string> Query(ImportExportConfigurationProvider provider, string sql)
-        {
-            using var connection = Open(provider);
-            using var command = connection.CreateCommand();
-            command.CommandText = sql;
-            using var reader = command.ExecuteReader();
-            var rows = new List<string>();
-            while (reader.Read())
-                rows.Add(string.Join(";", Enumerable.Range(0, reader.FieldCount).Select(i => System.Convert.ToString(reader.GetValue(i), System.Globalization.CultureInfo.InvariantCulture))));
-            return rows;
-        }
-
-        private static ConfigurationSQL Server(ImportExportConfigurationProvider provider, string table) => provider == ImportExportConfigurationProvider.MySQL
-            ? new ConfigurationSQL { Server = "127.0.0.1:3306", Database = "stock", Username = "root", Password = "inventory", Table = table }
-            : new ConfigurationSQL { Server = "127.0.0.1:5432", Database = "stock", Username = "postgres", Password = "inventory", Table = table };
-
         private static async Task ListIsInsertedIntoATable(ImportExportConfigurationProvider provider)
         {
             var table = "counts_" + System.Guid.NewGuid().ToString("N");

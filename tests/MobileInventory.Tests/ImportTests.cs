@@ -43,18 +43,8 @@ namespace MobileInventory.Tests
         private static async Task ItemsAreImportedFromATable(ImportExportConfigurationProvider provider)
         {
             var table = "goods_" + System.Guid.NewGuid().ToString("N");
-            var server = provider == ImportExportConfigurationProvider.MySQL
-                ? new ConfigurationSQL { Server = "127.0.0.1:3306", Database = "stock", Username = "root", Password = "inventory", Table = table }
-                : new ConfigurationSQL { Server = "127.0.0.1:5432", Database = "stock", Username = "postgres", Password = "inventory", Table = table };
-            using (var connection = provider == ImportExportConfigurationProvider.MySQL
-                ? (System.Data.Common.DbConnection)new MySqlConnector.MySqlConnection(Helpers.SqlConnectionHelpers.GetConnectionString(new Configuration { Provider = provider, ConfigurationSpecific = server }))
-                : new Npgsql.NpgsqlConnection(Helpers.SqlConnectionHelpers.GetConnectionString(new Configuration { Provider = provider, ConfigurationSpecific = server })))
-            {
-                connection.Open();
-                using var create = connection.CreateCommand();
-                create.CommandText = $"CREATE TABLE {table} (code varchar(20), title varchar(50), price decimal(10,2)); INSERT INTO {table} VALUES ('111', 'Milk', 1.25), ('222', 'Bread', 2.50)";
-                create.ExecuteNonQuery();
-            }
+            var server = Server(provider, table);
+            Query(provider, $"CREATE TABLE {table} (code varchar(20), title varchar(50), price decimal(10,2)); INSERT INTO {table} VALUES ('111', 'Milk', 1.25), ('222', 'Bread', 2.50)");
             var phone = Phone.Start();
             server.Fields = new List<string> { "Barcode", "Name", "Price" };
             server.ConnectedFields = new List<string> { "code", "title", "price" };
@@ -81,19 +71,12 @@ namespace MobileInventory.Tests
         public void Counting_searches_the_items_directly_in_the_default_postgresql_table() => Run(async () =>
         {
             var table = "goods_" + System.Guid.NewGuid().ToString("N");
-            using (var connection = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=stock;Username=postgres;Password=inventory"))
-            {
-                connection.Open();
-                using var create = connection.CreateCommand();
-                create.CommandText = $"CREATE TABLE {table} (code varchar(20), title varchar(50)); INSERT INTO {table} VALUES ('111', 'Milk'), ('222', 'Bread')";
-                create.ExecuteNonQuery();
-            }
+            Query(ImportExportConfigurationProvider.PostgreSQL, $"CREATE TABLE {table} (code varchar(20), title varchar(50)); INSERT INTO {table} VALUES ('111', 'Milk'), ('222', 'Bread')");
+            var server = Server(ImportExportConfigurationProvider.PostgreSQL, "public." + table);
+            server.Fields = new List<string> { "Barcode", "Name", "Code" };
+            server.ConnectedFields = new List<string> { "code", "title", null };
             var phone = Phone.Start();
-            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration
-            {
-                Name = "Warehouse", Type = ImportExportConfigurationType.Import, Provider = ImportExportConfigurationProvider.PostgreSQL, IsDefault = true,
-                ConfigurationSpecific = new ConfigurationSQL { Server = "127.0.0.1:5432", Database = "stock", Username = "postgres", Password = "inventory", Table = "public." + table, Fields = new List<string> { "Barcode", "Name", "Code" }, ConnectedFields = new List<string> { "code", "title", null } }
-            });
+            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration { Name = "Warehouse", Type = ImportExportConfigurationType.Import, Provider = ImportExportConfigurationProvider.PostgreSQL, IsDefault = true, ConfigurationSpecific = server });
             phone.Execute("tap skipButton");
             phone.Execute("flyout");
             phone.Execute("tap Settings");

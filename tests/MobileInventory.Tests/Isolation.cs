@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.Data.Common;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using MobileInventory.Device;
+using MobileInventory.Models;
 using Xunit;
 
 namespace MobileInventory.Tests
@@ -56,6 +60,33 @@ namespace MobileInventory.Tests
             phone.Execute("tap Export action");
             return phone.Execute("tap Export");
         }
+
+        /// <summary>The PostgreSQL and MariaDB servers that .ci/run starts on this machine.</summary>
+        protected static DbConnection Open(ImportExportConfigurationProvider provider)
+        {
+            var connection = provider == ImportExportConfigurationProvider.MySQL
+                ? (DbConnection)new MySqlConnector.MySqlConnection("Server=127.0.0.1;Port=3306;Database=stock;User ID=root;Password=inventory")
+                : new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=stock;Username=postgres;Password=inventory");
+            connection.Open();
+            return connection;
+        }
+
+        /// <summary>Runs <paramref name="sql"/> and gives back each row's columns joined by ';'.</summary>
+        protected static List<string> Query(ImportExportConfigurationProvider provider, string sql)
+        {
+            using var connection = Open(provider);
+            using var command = connection.CreateCommand();
+            command.CommandText = sql;
+            using var reader = command.ExecuteReader();
+            var rows = new List<string>();
+            while (reader.Read())
+                rows.Add(string.Join(";", Enumerable.Range(0, reader.FieldCount).Select(i => System.Convert.ToString(reader.GetValue(i), System.Globalization.CultureInfo.InvariantCulture))));
+            return rows;
+        }
+
+        protected static ConfigurationSQL Server(ImportExportConfigurationProvider provider, string table) => provider == ImportExportConfigurationProvider.MySQL
+            ? new ConfigurationSQL { Server = "127.0.0.1:3306", Database = "stock", Username = "root", Password = "inventory", Table = table }
+            : new ConfigurationSQL { Server = "127.0.0.1:5432", Database = "stock", Username = "postgres", Password = "inventory", Table = table };
 
         /// <summary>Waits on the main loop until <paramref name="condition"/> holds.</summary>
         protected static async Task WaitFor(Func<bool> condition, int seconds = 20)
