@@ -152,7 +152,7 @@ namespace MobileInventory
 
             // Only the root remains, so pages that were popped by other means still get their
             // cleanup message.
-            if (Navigation.NavigationStack.Count == 1)
+            if (Navigation.NavigationStack.Count == 1 && Navigation.ModalStack.Count == 0)
             {
                 MessagingCenter.Send<AppShell>(this, "CleanUpOnForceClose");
             }

@@ -23,6 +23,8 @@ namespace MobileInventory.Device
         private bool flyoutOpen { get => Shell?.FlyoutIsPresented == true; set => Shell.FlyoutIsPresented = value; }
         private Element flyoutHeader;
         private readonly Dictionary<Element, Element> flyoutRows = new Dictionary<Element, Element>();
+        private readonly ConditionalWeakTable<VisualElement, object> hooked = new ConditionalWeakTable<VisualElement, object>();
+        private VisualElement focused;
 
         public App App { get; private set; }
         public Shell Shell => App.MainPage as Shell;
@@ -53,6 +55,9 @@ namespace MobileInventory.Device
                 if (App.MainPage is Shell shell && shell.CurrentItem?.CurrentItem?.CurrentItem is IShellContentController content)
                     Enable(content.GetOrCreateContent());
                 var top = (Page)PopupNavigation.Instance.PopupStack.LastOrDefault() ?? TopPage();
+                if (top == null)
+                    continue;
+                Hook(top);
                 if (top == shown)
                     return;
                 if (shown != null && !(top is Rg.Plugins.Popup.Pages.PopupPage))
@@ -81,6 +86,41 @@ namespace MobileInventory.Device
                 typeof(VisualElement).GetProperty("IsPlatformEnabled", AnyInstance).SetValue(page, true);
         }
 
+        /// <summary>The renderer's part for the views on the page: focus requests, and an items view's ScrollTo.</summary>
+        private void Hook(Page page)
+        {
+            foreach (var element in Roots(page).SelectMany(Visible).OfType<VisualElement>())
+            {
+                if (hooked.TryGetValue(element, out _))
+                    continue;
+                hooked.Add(element, null);
+                element.FocusChangeRequested += (_, e) => e.Result = Focus(element, e.Focus) != null;
+                if (element is ItemsView items)
+                    items.ScrollToRequested += (_, e) =>
+                    {
+                        var index = e.Mode == ScrollToMode.Position ? e.Index : ((IEnumerable)items.GetType().GetProperty("ItemsSource").GetValue(items)).Cast<object>().ToList().IndexOf(e.Item);
+                        if (items is CarouselView carousel)
+                            carousel.Position = index;
+                        items.SendScrolled(new ItemsViewScrolledEventArgs { FirstVisibleItemIndex = index, CenterItemIndex = index, LastVisibleItemIndex = index });
+                    };
+            }
+        }
+
+        /// <summary>Gives the view focus, or takes it away, raising Focused and Unfocused as the platform does.</summary>
+        private object Focus(object target, bool focus)
+        {
+            if (!(target is VisualElement element) || element.IsFocused == focus)
+                return target;
+            if (focus && focused != null && focused != element)
+                Focus(focused, false);
+            ((IVisualElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focus);
+            if (focus)
+                focused = element;
+            else if (focused == element)
+                focused = null;
+            return target;
+        }
+
         private static object Call(object target, string method, params object[] args)
         {
             var info = target.GetType().GetMethods(AnyInstance).First(m => m.Name == method && m.GetParameters().Length == args.Length);
@@ -92,7 +132,13 @@ namespace MobileInventory.Device
         {
             var parts = line.Trim().Split(' ', 2);
             var arg = parts.Length > 1 ? parts[1] : "";
-            string Rest(out string first) { var p = arg.Split(' ', 2); first = p[0]; return p.Length > 1 ? p[1] : ""; }
+            string Rest(out string first)
+            {
+                var quoted = arg.StartsWith("\"") ? arg.IndexOf('"', 1) : -1;
+                var p = quoted > 0 ? new[] { arg.Substring(1, quoted - 1), arg.Substring(quoted + 1).TrimStart() } : arg.Split(' ', 2);
+                first = p[0];
+                return p.Length > 1 ? p[1] : "";
+            }
             string text;
             string[] at;
             switch (parts[0])
@@ -103,15 +149,17 @@ namespace MobileInventory.Device
                 case "tapitem": text = Rest(out var list); TapRow(Find(list), int.Parse(text), false); break;
                 case "longpressitem": text = Rest(out list); TapRow(Find(list), int.Parse(text), true); break;
                 case "tapin": text = Rest(out list); at = text.Split(' ', 2); Tap(Visible(Rows((Element)Find(list)).ElementAt(int.Parse(at[0]))).First(e => Label(e) == at[1]), false); break;
-                case "type": text = Rest(out var name); var field = Find(name); TypeInto(field is Label || field.GetType().GetProperty("Hint") != null ? Roots(Page).SelectMany(Visible).SkipWhile(e => e != field).OfType<InputView>().First() : field, text); break;
-                case "write": text = Rest(out name); ((InputView)Find(name)).Text = text; break;
+                case "type": text = Rest(out var name); TypeInto(Focus(Under(Find(name), e => e is InputView), true), text); break;
+                case "write": text = Rest(out name); ((InputView)Focus(Under(Find(name), e => e is InputView), true)).Text = text; break;
                 case "toggle": Tap(Find(arg), false); break;
                 case "pick": text = Rest(out name); Pick(Find(name), text); break;
                 case "pickin": text = Rest(out list); at = text.Split(' ', 2); Pick(Visible(Rows((Element)Find(list)).ElementAt(int.Parse(at[0]))).First(e => e is Picker || e.GetType().GetProperty("SelectedItem") != null), at[1]); break;
-                case "date": text = Rest(out name); SetDate(Find(name), DateTime.ParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture)); break;
+                case "date": text = Rest(out name); SetDate(Under(Find(name), e => e is DatePicker), DateTime.ParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture)); break;
                 case "answer": Answer(arg); break;
                 case "back": Back(); break;
                 case "flyout":
+                    if (Shell.GetFlyoutBehavior(Page) == FlyoutBehavior.Disabled || Shell.FlyoutBehavior == FlyoutBehavior.Disabled)
+                        throw new ArgumentException("the page has no flyout");
                     flyoutOpen = true;
                     if (flyoutHeader == null && (Shell.FlyoutHeader as Element ?? Shell.FlyoutHeaderTemplate?.CreateContent() as Element) is Element header)
                         flyoutHeader = Attach(header, Shell);
@@ -174,7 +222,7 @@ namespace MobileInventory.Device
                 return;
             var text = Describe(element);
             if (text != null)
-                screen.AppendLine(prefix + (names.TryGetValue(element, out var name) ? name + ": " : "") + text);
+                screen.AppendLine(prefix + (names.TryGetValue(element, out var name) ? name + ": " : "") + text + (element == focused && focused.IsFocused ? " (focused)" : ""));
             if (IsList(element))
             {
                 var index = 0;
@@ -207,7 +255,7 @@ namespace MobileInventory.Device
                 case CheckBox check: return check.IsChecked ? "[x]" : "[ ]";
                 case RadioButton radio: return (radio.IsChecked ? "(•) " : "( ) ") + radio.Content;
                 case Picker picker: return $"{picker.Title}: {picker.SelectedItem}";
-                case DatePicker date: return date.Date.ToString("yyyy-MM-dd");
+                case DatePicker date: return date.GetType().GetProperty("NullableDate") is { } nullable && nullable.GetValue(date) == null ? $"<{Label(date)}>" : date.Date.ToString("yyyy-MM-dd");
                 case ActivityIndicator busy: return busy.IsRunning ? "(busy)" : null;
                 case ZXing.Net.Mobile.Forms.ZXingScannerView camera: return camera.IsScanning ? "(camera scanning)" : "(camera)";
             }
@@ -279,8 +327,16 @@ namespace MobileInventory.Device
                     yield return inner;
         }
 
+        /// <summary>The view of that name on the screen; "NAME#N" is the Nth of them, counting from 1.</summary>
         private object Find(string name)
         {
+            var nth = 1;
+            var hash = name.LastIndexOf('#');
+            if (hash > 0 && name[hash - 1] != ' ' && int.TryParse(name.Substring(hash + 1), out nth))
+                name = name.Substring(0, hash);
+            else
+                nth = 1;
+            name = name.Trim('"');
             if (flyoutOpen)
             {
                 foreach (var row in FlyoutRows())
@@ -300,15 +356,20 @@ namespace MobileInventory.Device
                 return toolbar;
             var elements = Roots(Page).SelectMany(Visible).ToList();
             var names = Names(Page);
-            return elements.FirstOrDefault(e => names.TryGetValue(e, out var n) && n == name)
-                ?? elements.FirstOrDefault(e => Names(e).Any(n => n.Value == name && n.Key == e))
-                ?? elements.FirstOrDefault(e => Label(e) == name)
+            return elements.Where(e => names.TryGetValue(e, out var n) && n == name)
+                .Concat(elements.Where(e => Names(e).Any(n => n.Value == name && n.Key == e)))
+                .Concat(elements.Where(e => Label(e) == name)).Distinct().Skip(nth - 1).FirstOrDefault()
                 ?? (elements.OfType<Syncfusion.SfImageEditor.XForms.SfImageEditor>().FirstOrDefault() is { } editor ? (object)(editor, name) : null)
                 ?? throw new ArgumentException("nothing on the screen is named " + name);
         }
 
+        /// <summary>The view of the kind asked for under a label or hint, else the view itself.</summary>
+        private object Under(object field, Func<Element, bool> kind) =>
+            field is Element element && !kind(element) && (field is Label || field.GetType().GetProperty("Hint") != null) ? Roots(Page).SelectMany(Visible).SkipWhile(e => e != field).First(kind) : field;
+
         private static string Label(Element element) => element switch
         {
+            DatePicker picker => picker.GetType().GetProperty("Placeholder")?.GetValue(picker) as string,
             Label label => label.Text,
             Button button when string.IsNullOrEmpty(button.Text) && button.ImageSource is FileImageSource image => image.File,
             ImageButton button when button.Source is FileImageSource image => image.File,

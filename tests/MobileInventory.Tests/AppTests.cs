@@ -36,6 +36,7 @@ namespace MobileInventory.Tests
                 Assert.Contains(entry, flyout);
 
             Assert.StartsWith("== SettingsPage", phone.Execute("tap Settings"));
+            phone.Execute("back");
             phone.Execute("flyout");
             phone.Execute("tap Data sets");
             Assert.StartsWith("== StoragesPage", phone.Execute("tap Storages"));
@@ -51,6 +52,7 @@ namespace MobileInventory.Tests
             phone.Execute("tap Storages");
             phone.Execute("tap addStorageFab");
             phone.Execute("type nameEntry Back room");
+            phone.Execute("back");
 
             phone.Execute("flyout");
             Assert.Contains("storagesCollectionView[1]: B | Back room", phone.Execute("tap Main storage"));

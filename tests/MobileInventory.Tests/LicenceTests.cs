@@ -43,6 +43,7 @@ namespace MobileInventory.Tests
             Assert.Equal(AppResources.YearlySubscription, App.PurchasedOptionName);
             Assert.Equal(bought.AddYears(1), App.PurchasedOptionExpirationTime);
             Assert.True(purchase.IsAcknowledged);
+            phone.Execute("go //lists");
             Assert.Contains(AppResources.YearlySubscription, phone.Execute("flyout"));
             return Task.CompletedTask;
         });

@@ -50,14 +50,17 @@ namespace MobileInventory.Tests
             Assert.Contains("(camera scanning)", phone.Show());
             phone.Execute("scan 4001");
             phone.Execute("tap OK");
+            phone.Execute("tap Single entry");
+            var screen = phone.Execute("tap Camera batch");
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, "\\(camera"));
             Assert.Contains("| 4001 | 4001 · pcs | 2", Row(phone.Execute("scan 4001"), 0));
             return Task.CompletedTask;
         });
 
         [Fact]
-        public void In_limited_mode_a_list_holds_ten_items() => Run(() =>
+        public void In_limited_mode_a_list_holds_ten_items() => Run(async () =>
         {
-            var phone = OnNewList("Batch entry");
+            var phone = OnNewList("Camera batch");
             ScanFirstUnknown(phone, "5000");
             for (var code = 5001; code < 5010; code++)
                 phone.Execute("scan " + code);
@@ -65,6 +68,58 @@ namespace MobileInventory.Tests
             Assert.Contains("listItemsCollectionView[9]:", screen);
             Assert.DoesNotContain("5010", screen.Replace("scan 5010", ""));
             Assert.Contains("[alert] List limit reached", screen);
+            Assert.Equal(10, (int)(await new MobileInventory.Data.SQLiteServices.SQLiteItemsService().GetItemsCount()).ResponseObject);
+        });
+
+        [Fact]
+        public void A_cancelled_unknown_code_closes_its_popup_and_is_not_saved_later() => Run(() =>
+        {
+            var phone = OnNewList("Batch entry");
+            phone.Execute("scan 777");
+            Assert.StartsWith("== ListDetailPage", phone.Execute("tap Cancel"));
+            phone.Execute("scan 888");
+            var screen = phone.Execute("tap OK");
+            Assert.Contains("| 888 |", Row(screen, 0));
+            Assert.DoesNotContain("777", screen.Replace("scan 777", ""));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void An_item_is_picked_from_the_suggestions_or_a_search_in_a_new_page() => Run(() =>
+        {
+            var phone = OnNewList("Batch entry");
+            ScanFirstUnknown(phone, "4001");
+            Assert.Contains("itemsFromDbCollectionView[0]: 4001", phone.Execute("write batchSearchEntry 400"));
+            Assert.Contains("| 4001 | 4001 · pcs | 2", Row(phone.Execute("tapitem itemsFromDbCollectionView 0"), 0));
+
+            phone.Execute("tap \uf35d");
+            phone.Execute("tapitem itemsCollectionView 0");
+            phone.Execute("tap OK");
+            Assert.Contains("| 4001 | 4001 · pcs | 3", Row(phone.Execute("back"), 0));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void A_selected_row_opens_its_full_edit_page() => Run(() =>
+        {
+            var phone = OnNewList("Batch entry");
+            ScanFirstUnknown(phone, "4001");
+            phone.Execute("longpressitem listItemsCollectionView 0");
+            var screen = phone.Execute("tap \uf044");
+            Assert.StartsWith("== ListItemAddPage", screen);
+            Assert.Contains("barcodeEntry: <> '4001'", screen);
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void The_list_is_renamed_from_its_detail_page() => Run(() =>
+        {
+            var phone = OnNewList("Batch entry");
+            Assert.StartsWith("== ListDetailPage: Count A", phone.Show());
+            phone.Execute("tap moreOptionsButton");
+            phone.Execute("tap Edit list");
+            phone.Execute("type nameEntry Count B");
+            Assert.StartsWith("== ListDetailPage: Count B", phone.Execute("tap SAVE"));
             return Task.CompletedTask;
         });
 

@@ -40,7 +40,9 @@ namespace MobileInventory.ViewModels
         private Color mockTabBackgroundColor = Color.White;
         private ObservableCollection<ItemDisplay> itemsFromDb = new ObservableCollection<ItemDisplay>();
 
-        public List List { get; set; }
+        private List list;
+        public List List { get => list; set { list = value; OnPropertyChanged(); } }
+        public IList<object> SelectedListItems { get; } = new List<object>();
         public List<ListItemFull> ListItemsList { get; set; } = new List<ListItemFull>();
         public ObservableCollection<ListItemDisplay> ListItems { get; set; } = new ObservableCollection<ListItemDisplay>();
         public List<SortField> SortFields { get; set; }
@@ -133,9 +135,19 @@ namespace MobileInventory.ViewModels
             MessagingCenter.Subscribe<ItemAutoSaveOptionPopupPage>(this, "SaveItemAccordingToSelectedListDetail", async sender =>
             {
                 await PopupNavigation.Instance.PopAllAsync();
-                SaveNewItem(_unknownBarcode);
+                if (sender.PickedItem != null)
+                    ExecuteSelectItemFromDbOnTapCommand(sender.PickedItem);
+                else
+                    SaveNewItem(_unknownBarcode);
                 // The page takes scans again as after Cancel.
                 MessagingCenter.Send(sender, "ReenableScanner");
+            });
+            // Cancel leaves closing the popup to this screen; the unknown code is dropped.
+            MessagingCenter.Subscribe<ItemAutoSaveOptionPopupPage>(this, "ReenableScanner", async sender =>
+            {
+                _unknownBarcode = null;
+                if (PopupNavigation.Instance.PopupStack.Contains(sender))
+                    await PopupNavigation.Instance.PopAllAsync();
             });
             MessagingCenter.Subscribe<ItemQuantityChangePopupPage>(this, "ItemQuantityChangeFinished", async sender =>
             {
@@ -328,6 +340,12 @@ namespace MobileInventory.ViewModels
         {
             if (string.IsNullOrEmpty(barcode))
                 return;
+            if (App.IsLimited && ListItemsList.Count >= App.ItemsLimit && PreferencesHelpers.GetAutoSaveNewItemsToList())
+            {
+                _unknownBarcode = null;
+                MessagingCenter.Send(this, "ListItemsLimitReached");
+                return;
+            }
             var item = new Item { Name = barcode, Barcode = barcode, StorageId = PreferencesHelpers.GetCurrentStorage() };
             if (PreferencesHelpers.GetAutoSaveNewItemsToItems())
             {
@@ -426,6 +444,8 @@ namespace MobileInventory.ViewModels
         {
             item.IsSelected = !item.IsSelected;
             item.NotSelected = !item.IsSelected;
+            if (!SelectedListItems.Remove(item))
+                SelectedListItems.Add(item);
             item.BackgroundColor = item.IsSelected ? Color.Transparent : Color.White;
             item.IconBackgroundColor = item.IsSelected ? Color.FromHex("#E1F5FE") : Color.WhiteSmoke;
             MessagingCenter.Send(this, item.IsSelected ? "ListDetailSelectItem" : "ListDetailDeselectItem", item);

@@ -21,6 +21,11 @@ namespace MobileInventory.Views
 
         private bool isFromListDetail;
 
+        /// <summary>
+        /// The item picked from the catalogue, when the popup is for one.
+        /// </summary>
+        public ViewModels.ItemDisplay PickedItem { get; }
+
         public ItemAutoSaveOptionPopupPage(string barcode, bool isFromListDetail)
         {
             InitializeComponent();
@@ -51,6 +56,7 @@ namespace MobileInventory.Views
         /// </summary>
         public ItemAutoSaveOptionPopupPage(ViewModels.ItemDisplay item, string source) : this(item.Barcode, source == "ListDetail")
         {
+            PickedItem = item;
         }
 
         protected override bool OnBackButtonPressed()

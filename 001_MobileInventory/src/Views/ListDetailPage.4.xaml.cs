@@ -113,7 +113,7 @@ namespace MobileInventory.Views
                 // The scanner view and overlay are built and added only once per page instance,
                 // and later openings reuse them. Adding them again would stack a second camera
                 // view in the grid.
-                if (isFirstTimeCameraBatch)
+                if (scannerView == null)
                 {
                     scannerView = new ZXingScannerView();
 
@@ -137,7 +137,6 @@ namespace MobileInventory.Views
                     scannerGrid.Children.Add(scannerView);
                     scannerGrid.Children.Add(scannerViewOverlay);
 
-                    isFirstTimeCameraBatch = false;
                     var heightDifferentiator = 112;
                     var deviceHeight = DeviceDisplay.MainDisplayInfo.Height / (DeviceDisplay.MainDisplayInfo.Density); // Dimensions Info
                     // This uses the same sizing as the item list but takes 40% of the space. For

@@ -12,26 +12,6 @@ namespace MobileInventory.Views
         }
 
 
-        #region commands overrides
-        protected override bool OnBackButtonPressed()
-        {
-            // Clearing the binding context before the base call lets the page drop its view model
-            // (and the data it holds) when the user navigates back; the base result still decides
-            // whether back navigation proceeds.
-            BindingContext = null;
-            return base.OnBackButtonPressed();
-        }
-        #endregion
-
-        #region views controls event handlers
-        private void ToggleMedia_Toggled(object sender, ToggledEventArgs e)
-        {
-            // The switch state is copied straight into the editor's expanded flag, so on expands
-            // and off collapses.
-            MediaEntriesEditor.IsMediaEntressListExpanded = e.Value;
-        }
-        #endregion 
-
         #region item templates
         private DataTemplate CreateDbItemTemplate()
         {

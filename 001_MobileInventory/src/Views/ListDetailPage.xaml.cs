@@ -35,7 +35,7 @@ namespace MobileInventory.Views
 
             InitializeComponent();
             listItemsCollectionView.ItemTemplate = new DataTemplate(LoadListItemTemplate);
-            itemsFromDbCollectionView.ItemTemplate = new DataTemplate(() => { var name = new Label(); name.SetBinding(Label.TextProperty, "Name"); return name; });
+            itemsFromDbCollectionView.ItemTemplate = CreateDbItemTemplate();
 
             this.listId = listId;
 
@@ -79,12 +79,16 @@ namespace MobileInventory.Views
 
             MessagingCenter.Subscribe<ListDetailOptionsPopupPage>(this, "OptionEditListTapped", (sender) =>
             {
-                // Blocks a second edit page from being pushed by repeated taps; isNavigating is
-                // set back to false only by the filter and popup messages handled here.
+                // Blocks a second edit page from being pushed by repeated taps until the push is
+                // done.
                 if (!isNavigating)
                 {
                     isNavigating = true;
-                    Device.BeginInvokeOnMainThread(async () => await Navigation.PushModalAsync(new ListAddPage((BindingContext as ListDetailViewModel).List.ListId)));
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
+                        await Navigation.PushAsync(new ListAddPage((BindingContext as ListDetailViewModel).List.ListId));
+                        isNavigating = false;
+                    });
                 }
             });
 
@@ -429,6 +433,7 @@ namespace MobileInventory.Views
                     keepScanningChangesOnce = false;
                 }
 
+                itemsFromDbCollectionView.IsVisible = true;
                 scannerGrid.IsVisible = true;
                 scannerGridLoadingAI.IsVisible = false;
 
