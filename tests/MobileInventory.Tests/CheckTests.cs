@@ -61,7 +61,7 @@ namespace MobileInventory.Tests
             phone.Execute("tap Settings");
             phone.Execute("tap Custom layouts");
             phone.Execute("tap Check items");
-            Assert.Contains("examineItemsFieldsListView[3]: Price | (off)", phone.Execute("tapitem examineItemsFieldsListView 3"));
+            Assert.Contains("examineItemsFieldsListView[2]: Price | (off)", phone.Execute("tapitem examineItemsFieldsListView 2"));
             phone.Execute("tap SAVE");
             phone.Execute("back");
             phone.Execute("back");

@@ -92,7 +92,7 @@ namespace MobileInventory.Tests
             var screen = phone.Execute("type searchEntry Bre");
             Assert.Contains("barcodeEntry: <> '222'", screen);
             Assert.Contains("nameEntry: <> 'Bread'", screen);
-            Assert.Contains("| Bread | 222 · pcs | 3 |", phone.Execute("type quantityEntry 3"));
+            Assert.Contains("| Bread | 222 • $0.00 • 0 pcs • 0 | 3 |", phone.Execute("type quantityEntry 3"));
         });
 
         /// <summary>Imports <paramref name="file"/> from the flyout's Import data through the default configuration.</summary>

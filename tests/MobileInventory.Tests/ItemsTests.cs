@@ -34,7 +34,7 @@ namespace MobileInventory.Tests
             phone.Execute("answer OK");
             phone.Execute("back");
             AddItem(phone, "111", "Milk");
-            Assert.Contains("itemsCollectionView[1]: Milk | 111 | Stock | 0 | pcs", AddItem(phone, "222", "Bread"));
+            Assert.Contains("itemsCollectionView[1]: Milk | 111 • $0.00 • 0 pcs • 0", AddItem(phone, "222", "Bread"));
 
             phone.Execute("tap startSearchButton");
             var screen = phone.Execute("type searchEntry mil");
@@ -59,6 +59,59 @@ namespace MobileInventory.Tests
             Assert.Contains("[alert] Delete", phone.Execute("tap deleteSelectedButton"));
             Assert.DoesNotContain("itemsCollectionView[0]", phone.Execute("answer Yes"));
             return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void An_items_row_menu_edits_and_deletes_it() => Run(() =>
+        {
+            var phone = OnItems();
+            AddItem(phone, "111", "Milk");
+            Assert.Contains("itemTitle: Milk", phone.Execute("tapin itemsCollectionView 0 \uf142"));
+            Assert.Contains("nameEntry: <> 'Milk'", phone.Execute("tap Edit"));
+            phone.Execute("back");
+            phone.Execute("tapin itemsCollectionView 0 \uf142");
+            phone.Execute("tap Delete");
+            Assert.DoesNotContain("itemsCollectionView[0]", phone.Execute("answer Yes"));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void The_items_card_layout_sets_the_fields_of_item_and_list_rows() => Run(() =>
+        {
+            var phone = OnItems();
+            AddItem(phone, "111", "Milk");
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            phone.Execute("tap Item");
+            phone.Execute("tap Items card custom layout");
+            phone.Execute("tapitem itemsCardFieldsListView 0");
+            phone.Execute("tapitem itemsCardFieldsListView 2");
+            phone.Execute("tap SAVE");
+            phone.Execute("back");
+            phone.Execute("back");
+            Assert.Contains("itemsCollectionView[0]: Milk | 0 pcs • 0 | ", phone.Execute("tap Items"));
+            phone.Execute("tap Lists");
+            NewListOnBatchTab(phone);
+            Assert.Contains("| Milk | 0 pcs • 0 | 1 |", phone.Execute("scan 111"));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void A_custom_field_added_from_the_item_form_shows_there_and_takes_a_scan() => Run(async () =>
+        {
+            var phone = OnItems();
+            phone.Execute("tap addItemFab");
+            phone.Execute("type barcodeEntry 111");
+            phone.Execute("type nameEntry Drill");
+            phone.Execute("tap ADD CUSTOM FIELD");
+            phone.Execute("type nameEntry Serial");
+            phone.Execute("toggle isScannableSwitch");
+            Assert.Contains("Serial", phone.Execute("tap SAVE"));
+            phone.Execute("tap \uf030#3");
+            phone.Execute("scan SN-1");
+            phone.Execute("tap SAVE");
+            var item = (MobileInventory.Models.Item)(await new MobileInventory.Data.SQLiteServices.SQLiteItemsService().GetItem("111")).ResponseObject;
+            Assert.Equal("SN-1", ((MobileInventory.Models.ItemCustomField)(await new MobileInventory.Data.SQLiteServices.SQLiteCustomFieldsService().GetItemCustomField(item.ItemId, 1)).ResponseObject).Value);
         });
 
         [Fact]

@@ -34,11 +34,11 @@ namespace MobileInventory.Tests
         public void Batch_scans_add_unknown_codes_as_items_and_repeats_to_the_quantity() => Run(() =>
         {
             var phone = OnNewList("Batch entry");
-            Assert.Contains("| 4001 | 4001 · pcs | 1", Row(ScanFirstUnknown(phone, "4001"), 0));
+            Assert.Contains("| 4001 | 4001 • $0.00 • 0 pcs • 0 | 1", Row(ScanFirstUnknown(phone, "4001"), 0));
 
-            Assert.Contains("| 4001 | 4001 · pcs | 2", Row(phone.Execute("scan 4001"), 0));
+            Assert.Contains("| 4001 | 4001 • $0.00 • 0 pcs • 0 | 2", Row(phone.Execute("scan 4001"), 0));
             var screen = phone.Execute("scan 4002");
-            Assert.Contains("| 4002 | 4002 · pcs | 1", Row(screen, 0));
+            Assert.Contains("| 4002 | 4002 • $0.00 • 0 pcs • 0 | 1", Row(screen, 0));
             Assert.Contains("Quantity\n3\n", screen.Replace("\r", ""));
             return Task.CompletedTask;
         });
@@ -53,7 +53,7 @@ namespace MobileInventory.Tests
             phone.Execute("tap Single entry");
             var screen = phone.Execute("tap Camera batch");
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, "\\(camera"));
-            Assert.Contains("| 4001 | 4001 · pcs | 2", Row(phone.Execute("scan 4001"), 0));
+            Assert.Contains("| 4001 | 4001 • $0.00 • 0 pcs • 0 | 2", Row(phone.Execute("scan 4001"), 0));
             return Task.CompletedTask;
         });
 
@@ -90,12 +90,12 @@ namespace MobileInventory.Tests
             var phone = OnNewList("Batch entry");
             ScanFirstUnknown(phone, "4001");
             Assert.Contains("itemsFromDbCollectionView[0]: 4001", phone.Execute("write batchSearchEntry 400"));
-            Assert.Contains("| 4001 | 4001 · pcs | 2", Row(phone.Execute("tapitem itemsFromDbCollectionView 0"), 0));
+            Assert.Contains("| 4001 | 4001 • $0.00 • 0 pcs • 0 | 2", Row(phone.Execute("tapitem itemsFromDbCollectionView 0"), 0));
 
             phone.Execute("tap \uf35d");
             phone.Execute("tapitem itemsCollectionView 0");
             phone.Execute("tap OK");
-            Assert.Contains("| 4001 | 4001 · pcs | 3", Row(phone.Execute("back"), 0));
+            Assert.Contains("| 4001 | 4001 • $0.00 • 0 pcs • 0 | 3", Row(phone.Execute("back"), 0));
             return Task.CompletedTask;
         });
 
@@ -129,7 +129,7 @@ namespace MobileInventory.Tests
             var phone = OnNewList("Batch entry");
             ScanFirstUnknown(phone, "4001");
             Assert.Contains("quantityEntry: 1", phone.Execute("tapitem listItemsCollectionView 0"));
-            Assert.Contains("| 4001 | 4001 · pcs | 7", Row(phone.Execute("type quantityEntry 7"), 0));
+            Assert.Contains("| 4001 | 4001 • $0.00 • 0 pcs • 0 | 7", Row(phone.Execute("type quantityEntry 7"), 0));
             return Task.CompletedTask;
         });
 
@@ -149,8 +149,8 @@ namespace MobileInventory.Tests
             phone.Execute("tap Fill with all items");
             phone.Execute("answer Yes");
             screen = phone.Execute("answer No");
-            Assert.Contains("| 4002 | 4002 · pcs | 0", Row(screen, 0));
-            Assert.Contains("| 4001 | 4001 · pcs | 1", Row(screen, 1));
+            Assert.Contains("| 4002 | 4002 • $0.00 • 0 pcs • 0 | 0", Row(screen, 0));
+            Assert.Contains("| 4001 | 4001 • $0.00 • 0 pcs • 0 | 1", Row(screen, 1));
             return Task.CompletedTask;
         });
     
@@ -169,7 +169,7 @@ namespace MobileInventory.Tests
             phone.Execute("scan 4001");
             phone.Execute("back");
 
-            Assert.Contains("itemsCollectionView[0]: 4001 | 4001 | Stock | 3 | pcs", phone.Execute("tap Items"));
+            Assert.Contains("itemsCollectionView[0]: 4001 | 4001 • $0.00 • 3 pcs • 0", phone.Execute("tap Items"));
             return Task.CompletedTask;
         });
     
@@ -184,7 +184,7 @@ namespace MobileInventory.Tests
             Assert.Contains("barcodeEntry: <> '4001'", phone.Execute("type searchEntry 400"));
             var screen = phone.Execute("type quantityEntry 5");
             Assert.StartsWith("== ListDetailPage", screen);
-            Assert.Contains("| 4001 | 4001 · pcs | 6", Row(screen, 0));
+            Assert.Contains("| 4001 | 4001 • $0.00 • 0 pcs • 0 | 6", Row(screen, 0));
             return Task.CompletedTask;
         });
 
@@ -194,7 +194,7 @@ namespace MobileInventory.Tests
             var phone = OnNewList("Batch entry");
             phone.Execute("scan 4001");
             phone.Execute("toggle addToItemsSwitch");
-            Assert.Contains("| 4001 | 4001 | 1 |", Row(phone.Execute("tap OK"), 0));
+            Assert.Matches(@"\| 4001 \| 4001 • [^|]* \| 1 \|", Row(phone.Execute("tap OK"), 0));
             Assert.Equal(0, (int)(await new MobileInventory.Data.SQLiteServices.SQLiteItemsService().GetItemsCount()).ResponseObject);
         });
 
@@ -237,7 +237,7 @@ namespace MobileInventory.Tests
 
             Assert.Contains("[alert] Warning", phone.Execute("type quantityEntry 10000000"));
             Assert.StartsWith("== ListItemAddPage", phone.Execute("answer No"));
-            Assert.Contains("| 4001 | 4001 · pcs | 6", Row(phone.Execute("type quantityEntry 5"), 0));
+            Assert.Contains("| 4001 | 4001 • $0.00 • 0 pcs • 0 | 6", Row(phone.Execute("type quantityEntry 5"), 0));
             return Task.CompletedTask;
         });
 

@@ -117,6 +117,22 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
+        public void A_scan_fills_a_lists_scannable_custom_field() => Run(() =>
+        {
+            var phone = Started();
+            Add(phone, "Custom fields", "Supplier");
+            phone.Execute("tap Item");
+            phone.Execute("tap List");
+            phone.Execute("toggle isScannableSwitch");
+            phone.Execute("tap SAVE");
+            phone.Execute("back");
+            phone.Execute("tap addListFab");
+            phone.Execute("tap \uf030");
+            Assert.Contains("<> 'PO-100'", phone.Execute("scan PO-100"));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
         public void The_only_storage_offers_no_delete() => Run(() =>
         {
             var phone = Started();

@@ -39,7 +39,7 @@ namespace MobileInventory.Tests
             var phone = WithSetting("Scan settings", "trimLeadingZeros");
             CountOnce(phone);
             var screen = phone.Execute("scan 0004001");
-            Assert.Contains("| 4001 | 4001 · pcs | 2", screen);
+            Assert.Contains("| 4001 | 4001 • $0.00 • 0 pcs • 0 | 2", screen);
             Assert.DoesNotContain("0004001 |", screen.Replace("> scan", ""));
             return Task.CompletedTask;
         });
@@ -88,7 +88,7 @@ namespace MobileInventory.Tests
             phone.Execute("tap OK");
 
             var screen = phone.Execute("scan 14006381333938");
-            Assert.Contains("| 4006381333931 | 4006381333931 · pcs | 2", screen);
+            Assert.Contains("| 4006381333931 | 4006381333931 • $0.00 • 0 pcs • 0 | 2", screen);
             Assert.DoesNotContain("listItemsCollectionView[1]", screen);
             return Task.CompletedTask;
         });
@@ -211,7 +211,7 @@ namespace MobileInventory.Tests
             NewListOnBatchTab(phone);
             var screen = phone.Execute("scan 4001");
             Assert.StartsWith("== ListDetailPage", screen.Substring(screen.IndexOf("==")));
-            Assert.Contains("| 4001 | 4001 | 1 |", screen);
+            Assert.Matches(@"\| 4001 \| 4001 • [^|]* \| 1 \|", screen);
             Assert.Equal(0, (int)(await new SQLiteItemsService().GetItemsCount()).ResponseObject);
         });
 

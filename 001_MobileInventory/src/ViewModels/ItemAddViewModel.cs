@@ -89,7 +89,7 @@ namespace MobileInventory.ViewModels
                     IsVisibleMeasurementUnitLabel = true;
                 }
             }
-            ReloadCustomFields();
+            _ = ReloadCustomFields();
         }
 
         private async Task Fill(Item item)
@@ -135,7 +135,7 @@ namespace MobileInventory.ViewModels
         /// <summary>
         /// The item custom fields, with the item's values when it is edited.
         /// </summary>
-        public async void ReloadCustomFields()
+        public async Task ReloadCustomFields()
         {
             var response = await DependencyService.Get<ICustomFieldsService>().GetCustomFields(CustomFieldFor.Item);
             if (response.ResponseType != ResponseType.Success)

@@ -21,6 +21,7 @@ namespace MobileInventory.ViewModels
         private string tags;
         private string image;
         private decimal predefinedQuantity;
+        private string itemFields;
         private bool isSelected;
         private bool notSelected;
         private Color backgroundColor;
@@ -164,6 +165,22 @@ namespace MobileInventory.ViewModels
                 if (image != value)
                 {
                     image = value;
+                    OnPropertyChanged();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The text of the fields the items card layout shows.
+        /// </summary>
+        public string ItemFields
+        {
+            get => itemFields;
+            set
+            {
+                if (itemFields != value)
+                {
+                    itemFields = value;
                     OnPropertyChanged();
                 }
             }

@@ -38,7 +38,7 @@ namespace MobileInventory.ViewModels
         {
             var saved = PreferencesHelpers.GetExamineItemsFieldsConfiguration();
             var configuration = string.IsNullOrEmpty(saved) ? new List<ExamineItemsField>() : JsonConvert.DeserializeObject<List<ExamineItemsField>>(saved);
-            var names = await ItemFieldsConfigurationViewModel.FieldNames(ItemFieldsConfigurationViewModel.ItemFieldNames.Where(f => f != "Image"));
+            var names = await ItemFieldsConfigurationViewModel.FieldNames(ItemFieldsConfigurationViewModel.ItemFieldNames.Where(f => f != "Image" && f != "Name"));
             foreach (var field in ItemFieldsConfigurationViewModel.OrderedFields(names.Keys, configuration.Select(c => c.FieldName)))
                 ExamineItemsFields.Add(new ListsCardFieldDisplay { FieldName = field, Name = names[field], IsShown = configuration.FirstOrDefault(c => c.FieldName == field)?.IsShown ?? true });
             OnPropertyChanged(nameof(ExamineItemsFields));

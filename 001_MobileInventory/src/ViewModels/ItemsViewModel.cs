@@ -188,11 +188,12 @@ namespace MobileInventory.ViewModels
             return typeof(ItemFull).GetProperty(field)?.GetValue(item)?.ToString();
         }
 
-        private static ItemDisplay Display(ItemFull item)
+        private ItemDisplay Display(ItemFull item)
         {
             return new ItemDisplay
             {
                 ItemId = item.ItemId,
+                ItemFields = CardText(ItemsCardFieldsOrders, item, field => FieldValue(item, field)),
                 Name = item.Name,
                 Barcode = item.Barcode,
                 Code = item.Code,
@@ -210,14 +211,41 @@ namespace MobileInventory.ViewModels
             };
         }
 
-        public async Task LoadItemsCardFieldsCustomLayout()
+        public async Task LoadItemsCardFieldsCustomLayout() => ItemsCardFieldsOrders = await CardFieldsOrders();
+
+        /// <summary>
+        /// The fields the items card layout shows, in its order.
+        /// </summary>
+        public static async Task<List<ItemsCardFieldOrder>> CardFieldsOrders()
         {
             var saved = PreferencesHelpers.GetItemsCardFieldsCustomLayout();
             var configuration = string.IsNullOrEmpty(saved) ? new List<ItemsCardField>() : Newtonsoft.Json.JsonConvert.DeserializeObject<List<ItemsCardField>>(saved);
             var names = await ItemFieldsConfigurationViewModel.FieldNames(new[] { "Barcode", "Code", "Price", "Stock", "Note", "Category", "Tags", "PredefinedQuantity" });
-            ItemsCardFieldsOrders = ItemFieldsConfigurationViewModel.OrderedFields(names.Keys, configuration.Select(c => c.FieldName))
+            return ItemFieldsConfigurationViewModel.OrderedFields(names.Keys, configuration.Select(c => c.FieldName))
                 .Where(f => configuration.FirstOrDefault(c => c.FieldName == f)?.IsShown ?? true)
                 .Select((f, index) => new ItemsCardFieldOrder { FieldName = f, Order = index }).ToList();
+        }
+
+        /// <summary>
+        /// A card's text as ListItemAddViewModel.SetItemCardFields writes it: the shown fields of
+        /// the row (an ItemFull or a ListItemFull) in the layout's order, empty ones left out,
+        /// joined by bullets. Custom fields come from customValue.
+        /// </summary>
+        public static string CardText(IEnumerable<ItemsCardFieldOrder> orders, object row, Func<string, string> customValue)
+        {
+            object Value(string name) => row.GetType().GetProperty(name)?.GetValue(row);
+            string Text(string field)
+            {
+                switch (field)
+                {
+                    case "Price": return Convert.ToDecimal(Value(field)).ToString("C2");
+                    case "Stock": return Convert.ToDecimal(Value(field) ?? 0m).ToString("N0") + " " + Value("MeasurementUnit");
+                    case "PredefinedQuantity": return Convert.ToDecimal(Value(field) ?? 0m).ToString("N0");
+                    case "Tags": return Value(field) is string tags && tags.Length > 0 ? string.Join(", ", tags.Split(',')) : "";
+                    default: return field.StartsWith("Custom_") ? customValue(field) : Value(field) as string;
+                }
+            }
+            return string.Join(" • ", orders.OrderBy(o => o.Order).Select(o => Text(o.FieldName)).Where(t => !string.IsNullOrEmpty(t)));
         }
 
         public void ExecuteAddItemCommand()

@@ -39,6 +39,8 @@ namespace MobileInventory.ViewModels
         private int selectedCount;
         private Color mockTabBackgroundColor = Color.White;
         private ObservableCollection<ItemDisplay> itemsFromDb = new ObservableCollection<ItemDisplay>();
+        private List<ItemsCardFieldOrder> itemsCardFieldsOrders = new List<ItemsCardFieldOrder>();
+        private List<ListItemCustomField> listItemCustomFields = new List<ListItemCustomField>();
 
         private List list;
         public List List { get => list; set { list = value; OnPropertyChanged(); } }
@@ -190,6 +192,10 @@ namespace MobileInventory.ViewModels
             var response = await DependencyService.Get<IListsService>().GetListItemsFull(_listId);
             if (response.ResponseType == ResponseType.Success)
                 ListItemsList = (List<ListItemFull>)response.ResponseObject;
+            itemsCardFieldsOrders = await ItemsViewModel.CardFieldsOrders();
+            var customFields = await DependencyService.Get<ICustomFieldsService>().GetAllListItemCustomFields(_listId);
+            if (customFields.ResponseType == ResponseType.Success)
+                listItemCustomFields = (List<ListItemCustomField>)customFields.ResponseObject;
             ItemsQuantity = ListItemsList.Sum(l => l.Quantity);
             ItemsTotal = ListItemsList.Sum(l => l.Price * l.Quantity);
             IsCollectionEmpty = ListItemsList.Count == 0;
@@ -231,7 +237,6 @@ namespace MobileInventory.ViewModels
 
         private ListItemDisplay Display(ListItemFull listItem)
         {
-            var fields = new[] { listItem.Barcode, listItem.Code, listItem.MeasurementUnit, listItem.Category }.Where(f => !string.IsNullOrEmpty(f));
             return new ListItemDisplay
             {
                 Id = _listId,
@@ -239,7 +244,7 @@ namespace MobileInventory.ViewModels
                 Name = listItem.Name,
                 Quantity = listItem.Quantity,
                 Image = string.IsNullOrEmpty(listItem.ImagePath) ? null : ImageSource.FromFile(listItem.ImagePath),
-                ItemFields = string.Join(" · ", fields),
+                ItemFields = ItemsViewModel.CardText(itemsCardFieldsOrders, listItem, field => listItemCustomFields.FirstOrDefault(cf => cf.ListItemId == listItem.ListItemId && "Custom_" + cf.CustomFieldId == field)?.Value),
                 NotSelected = true,
                 BackgroundColor = Color.White,
                 IconBackgroundColor = Color.WhiteSmoke,

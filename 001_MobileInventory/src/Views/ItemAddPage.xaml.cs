@@ -153,9 +153,12 @@ namespace MobileInventory.Views
                 await DisplayAlert(AppResources.Error, errorMessage, AppResources.OK);
             });
 
-            MessagingCenter.Subscribe<CustomFieldAddViewModel>(this, "ReloadCustomFieldsItemAdd", (obj) =>
+            // The fields are built again so that the new custom field shows on this form.
+            MessagingCenter.Subscribe<CustomFieldAddViewModel>(this, "ReloadCustomFieldsItemAdd", async (obj) =>
             {
-                (BindingContext as ItemAddViewModel).ReloadCustomFields();
+                await (BindingContext as ItemAddViewModel).ReloadCustomFields();
+                fieldsStackLayout.Children.Clear();
+                LoadFields();
                 isNavigation = false;
             });
 
