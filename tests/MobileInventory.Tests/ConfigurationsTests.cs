@@ -79,7 +79,7 @@ namespace MobileInventory.Tests
         public void A_postgresql_import_configuration_tests_its_connection_picks_a_table_and_imports_from_it() => Run(() =>
         {
             var table = "wizard_" + System.Guid.NewGuid().ToString("N");
-            Query(ImportExportConfigurationProvider.PostgreSQL, $"CREATE TABLE {table} (code varchar(20), title varchar(50)); INSERT INTO {table} VALUES ('111', 'Milk')");
+            Query(ImportExportConfigurationProvider.PostgreSQL, $"CREATE TABLE {table} (code varchar(20), title varchar(50)); INSERT INTO {table} VALUES ('111', 'Milk'), ('222', 'Bread')");
             var phone = OnConfigurations();
             NewConfiguration(phone, "Import", "Postgre SQL");
             phone.Execute("type serverEntry 127.0.0.1:5432");
@@ -103,7 +103,9 @@ namespace MobileInventory.Tests
             Assert.Contains("Warehouse", phone.Execute("tap Import data"));
             phone.Execute("tap IMPORT");
             phone.Execute("answer Yes");
-            Assert.Contains("Milk | 111", phone.Execute("tap Items"));
+            var screen = phone.Execute("tap Items");
+            Assert.Contains("Milk | 111", screen);
+            Assert.Contains("Bread | 222", screen);
             return Task.CompletedTask;
         });
 
@@ -156,14 +158,20 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
-        public void A_mariadb_export_configuration_creates_its_new_table_which_an_export_fills() => Run(() =>
+        public void A_mariadb_export_configuration_creates_its_new_table_which_an_export_fills() => Run(() => NewTableIsFilled(ImportExportConfigurationProvider.MySQL));
+
+        [Fact]
+        public void A_postgresql_export_configuration_creates_its_new_table_which_an_export_fills() => Run(() => NewTableIsFilled(ImportExportConfigurationProvider.PostgreSQL));
+
+        private static Task NewTableIsFilled(ImportExportConfigurationProvider provider)
         {
             var table = "wizard_" + System.Guid.NewGuid().ToString("N");
+            var server = Server(provider, null);
             var phone = OnConfigurations();
-            NewConfiguration(phone, "Export", "My SQL");
-            phone.Execute("type serverEntry 127.0.0.1:3306");
+            NewConfiguration(phone, "Export", provider == ImportExportConfigurationProvider.MySQL ? "My SQL" : "Postgre SQL");
+            phone.Execute("type serverEntry " + server.Server);
             phone.Execute("type databaseEntry stock");
-            phone.Execute("type usernameEntry root");
+            phone.Execute("type usernameEntry " + server.Username);
             phone.Execute("type passwordEntry inventory");
             phone.Execute("tap New table");
             phone.Execute("type newTableNameEntry " + table);
@@ -182,9 +190,9 @@ namespace MobileInventory.Tests
             phone.Execute("back");
             Assert.StartsWith("== ListsPage", ExportFirstList(phone));
 
-            Assert.Equal(new[] { "4001;2.00;" }, Query(ImportExportConfigurationProvider.MySQL, $"SELECT Itembarcode, Itemquantity, Itemname FROM {table}"));
+            Assert.Equal(new[] { "4001;2.00;" }, Query(provider, $"SELECT Itembarcode, Itemquantity, Itemname FROM {table}"));
             return Task.CompletedTask;
-        });
+        }
 
         [Fact]
         public void Connection_strings_put_the_port_where_each_provider_wants_it_and_a_custom_one_wins()

@@ -123,12 +123,14 @@ namespace MobileInventory.Tests
         public void A_list_is_inserted_into_a_mariadb_table() => Run(() => ListIsInsertedIntoATable(ImportExportConfigurationProvider.MySQL));
 
         [Fact]
-        public void An_update_configuration_chosen_on_the_export_page_runs_its_query_for_each_row() => Run(async () =>
+        public void An_update_configuration_chosen_on_the_export_page_binds_its_mapped_parameters_for_each_row() => Run(async () =>
         {
             var table = "stock_" + System.Guid.NewGuid().ToString("N");
-            Query(ImportExportConfigurationProvider.PostgreSQL, $"CREATE TABLE {table} (code varchar(255), qty decimal(10,2)); INSERT INTO {table} VALUES ('4001', 0), ('4002', 0), ('4003', 0)");
+            Query(ImportExportConfigurationProvider.PostgreSQL, $"CREATE TABLE {table} (code varchar(255), qty decimal(10,2)); INSERT INTO {table} VALUES ('4001', 5), ('4002', 5), ('4003', 5)");
             var update = Server(ImportExportConfigurationProvider.PostgreSQL, null);
-            update.Query = $"UPDATE {table} SET qty = @Quantity WHERE code = @Barcode";
+            update.Query = $"UPDATE {table} SET qty = qty - @qty WHERE code = @code";
+            update.Fields = new List<string> { "Barcode", "Quantity" };
+            update.ConnectedFields = new List<string> { "@code", "@qty" };
             var phone = await CountedList(ImportExportConfigurationProvider.Csv, new ConfigurationCsv { Fields = Fields, ConnectedFields = Columns });
             await new SQLiteConfigurationsService().InsertConfiguration(new Configuration { Name = "Stock update", Type = ImportExportConfigurationType.Update, Provider = ImportExportConfigurationProvider.PostgreSQL, ConfigurationSpecific = update });
             phone.Execute("tap \uf142");
@@ -137,7 +139,7 @@ namespace MobileInventory.Tests
             phone.Execute("tap Stock update");
             Assert.StartsWith("== ListsPage", phone.Execute("tap Export"));
 
-            Assert.Equal(new[] { "4001;2.00", "4002;1.00", "4003;0.00" }, Query(ImportExportConfigurationProvider.PostgreSQL, $"SELECT code, qty FROM {table} ORDER BY code"));
+            Assert.Equal(new[] { "4001;3.00", "4002;4.00", "4003;5.00" }, Query(ImportExportConfigurationProvider.PostgreSQL, $"SELECT code, qty FROM {table} ORDER BY code"));
         });
     }
 }

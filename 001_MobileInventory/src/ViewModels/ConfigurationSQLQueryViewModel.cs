@@ -752,9 +752,9 @@ namespace MobileInventory.ViewModels
                             connection.Open();
                             Models.ConfigurationSQL configurationSql = _configuration.ConfigurationSpecific as Models.ConfigurationSQL;
                             // The table is qualified with Database in the same way as the
-                            // PostgreSQL query in ExecuteNextCommand, so both refer to the same
-                            // name.
-                            string query = "CREATE TABLE " + configurationSql.Database + "." + tableName + " ( ";
+                            // PostgreSQL query in ExecuteNextCommand, and a name without a schema
+                            // goes to public, as the bare name the export inserts into does.
+                            string query = "CREATE TABLE " + configurationSql.Database + "." + (tableName.Contains(".") ? "" : "public.") + tableName + " ( ";
                             foreach (var column in columns)
                             {
                                 query += column.Name + " " + column.Type;

@@ -213,7 +213,7 @@ namespace MobileInventory.ViewModels
 
         /// <summary>
         /// Inserts each row into the configuration's table, or, for an update configuration, runs
-        /// its query once a row with the row's fields as parameters (@Barcode, @Quantity, …).
+        /// its query once a row with its mapped parameters (@Barcode, @Quantity, … when none are mapped).
         /// </summary>
         private static void WriteDatabase(Configuration configuration, ConfigurationSQL sql, List<Dictionary<string, string>> rows, List<(string Field, string Column)> columns)
         {
@@ -226,13 +226,14 @@ namespace MobileInventory.ViewModels
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandTimeout = sql.CommandTimeout != 0 ? sql.CommandTimeout : 30;
-                        var parameters = configuration.Type == ImportExportConfigurationType.Update ? row.Keys.Select(k => (Field: k, Column: k)).ToList() : columns;
+                        // An update binds each query parameter mapped to a field (@code ← Barcode), or, with none mapped, each field as @ and its name.
+                        var parameters = configuration.Type != ImportExportConfigurationType.Update || columns.Count > 0 ? columns : row.Keys.Select(k => (Field: k, Column: "@" + k)).ToList();
                         command.CommandText = configuration.Type == ImportExportConfigurationType.Update ? sql.Query
                             : $"INSERT INTO {sql.Table} ({string.Join(", ", columns.Select(c => c.Column))}) VALUES ({string.Join(", ", columns.Select((c, i) => "@p" + i))})";
                         for (var i = 0; i < parameters.Count; i++)
                         {
                             var parameter = command.CreateParameter();
-                            parameter.ParameterName = configuration.Type == ImportExportConfigurationType.Update ? "@" + parameters[i].Field : "@p" + i;
+                            parameter.ParameterName = configuration.Type == ImportExportConfigurationType.Update ? parameters[i].Column : "@p" + i;
                             parameter.Value = Typed(parameters[i].Field, row.TryGetValue(parameters[i].Field, out var value) ? value : null);
                             command.Parameters.Add(parameter);
                         }

@@ -229,7 +229,7 @@ namespace MobileInventory.ViewModels
                 connection.Open();
                 using (var command = connection.CreateCommand())
                 {
-                    command.CommandText = string.IsNullOrEmpty(sql.Query) ? $"SELECT * FROM {sql.Table}" : sql.Query;
+                    command.CommandText = !string.IsNullOrEmpty(sql.Table) ? $"SELECT * FROM {sql.Table}" : sql.Query;
                     command.CommandTimeout = sql.CommandTimeout != 0 ? sql.CommandTimeout : 30;
                     using (var reader = command.ExecuteReader())
                     {

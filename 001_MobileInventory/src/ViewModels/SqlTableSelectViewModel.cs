@@ -98,6 +98,8 @@ namespace MobileInventory.ViewModels
                         connection.Open();
                         return connection.GetSchema("Tables").Rows.Cast<DataRow>()
                             .Where(row => !row.Table.Columns.Contains("TABLE_TYPE") || !row["TABLE_TYPE"].ToString().Contains("VIEW"))
+                            // MariaDB lists every database's tables; only the configuration's are offered.
+                            .Where(row => _configuration.Provider != ImportExportConfigurationProvider.MySQL || row["TABLE_SCHEMA"].ToString() == connection.Database)
                             // PostgreSQL tables keep their schema: SqlService reads them as Database.Table.
                             .Select(row => _configuration.Provider == ImportExportConfigurationProvider.PostgreSQL ? row["TABLE_SCHEMA"] + "." + row["TABLE_NAME"] : row["TABLE_NAME"].ToString())
                             .ToList();
