@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion.XlsIO: a workbook opened from an .xlsx stream (read through ClosedXML) or from CSV text
-// split by the application's CSVSeparator, or created empty; its worksheets are 1-based cells, and SaveAs writes
-// the workbook as .xlsx through ClosedXML.
+// split by the application's CSVSeparator, or created empty; its worksheets are 1-based cells (a Value that reads as
+// a number is kept as one, Text stays text) and pictures, and SaveAs writes the workbook as .xlsx through ClosedXML.
+using System.Globalization;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -40,6 +41,7 @@ namespace Syncfusion.XlsIO
     {
         IRange UsedRange { get; }
         IRange Range { get; }
+        IPictures Pictures { get; }
     }
 
     public interface IRange
@@ -47,7 +49,21 @@ namespace Syncfusion.XlsIO
         int LastRow { get; }
         int LastColumn { get; }
         string Value { get; set; }
+        string Text { get; set; }
+        double Number { get; set; }
         IRange this[int row, int column] { get; }
+    }
+
+    public interface IPictures
+    {
+        IPictureShape AddPicture(int topRow, int leftColumn, Stream stream);
+    }
+
+    /// <summary>A picture placed at a cell; its size in pixels, 0 for the image's own.</summary>
+    public interface IPictureShape
+    {
+        int Width { get; set; }
+        int Height { get; set; }
     }
 
     public sealed class ExcelEngine : IDisposable
@@ -115,22 +131,51 @@ namespace Syncfusion.XlsIO
                 {
                     var target = workbook.Worksheets.Add("Sheet" + (index + 1));
                     foreach (var cell in sheets[index].Cells)
-                        target.Cell(cell.Key.Row, cell.Key.Column).Value = cell.Value;
+                        target.Cell(cell.Key.Row, cell.Key.Column).Value = cell.Value is double number ? number : (XLCellValue)(string)cell.Value;
+                    foreach (var picture in sheets[index].Pictures)
+                    {
+                        var placed = target.AddPicture(new MemoryStream(picture.Image)).MoveTo(target.Cell(picture.Row, picture.Column));
+                        if (picture.Width > 0 && picture.Height > 0)
+                            placed.WithSize(picture.Width, picture.Height);
+                        else if (picture.Width > 0 || picture.Height > 0)
+                            placed.WithSize(picture.Width > 0 ? picture.Width : placed.OriginalWidth, picture.Height > 0 ? picture.Height : placed.OriginalHeight);
+                    }
                 }
                 workbook.SaveAs(stream);
             }
         }
 
-        private sealed class Worksheet : IWorksheet, IRange
+        private sealed class Worksheet : IWorksheet, IRange, IPictures
         {
-            public readonly Dictionary<(int Row, int Column), string> Cells = new Dictionary<(int, int), string>();
+            public readonly Dictionary<(int Row, int Column), object> Cells = new Dictionary<(int, int), object>();
+            public readonly List<Picture> Pictures = new List<Picture>();
 
             public IRange UsedRange => this;
             public IRange Range => this;
+            IPictures IWorksheet.Pictures => this;
+
+            public IPictureShape AddPicture(int topRow, int leftColumn, Stream stream)
+            {
+                var image = new MemoryStream();
+                stream.CopyTo(image);
+                var picture = new Picture { Row = topRow, Column = leftColumn, Image = image.ToArray() };
+                Pictures.Add(picture);
+                return picture;
+            }
             public int LastRow => Cells.Count == 0 ? 0 : Cells.Keys.Max(c => c.Row);
             public int LastColumn => Cells.Count == 0 ? 0 : Cells.Keys.Max(c => c.Column);
             public string Value { get => this[1, 1].Value; set => this[1, 1].Value = value; }
+            public string Text { get => this[1, 1].Text; set => this[1, 1].Text = value; }
+            public double Number { get => this[1, 1].Number; set => this[1, 1].Number = value; }
             public IRange this[int row, int column] => new Cell(this, row, column);
+        }
+
+        private sealed class Picture : IPictureShape
+        {
+            public int Row, Column;
+            public byte[] Image;
+            public int Width { get; set; }
+            public int Height { get; set; }
         }
 
         private sealed class Cell : IRange
@@ -146,7 +191,19 @@ namespace Syncfusion.XlsIO
 
             public string Value
             {
-                get => sheet.Cells.TryGetValue((row, column), out var value) ? value : "";
+                get => sheet.Cells.TryGetValue((row, column), out var value) ? Convert.ToString(value, CultureInfo.CurrentCulture) : "";
+                set => sheet.Cells[(row, column)] = double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out var number) ? number : (object)value;
+            }
+
+            public string Text
+            {
+                get => Value;
+                set => sheet.Cells[(row, column)] = value;
+            }
+
+            public double Number
+            {
+                get => sheet.Cells.TryGetValue((row, column), out var value) && value is double number ? number : 0;
                 set => sheet.Cells[(row, column)] = value;
             }
 

@@ -41,6 +41,24 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
+        public void A_backup_holds_only_what_is_switched_on_and_its_date_is_shown() => Run(() =>
+        {
+            var phone = Phone.Start();
+            File.Delete(BackUpOneList(phone));
+            Assert.Contains("Last backup on", phone.Execute("back"));
+            phone.Execute("tap Backup");
+            phone.Execute("toggle settingsSwitch");
+            phone.Execute("toggle databaseSwitch");
+            phone.Execute("tap mainButton");
+            phone.Execute("answer Yes");
+            phone.Execute("answer Not now");
+            using var zip = ZipFile.OpenRead(Directory.GetFiles(App.FilesDirectory, "MobileInventory_*.bck").Single());
+            Assert.DoesNotContain(zip.Entries, e => e.FullName.EndsWith(".db3") || e.FullName.Contains("Preferences"));
+            Assert.Contains(zip.Entries, e => e.FullName.Contains("Configurations"));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
         public void A_restore_brings_back_the_backed_up_data_and_closes_the_app() => Run(async () =>
         {
             var phone = Phone.Start();

@@ -102,6 +102,29 @@ namespace MobileInventory.Tests
             Assert.Equal(new[] { "List", "Item", "Code", "Qty" }, Enumerable.Range(1, 4).Select(c => sheet.Range[1, c].Value));
             Assert.Equal(new[] { "Count A", "4001", "4001", "2" }, Enumerable.Range(1, 4).Select(c => sheet.Range[3, c].Value));
         });
+
+        [Fact]
+        public void An_excel_export_places_each_items_picture_at_the_set_size_beside_numeric_cells() => Run(async () =>
+        {
+            var phone = Phone.Start();
+            var photo = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "milk.png");
+            File.WriteAllBytes(photo, System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+            await new SQLiteItemsService().InsertItem(new Item { Barcode = "111", Name = "Milk", StorageId = 1, ImagePath = photo });
+            var excel = new ConfigurationExcel { Fields = new List<string> { "Barcode", "Quantity", "Image" }, ConnectedFields = new List<string> { "Code", "Qty", "Photo" }, ImageWidth = 40, ImageHeight = 30 };
+            await new SQLiteConfigurationsService().InsertConfiguration(new Configuration { Name = "Out", Type = ImportExportConfigurationType.Export, Provider = ImportExportConfigurationProvider.Excel, IsDefault = true, ConfigurationSpecific = excel });
+            phone.Execute("tap skipButton");
+            NewListOnBatchTab(phone);
+            phone.Execute("scan 111");
+            phone.Execute("back");
+            Export(phone);
+
+            using var workbook = new ClosedXML.Excel.XLWorkbook(Directory.GetFiles(App.FilesDirectory, "Out_*.xlsx").Single());
+            var sheet = workbook.Worksheet(1);
+            Assert.Equal("111", sheet.Cell(1, 1).GetText());
+            Assert.Equal(1, sheet.Cell(1, 2).GetDouble());
+            var picture = sheet.Pictures.Single();
+            Assert.Equal((1, 3, 40, 30), (picture.TopLeftCell.Address.RowNumber, picture.TopLeftCell.Address.ColumnNumber, picture.Width, picture.Height));
+        });
     
         private static async Task ListIsInsertedIntoATable(ImportExportConfigurationProvider provider)
         {

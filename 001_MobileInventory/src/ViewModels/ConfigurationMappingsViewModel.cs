@@ -83,9 +83,9 @@ namespace MobileInventory.ViewModels
 
         /// <summary>
         /// The fields an import fills (the item's) or an export and update write (the list's and
-        /// its items'), keyed as the import and export read them.
+        /// its items', and an Excel export the item's picture), keyed as the import and export read them.
         /// </summary>
-        public static async Task<List<(string Field, string Name)>> AppFields(ImportExportConfigurationType type)
+        public static async Task<List<(string Field, string Name)>> AppFields(ImportExportConfigurationType type, ImportExportConfigurationProvider provider)
         {
             var customFields = DependencyService.Get<ICustomFieldsService>();
             var itemCustomFields = (await customFields.GetCustomFields(CustomFieldFor.Item)).ResponseObject as List<CustomField> ?? new List<CustomField>();
@@ -98,13 +98,14 @@ namespace MobileInventory.ViewModels
             return new List<(string, string)> { ("Title", AppResources.Title), ("Date", AppResources.Date), ("User", AppResources.ListUser), ("Document", AppResources.Document), ("Note", AppResources.Note), ("DeviceId", AppResources.DeviceId) }
                 .Concat(listCustomFields.Select(cf => ("ListCustom_" + cf.CustomFieldId, cf.Name)))
                 .Concat(new[] { "Name", "Barcode", "Code", "MeasurementUnit", "Price", "ItemNote", "Quantity", "Stock", "PredefinedQuantity" }.Select(f => (f, Item(f == "ItemNote" ? "Note" : f))))
+                .Concat(provider == ImportExportConfigurationProvider.Excel && type == ImportExportConfigurationType.Export ? new[] { ("Image", Item("Image")) } : new (string, string)[0])
                 .Concat(itemCustomFields.Select(cf => ("Custom_" + cf.CustomFieldId, cf.Name))).ToList();
         }
 
         private async void LoadFields()
         {
             var saved = Payload(_configuration);
-            foreach (var (field, name) in await AppFields(_configuration.Type))
+            foreach (var (field, name) in await AppFields(_configuration.Type, _configuration.Provider))
             {
                 var index = saved?.Fields?.IndexOf(field) ?? -1;
                 var connected = index >= 0 && saved.ConnectedFields?.Count > index ? saved.ConnectedFields[index] : null;

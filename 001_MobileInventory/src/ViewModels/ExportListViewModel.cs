@@ -83,7 +83,7 @@ namespace MobileInventory.ViewModels
                 switch (configuration.ConfigurationSpecific)
                 {
                     case ConfigurationExcel excel:
-                        Share(configuration, "xlsx", WriteExcel(rows, columns, excel.ExportWithHeaders));
+                        Share(configuration, "xlsx", WriteExcel(rows, columns, excel));
                         break;
                     case ConfigurationCsv csv:
                         Share(configuration, "csv", WriteCsv(rows, columns, csv));
@@ -149,14 +149,19 @@ namespace MobileInventory.ViewModels
                     rows.Add(new Dictionary<string, string>(header)
                     {
                         ["Name"] = item.Name, ["Barcode"] = item.Barcode, ["Code"] = item.Code, ["MeasurementUnit"] = item.MeasurementUnit, ["Price"] = Text(item.Price),
-                        ["ItemNote"] = item.Note, ["Quantity"] = Text(item.Quantity), ["Stock"] = Text(item.Stock), ["PredefinedQuantity"] = Text(item.PredefinedQuantity)
+                        ["ItemNote"] = item.Note, ["Quantity"] = Text(item.Quantity), ["Stock"] = Text(item.Stock), ["PredefinedQuantity"] = Text(item.PredefinedQuantity), ["Image"] = item.ImagePath
                     });
             }
             return rows;
         }
 
-        private static byte[] WriteExcel(List<Dictionary<string, string>> rows, List<(string Field, string Column)> columns, bool withHeaders)
+        /// <summary>
+        /// The rows as a sheet: numbers as numbers, the rest as text, and each item's picture in its
+        /// column at the configuration's size.
+        /// </summary>
+        private static byte[] WriteExcel(List<Dictionary<string, string>> rows, List<(string Field, string Column)> columns, ConfigurationExcel excel)
         {
+            var withHeaders = excel.ExportWithHeaders;
             using (var engine = new ExcelEngine())
             {
                 engine.Excel.DefaultVersion = ExcelVersion.Xlsx;
@@ -166,9 +171,27 @@ namespace MobileInventory.ViewModels
                 for (var c = 0; c < columns.Count; c++)
                 {
                     if (withHeaders)
-                        sheet.Range[1, c + 1].Value = columns[c].Column;
+                        sheet.Range[1, c + 1].Text = columns[c].Column;
                     for (var r = 0; r < rows.Count; r++)
-                        sheet.Range[firstRow + r, c + 1].Value = rows[r].TryGetValue(columns[c].Field, out var value) ? value : null;
+                    {
+                        var value = rows[r].TryGetValue(columns[c].Field, out var text) ? text : null;
+                        if (columns[c].Field == "Image")
+                        {
+                            if (File.Exists(value))
+                                using (var stream = File.OpenRead(value))
+                                {
+                                    var picture = sheet.Pictures.AddPicture(firstRow + r, c + 1, stream);
+                                    if (excel.ImageWidth > 0)
+                                        picture.Width = (int)excel.ImageWidth;
+                                    if (excel.ImageHeight > 0)
+                                        picture.Height = (int)excel.ImageHeight;
+                                }
+                        }
+                        else if (Typed(columns[c].Field, value) is decimal number)
+                            sheet.Range[firstRow + r, c + 1].Number = (double)number;
+                        else
+                            sheet.Range[firstRow + r, c + 1].Text = value;
+                    }
                 }
                 using (var stream = new MemoryStream())
                 {

@@ -170,13 +170,31 @@ namespace MobileInventory.Views
                 Directory.CreateDirectory(_backupDirectoryPath);
             }
 
-            CreatePreferencesCopy();
-
-            bool success = await CreateDatabaseCopy();
-            if (success)
+            // Only what is switched on goes in. The database holds the configurations, so they
+            // are copied apart only without it; a failed database copy makes no backup.
+            bool success = true;
+            if (databaseSwitch.IsToggled)
             {
-                await CreateImagesCopy();
+                success = await CreateDatabaseCopy();
+                if (success)
+                {
+                    await CreateImagesCopy();
+                }
+            }
+            else if (configurationsSwitch.IsToggled)
+            {
                 await CreateConfigurationCopy();
+            }
+            if (!success)
+            {
+                backupRestoreActivityIndicator.IsVisible = false;
+                return;
+            }
+
+            Preferences.Set("LastBackupDate", DateTime.Now);
+            if (settingsSwitch.IsToggled)
+            {
+                CreatePreferencesCopy();
             }
 
             string zipFile = Path.Combine(App.FilesDirectory, "MobileInventory_" + string.Format("{0:dd-MM-yyyy_HH-mm-ss}", DateTime.Now) + ".bck");
@@ -186,6 +204,8 @@ namespace MobileInventory.Views
             }
 
             ZipFile.CreateFromDirectory(_backupDirectoryPath, zipFile);
+            // The staging folder is emptied so that the next backup holds only its own copies.
+            Directory.Delete(_backupDirectoryPath, recursive: true);
 
             if (Device.RuntimePlatform == "Android" && DeviceInfo.Version.Major >= 11)
             {
