@@ -130,6 +130,8 @@ namespace MobileInventory
 
         protected override async void OnStart()
         {
+            DeviceDisplay.KeepScreenOn = PreferencesHelpers.GetKeepScreenOn();
+
             AppCenter.Start("android=YOUR_ANDROID_APP_SECRET;" +
               "ios=YOUR_IOS_APP_SECRET;",
               typeof(Microsoft.AppCenter.Analytics.Analytics), typeof(Microsoft.AppCenter.Crashes.Crashes));

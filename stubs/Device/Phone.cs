@@ -86,10 +86,10 @@ namespace MobileInventory.Device
                 typeof(VisualElement).GetProperty("IsPlatformEnabled", AnyInstance).SetValue(page, true);
         }
 
-        /// <summary>The renderer's part for the views on the page: focus requests, and an items view's ScrollTo.</summary>
+        /// <summary>The renderer's part for the views on the page, hidden ones too: focus requests, and an items view's ScrollTo.</summary>
         private void Hook(Page page)
         {
-            foreach (var element in Roots(page).SelectMany(Visible).OfType<VisualElement>())
+            foreach (var element in Roots(page).SelectMany(root => Visible(root).Concat(Descendants(root))).OfType<VisualElement>())
             {
                 if (hooked.TryGetValue(element, out _))
                     continue;

@@ -64,7 +64,9 @@ namespace MobileInventory.Device
         public void SuspendScanner(bool useSuspendResume) => Enabled = false;
         public void CreateDataWedgeProfile() { }
         public void DeleteDataWedgeProfile() { }
-        public void TriggerOnDataEvent(DataWedgeScannedEventArgs data) => OnScanDataCollected?.Invoke(this, data);
+        /// <summary>A scan handed over; DataWedge drops GS1 group separators (ASCII 29) while the app's setting asks it to.</summary>
+        public void TriggerOnDataEvent(DataWedgeScannedEventArgs data) =>
+            OnScanDataCollected?.Invoke(this, Helpers.Classes.PreferencesHelpers.GetRemoveGs1Separators() ? new DataWedgeScannedEventArgs(data.Data.Replace("\u001d", ""), data.BarcodeType) : data);
         public void Read() { }
         public void SetBarcodeInput(bool enabled, bool continuous) => Enabled = enabled;
         public void GetDataWedgeVersion() => TriggerOnVersionEvent(11.0m);

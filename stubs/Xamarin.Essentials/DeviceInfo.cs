@@ -14,7 +14,21 @@ namespace Xamarin.Essentials
 
     public static class DeviceDisplay
     {
+        private static bool keepScreenOn;
+
         public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080, 2160, 2.5);
+
+        /// <summary>Held for the app; the phone prints each change.</summary>
+        public static bool KeepScreenOn
+        {
+            get => keepScreenOn;
+            set
+            {
+                if (keepScreenOn != value)
+                    Console.WriteLine(value ? "[screen] kept on" : "[screen] may turn off");
+                keepScreenOn = value;
+            }
+        }
     }
 
     public readonly struct DisplayInfo

@@ -154,6 +154,23 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
+        public void The_batch_tab_opens_in_the_default_input_method() => Run(() =>
+        {
+            var phone = Phone.Start();
+            phone.Execute("tap skipButton");
+            phone.Execute("flyout");
+            phone.Execute("tap Settings");
+            phone.Execute("tap Search settings");
+            phone.Execute("tap Default input method");
+            phone.Execute("tap Scanner");
+            phone.Execute("back");
+            phone.Execute("back");
+            NewListOnBatchTab(phone);
+            Assert.Contains("batchSearchEntry: <Batch scan item>", phone.Show());
+            return Task.CompletedTask;
+        });
+
+        [Fact]
         public void A_field_switched_off_in_the_item_settings_leaves_the_item_form() => Run(() =>
         {
             var phone = Phone.Start();
@@ -183,14 +200,14 @@ namespace MobileInventory.Tests
             phone.Execute("tap Settings");
             phone.Execute("tap Scan settings");
             Assert.Contains("useDataWedge: (on)", phone.Execute("tap Zebra data wedge integration"));
+            phone.Execute("toggle removeGs1Separators");
             phone.Execute("back");
             phone.Execute("back");
             phone.Execute("back");
             phone.Execute("tap addListFab");
             phone.Execute("tap NEXT ACTION");
-            phone.Execute("tap Batch entry");
-            Assert.Contains("batchSearchEntry: <Waiting for scan>", phone.Execute("tap keyboardScannerToggleButton"));
-            Assert.Contains("itemNameLabel: 4001", phone.Execute("scan 4001"));
+            Assert.Contains("batchSearchEntry: <Waiting for scan>", phone.Execute("tap Batch entry"));
+            Assert.Contains("itemNameLabel: 4001", phone.Execute("scan 40\u001d01"));
             return Task.CompletedTask;
         });
 

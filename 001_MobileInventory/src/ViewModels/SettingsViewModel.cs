@@ -90,7 +90,7 @@ namespace MobileInventory.ViewModels
         public bool TrimLeadingZeros { get => PreferencesHelpers.GetTrimLeadingZeros(); set => Set(nameof(AppSettings.TrimLeadingZeros), value); }
         public bool SearchItemsDirectlyOnDb { get => PreferencesHelpers.GetSearchItemsDirectlyOnDb(); set => Set(nameof(AppSettings.SearchItemsDirectlyOnDb), value); }
         public bool UseWildcardCharacterBarcode { get => PreferencesHelpers.GetUseWildcardCharacterBarcode(); set => Set(nameof(AppSettings.UseWildcardCharacterBarcode), value); }
-        public bool KeepScreenOn { get => PreferencesHelpers.GetKeepScreenOn(); set => Set(nameof(AppSettings.KeepScreenOn), value); }
+        public bool KeepScreenOn { get => PreferencesHelpers.GetKeepScreenOn(); set { Set(nameof(AppSettings.KeepScreenOn), value); Xamarin.Essentials.DeviceDisplay.KeepScreenOn = value; } }
         public bool RemoveGs1Separators { get => PreferencesHelpers.GetRemoveGs1Separators(); set => Set(nameof(AppSettings.RemoveGs1Separators), value); }
 
         public bool UseItemPredefinedQuantity

@@ -220,6 +220,9 @@ namespace MobileInventory.Views
 
                 // Scans are accepted only after batch entry is set up.
                 _acceptScannedBarcode = true;
+
+                // The tab has changed: the default input method is applied to the batch entry.
+                Grid_Swiped(false);
             });
 
             MessagingCenter.Subscribe<ListDetailViewModel>(this, "CameraBatchInitialSettings", (sender) =>
