@@ -74,8 +74,8 @@ namespace MobileInventory.Tests
             }
             async Task<decimal> Stock(Item item) => ((Item)(await items.GetItem(item.ItemId)).ResponseObject).Stock;
 
-            // Stock 10; a row of 7 is added to a list of each kind, changed to 4, then deleted. The
-            // triggers join the list's rows, so the list keeps another item's row.
+            // Stock 10; a row of 7 is added to a list of each kind, changed to 4, then deleted as
+            // the list's last row.
             var cases = new[]
             {
                 (StockChange: 0, AfterInsert: 17m, AfterUpdate: 14m, AfterDelete: 10m),  // Add
@@ -93,7 +93,6 @@ namespace MobileInventory.Tests
                     Assert.Equal(20m, await Stock(item));
                 }
                 var listId = await NewList(c.StockChange);
-                await lists.InsertListItem(new ListItem { ListId = listId, ItemId = (await NewItem("other" + c.StockChange)).ItemId, Quantity = 1 });
                 var listItem = new ListItem { ListId = listId, ItemId = item.ItemId, Quantity = 7 };
                 await lists.InsertListItem(listItem);
                 Assert.Equal(c.AfterInsert, await Stock(item));

@@ -33,7 +33,11 @@ namespace MobileInventory.Tests
         [Fact]
         public void Batch_scans_add_unknown_codes_as_items_and_repeats_to_the_quantity() => Run(() =>
         {
+            // Opened a second time: the first opening's view model no longer answers the popup.
             var phone = OnNewList("Batch entry");
+            phone.Execute("back");
+            phone.Execute("tapitem listsCollectionView 0");
+            phone.Execute("tap Batch entry");
             Assert.Contains("| 4001 | 4001 • $0.00 • 0 pcs • 0 | 1", Row(ScanFirstUnknown(phone, "4001"), 0));
 
             Assert.Contains("| 4001 | 4001 • $0.00 • 0 pcs • 0 | 2", Row(phone.Execute("scan 4001"), 0));

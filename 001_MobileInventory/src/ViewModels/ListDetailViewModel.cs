@@ -158,6 +158,14 @@ namespace MobileInventory.ViewModels
             });
         }
 
+        /// <summary>A closed page's view model stops answering the popups of the next one.</summary>
+        public void CleanUp()
+        {
+            MessagingCenter.Unsubscribe<ItemAutoSaveOptionPopupPage>(this, "SaveItemAccordingToSelectedListDetail");
+            MessagingCenter.Unsubscribe<ItemAutoSaveOptionPopupPage>(this, "ReenableScanner");
+            MessagingCenter.Unsubscribe<ItemQuantityChangePopupPage>(this, "ItemQuantityChangeFinished");
+        }
+
         /// <summary>
         /// Sort by default (newest first), name or quantity; filter by categories
         /// (FilterFields[0]) and tags (FilterFields[1]). Made once.

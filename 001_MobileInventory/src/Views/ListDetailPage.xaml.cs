@@ -503,6 +503,7 @@ namespace MobileInventory.Views
             MessagingCenter.Unsubscribe<ListDetailViewModel>(this, "ReFocusBatchSearchEntry");
             MessagingCenter.Unsubscribe<ListDetailOptionsPopupPage>(this, "OptionDeleteListTapped");
             MessagingCenter.Unsubscribe<ListItemAddViewModel, int>(this, "RemoveListItemFull");
+            (BindingContext as ListDetailViewModel)?.CleanUp();
 
             if (_dataWedgeScanner != null)
             {
