@@ -533,7 +533,7 @@ namespace MobileInventory.Device
                 Xamarin.Forms.Device.PlatformServices.QuitApplication();
         }
 
-        /// <summary>A scan: the open camera screen or camera view reads it, else a Zebra's DataWedge, else the keyboard-wedge scanner types it, with the newline that ends it, into the entry that waits for scans.</summary>
+        /// <summary>A scan: the open camera screen or camera view reads it, else a Zebra's DataWedge, else the keyboard-wedge scanner types it into the focused entry: a scanner entry takes the newline that ends it as text, a plain entry as its return key.</summary>
         private void Scan(string code)
         {
             if (PlatformServices.Camera.IsOpen)
@@ -554,7 +554,10 @@ namespace MobileInventory.Device
             }
             var entry = Roots(Page).SelectMany(Visible).OfType<Entry>().FirstOrDefault(e => e.IsFocused) ?? Roots(Page).SelectMany(Visible).OfType<Services.CustomKeyboardlessEntry>().FirstOrDefault()
                 ?? throw new ArgumentException("nothing on the screen reads a scan");
-            entry.Text = code + "\n";
+            if (entry is Services.CustomKeyboardlessEntry)
+                entry.Text = code + "\n";
+            else
+                TypeInto(entry, code);
         }
 
         /// <summary>The flyout's rows: each item through its own template where it has one (rows that show nothing are left out), else its title.</summary>

@@ -60,10 +60,14 @@ namespace MobileInventory.Tests
         });
 
         [Fact]
-        public void A_new_tag_is_listed_and_picked_on_an_item() => Run(async () =>
+        public void A_new_tag_is_listed_and_picked_on_an_item_with_more_by_long_press_and_badge() => Run(async () =>
         {
             var phone = Started();
             Assert.Contains("tagsCollectionView[0]: F | Fresh", Add(phone, "Tags", "Fresh"));
+            phone.Execute("tap " + AddButton);
+            phone.Execute("type nameEntry Organic");
+            phone.Execute("tap " + AddButton);
+            phone.Execute("type nameEntry Sale");
             phone.Execute("back");
             phone.Execute("tap Items");
             phone.Execute("tap addItemFab");
@@ -71,8 +75,12 @@ namespace MobileInventory.Tests
             phone.Execute("type nameEntry Milk");
             phone.Execute("tap Tags");
             Assert.Contains("Tags\nFresh", phone.Execute("tapitem tagsCollectionView 0").Replace("\r", ""));
+            phone.Execute("tap Tags");
+            phone.Execute("longpressitem tagsCollectionView 1");
+            phone.Execute("tapin tagsCollectionView 2 S");
+            Assert.Contains("Tags\nFresh,Organic,Sale", phone.Execute("tap Select").Replace("\r", ""));
             phone.Execute("tap SAVE");
-            Assert.Equal("Fresh", ((Item)(await new SQLiteItemsService().GetItem("111")).ResponseObject).Tags);
+            Assert.Equal("Fresh,Organic,Sale", ((Item)(await new SQLiteItemsService().GetItem("111")).ResponseObject).Tags);
         });
 
         [Fact]

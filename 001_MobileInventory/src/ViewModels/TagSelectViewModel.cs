@@ -14,9 +14,9 @@ using MobileInventory.Models;
 namespace MobileInventory.ViewModels
 {
     /// <summary>
-    /// Two modes. When tagsToDisplay is null (isSelectForAdd), any tap picks a single
-    /// tag from all tags and closes. Otherwise only the given tags are shown, and
-    /// a long press or badge tap allows picking several.
+    /// Two modes. When tagsToDisplay is null (isSelectForAdd), all tags are shown and
+    /// new ones can be added; otherwise only the given tags. In both, a tap picks a
+    /// single tag and closes, and a long press or badge tap allows picking several.
     /// </summary>
     public class TagSelectViewModel : INotifyPropertyChanged
     {
@@ -28,6 +28,7 @@ namespace MobileInventory.ViewModels
         private bool isSelection;
         private bool isSelectButtonVisible;
         private List<TagDisplay> currentSelection;
+        private bool _isLongPress;
 
         private CancellationTokenSource cancellationTokenSource;
 
@@ -220,47 +221,32 @@ namespace MobileInventory.ViewModels
         }
 
         /// <summary>
-        /// Long press does nothing in single-pick mode.
+        /// A long press starts picking several tags, in either mode; the touch-up that ends it
+        /// is not a tap.
         /// </summary>
         public void ExecuteCollectionViewLongPressCommand(TagDisplay longPressedItem)
         {
-            if (isSelectForAdd == false)
-            {
-                if (IsSelection == false)
-                {
-                    IsSelection = true;
-                }
-                ToggleSelection(longPressedItem);
-            }
+            _isLongPress = true;
+            ExecuteBadgeTapCommand(longPressedItem);
         }
 
         public void ExecuteCollectionViewTapCommand(TagDisplay tappedItem)
         {
-            if (isSelectForAdd == false)
+            if (_isLongPress)
             {
-                if (IsSelection == true)
-                {
-                    ToggleSelection(tappedItem);
-                }
-                else
-                {
-                    // Tapping the item that is already chosen sends a placeholder with no
-                    // TagId and grey text. This clears the choice on the receiving screen.
-                    // Any other tap sends the item itself.
-                    if (tappedItem.IsSelected == true)
-                    {
-                        MessagingCenter.Send(this, "TagSelected", new TagDisplay() { Name = MobileInventory.Resources.AppResources.Tags, TextColor = Color.FromHex("9E9E9E") });
-                    }
-                    else
-                    {
-                        MessagingCenter.Send(this, "TagSelected", tappedItem);
-                    }
-                    // A single pick always closes the screen.
-                    MessagingCenter.Send(this, "CleanUpOnClose");
-                }
+                _isLongPress = false;
+                return;
+            }
+
+            if (IsSelection == true)
+            {
+                ToggleSelection(tappedItem);
             }
             else
             {
+                // Tapping the item that is already chosen sends a placeholder with no
+                // TagId and grey text. This clears the choice on the receiving screen.
+                // Any other tap sends the item itself.
                 if (tappedItem.IsSelected == true)
                 {
                     MessagingCenter.Send(this, "TagSelected", new TagDisplay() { Name = MobileInventory.Resources.AppResources.Tags, TextColor = Color.FromHex("9E9E9E") });
@@ -269,32 +255,18 @@ namespace MobileInventory.ViewModels
                 {
                     MessagingCenter.Send(this, "TagSelected", tappedItem);
                 }
+                // A single pick always closes the screen.
                 MessagingCenter.Send(this, "CleanUpOnClose");
             }
         }
 
         public void ExecuteBadgeTapCommand(TagDisplay tappedItem)
         {
-            if (isSelectForAdd == false)
+            if (IsSelection == false)
             {
-                if (IsSelection == false)
-                {
-                    IsSelection = true;
-                }
-                ToggleSelection(tappedItem);
+                IsSelection = true;
             }
-            else
-            {
-                if (tappedItem.IsSelected == true)
-                {
-                    MessagingCenter.Send(this, "TagSelected", new TagDisplay() { Name = MobileInventory.Resources.AppResources.Tags, TextColor = Color.FromHex("9E9E9E") });
-                }
-                else
-                {
-                    MessagingCenter.Send(this, "TagSelected", tappedItem);
-                }
-                MessagingCenter.Send(this, "CleanUpOnClose");
-            }
+            ToggleSelection(tappedItem);
         }
 
 
