@@ -135,9 +135,7 @@ namespace Syncfusion.XlsIO
                     foreach (var picture in sheets[index].Pictures)
                     {
                         var placed = target.AddPicture(new MemoryStream(picture.Image)).MoveTo(target.Cell(picture.Row, picture.Column));
-                        if (picture.Width > 0 && picture.Height > 0)
-                            placed.WithSize(picture.Width, picture.Height);
-                        else if (picture.Width > 0 || picture.Height > 0)
+                        if (picture.Width > 0 || picture.Height > 0)
                             placed.WithSize(picture.Width > 0 ? picture.Width : placed.OriginalWidth, picture.Height > 0 ? picture.Height : placed.OriginalHeight);
                     }
                 }
