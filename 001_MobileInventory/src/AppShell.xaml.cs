@@ -189,7 +189,7 @@ namespace MobileInventory
             MessagingCenter.Send<AppShell>(this, "CleanUpOnExit");
         }
 
-        private void StorageSelectTapGestureRecognizer_Tapped(object sender, EventArgs e)
+        private async void StorageSelectTapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             // This guard drops repeated taps that arrive while the flag is set.
             if (_isNavigating)
@@ -197,8 +197,14 @@ namespace MobileInventory
                 return;
             }
             _isNavigating = true;
-            Navigation.PushModalAsync(new StoragesPage(true));
-            _isNavigating = false;
+            try
+            {
+                await Navigation.PushModalAsync(new StoragesPage(true));
+            }
+            finally
+            {
+                _isNavigating = false;
+            }
         }
 
         private async void ImportExportConfigurationMenuItem_Clicked(object sender, EventArgs e)
