@@ -98,14 +98,14 @@ namespace MobileInventory.Data.SQLiteServices
                 {
                     if (s == "Name")
                     {
-                        foreach (string ss in searchText)
+                        for (int n = 0; n < searchText.Length; n++)
                         {
+                            string ss = searchText[n];
                             query += "i.Name like ?";
                             parameters.Add($"%{ss}%");
 
-                            // The end of the word list is detected by value. If the last word also
-                            // appears earlier, the group is closed at that earlier spot as well.
-                            if (ss == searchText[searchText.Length - 1])
+                            // The end of the word list is detected by position.
+                            if (n == searchText.Length - 1)
                             {
                                 query += ")";
                             }
@@ -117,8 +117,9 @@ namespace MobileInventory.Data.SQLiteServices
                     }
                     else if (s == "Barcode")
                     {
-                        foreach (string ss in searchText)
+                        for (int n = 0; n < searchText.Length; n++)
                         {
+                            string ss = searchText[n];
                             query += "i.Barcode like ?";
                             parameters.Add($"%{ss}%");
 
@@ -130,7 +131,7 @@ namespace MobileInventory.Data.SQLiteServices
                                 parameters.Add(ss);
                             }
 
-                            if (ss == searchText[searchText.Length - 1])
+                            if (n == searchText.Length - 1)
                             {
                                 query += ")";
                             }
@@ -142,12 +143,13 @@ namespace MobileInventory.Data.SQLiteServices
                     }
                     else if (s == "Code")
                     {
-                        foreach (string ss in searchText)
+                        for (int n = 0; n < searchText.Length; n++)
                         {
+                            string ss = searchText[n];
                             query += "i.Code like ?";
                             parameters.Add($"%{ss}%");
 
-                            if (ss == searchText[searchText.Length - 1])
+                            if (n == searchText.Length - 1)
                             {
                                 query += ")";
                             }
@@ -186,18 +188,18 @@ namespace MobileInventory.Data.SQLiteServices
                     {
                         // "Custom_7" gives the id "7", which is passed as a string parameter.
                         var customFieldId = s.Split('_').LastOrDefault();
-                        // This query has no storage filter, so custom-field matches can come from
-                        // any storage.
-                        string queryCustomFields = @"SELECT * FROM Item AS i INNER JOIN ItemCustomField AS icf ON icf.ItemId == i.ItemId WHERE icf.CustomFieldId == ? AND ";
-                        List<object> customParameters = new List<object> { customFieldId };
+                        // This query is limited to the current storage.
+                        string queryCustomFields = @"SELECT * FROM Item AS i INNER JOIN ItemCustomField AS icf ON icf.ItemId == i.ItemId WHERE icf.CustomFieldId == ? AND i.StorageId == ? AND ";
+                        List<object> customParameters = new List<object> { customFieldId, currentStorageId };
 
-                        foreach (string ss in searchText)
+                        for (int n = 0; n < searchText.Length; n++)
                         {
+                            string ss = searchText[n];
                             queryCustomFields += "icf.Value like ?";
                             customParameters.Add($"%{ss}%");
 
                             // With an empty searchText, the query ends in a dangling " AND ".
-                            if (ss != searchText[searchText.Length - 1])
+                            if (n != searchText.Length - 1)
                             {
                                 queryCustomFields += " AND ";
                             }
@@ -495,9 +497,9 @@ namespace MobileInventory.Data.SQLiteServices
                     foreach (string s in scannerSearchByFields.Where(s => s.Contains("Custom_")))
                     {
                         var customFieldId = s.Split('_').LastOrDefault();
-                        // The custom-field match is not limited to the current storage.
-                        string queryCustomFields = @"SELECT * FROM Item AS i INNER JOIN ItemCustomField AS icf ON icf.ItemId == i.ItemId WHERE icf.CustomFieldId == ? AND icf.Value == ?";
-                        var itemsCustom = await connection.QueryAsync<Item>(queryCustomFields, customFieldId, searchText).ConfigureAwait(false);
+                        // The custom-field match is limited to the current storage.
+                        string queryCustomFields = @"SELECT * FROM Item AS i INNER JOIN ItemCustomField AS icf ON icf.ItemId == i.ItemId WHERE icf.CustomFieldId == ? AND icf.Value == ? AND i.StorageId == ?";
+                        var itemsCustom = await connection.QueryAsync<Item>(queryCustomFields, customFieldId, searchText, currentStorageId).ConfigureAwait(false);
                         foreach (Item item in itemsCustom)
                         {
                             if (items.Where(i => i.ItemId == item.ItemId).FirstOrDefault() == null)
