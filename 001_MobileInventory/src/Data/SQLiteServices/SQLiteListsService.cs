@@ -332,7 +332,7 @@ namespace MobileInventory.Data.SQLiteServices
                                                  li.ItemMeasurementUnit AS MeasurementUnit, li.ItemNote AS Note, i.Stock AS Stock, i.PredefinedQuantity AS PredefinedQuantity
                                           FROM ListItem AS li
                                           LEFT OUTER JOIN Item as i ON i.ItemId == li.ItemId
-                                          LEFT OUTER JOIN Category AS c ON c.CategoryId == i.CategoryId OR c.CategoryId == li.ItemCategoryId
+                                          LEFT OUTER JOIN Category AS c ON c.CategoryId == COALESCE(i.CategoryId, li.ItemCategoryId)
                                           WHERE li.ListId = ?
                                           ORDER by li.ListItemId DESC";
 
@@ -494,10 +494,9 @@ namespace MobileInventory.Data.SQLiteServices
                                                  li.ItemMeasurementUnit AS MeasurementUnit, li.ItemNote AS Note, i.Stock AS Stock
                                           FROM ListItem AS li
                                           LEFT OUTER JOIN Item as i ON i.ItemId == li.ItemId
-                                          LEFT OUTER JOIN Category AS c ON c.CategoryId == i.CategoryId OR c.CategoryId == li.ItemCategoryId
+                                          LEFT OUTER JOIN Category AS c ON c.CategoryId == COALESCE(i.CategoryId, li.ItemCategoryId)
                                           WHERE li.ListId = ? AND li.ListItemId = ?";
 
-                // When the category join yields more than one row, only the first row is kept.
                 var listItems = (await db.QueryAsync<ListItemFull>(query, listId, listItemId).ConfigureAwait(false)).FirstOrDefault();
 
                 serviceResponse.ResponseType = ResponseType.Success;
