@@ -62,7 +62,7 @@ namespace MobileInventory.Helpers.Controls
                 stepsText.Text += !int.TryParse(stepsText.Text.LastOrDefault().ToString(), out charValue)
                                    && !stepsText.Text.LastOrDefault().ToString().Equals(decimalSeparatorButton.Text)
                                    && !stepsText.Text.LastOrDefault().ToString().Equals(" ")
-                                    ? " " + val : result != 0 ? val : "";
+                                    ? " " + val : (result != 0 || resultText.Text.Contains(decimalSeparatorButton.Text)) ? val : "";
 
             }
             else
@@ -87,7 +87,7 @@ namespace MobileInventory.Helpers.Controls
             {
                 if (stepsText.Text.Length > 0)
                     stepsText.Text = stepsText.Text.Remove(stepsText.Text.Length - 1);
-                stepsText.Text += val;
+                stepsText.Text += int.TryParse(stepsText.Text.LastOrDefault().ToString(), out charValue) ? $" {val}" : val;
             }
         }
 
@@ -98,6 +98,9 @@ namespace MobileInventory.Helpers.Controls
             {
                 var valueList = GetValuesFromFormula(stepsText.Text);
                 var operatorsList = GetOperatorsFromFormula(stepsText.Text);
+
+                if (valueList.Count != operatorsList.Count + 1)
+                    return;
 
                 // Multiplication and division are folded first, leftmost first. Operator i sits
                 // between value i and value i+1, so each fold merges that pair and drops the
