@@ -85,8 +85,12 @@ namespace MobileInventory.ViewModels
             {
                 if (isEdit)
                 {
-                    // Precondition: LoadCategory has finished with a category, because
-                    // editCategory is null until then.
+                    // editCategory is null until LoadCategory has finished with a category, so
+                    // nothing is saved before that.
+                    if (editCategory == null)
+                    {
+                        return;
+                    }
                     editCategory.Name = categoryName;
 
                     await DependencyService.Get<ICategoriesService>().UpdateCategory(editCategory);
