@@ -283,10 +283,10 @@ namespace MobileInventory.ViewModels
                 username = c.Username;
                 password = c.Password;
                 customConnectionString = c.CustomConnectionString;
-                // Custom mode is chosen whenever a non-empty custom string was saved, while
-                // isPredefinedSelected also stays true; TestConnection and ValidateInputs check
-                // predefined first, so the predefined fields win while both flags are set.
+                // Custom mode is chosen whenever a non-empty custom string was saved, and
+                // predefined mode is then cleared so the custom string is used.
                 isCustomSelected = !string.IsNullOrEmpty(customConnectionString);
+                isPredefinedSelected = !isCustomSelected;
             }
 
             // This dereferences _configuration after the null check above, so a null configuration
