@@ -237,6 +237,7 @@ namespace MobileInventory.ViewModels
                 if(newTableName != value)
                 {
                     newTableName = value;
+                    isNewTableCreated = false;
                     OnPropertyChanged();
                 }
             }
@@ -279,9 +280,10 @@ namespace MobileInventory.ViewModels
 
         /// <summary>
         /// Mode flags and texts are first set by configuration type, then overridden by what is
-        /// stored. A stored table selects table mode; otherwise the stored query is restored in
-        /// query mode. Backing fields are assigned directly, so no PropertyChanged is raised and
-        /// the HelperText side effects of the setters do not run during construction.
+        /// stored. A stored table selects table mode; otherwise the stored query is restored, in
+        /// query mode unless the type defaults to table mode. Backing fields are assigned
+        /// directly, so no PropertyChanged is raised and the HelperText side effects of the
+        /// setters do not run during construction.
         /// </summary>
         public ConfigurationSQLQueryViewModel(Models.Configuration configuration)
         {
@@ -328,6 +330,7 @@ namespace MobileInventory.ViewModels
                     };
                     isVisibleTableLabel = true;
                     isTableSelected = true;
+                    isQuerySelected = false;
                 }
                 else
                 {
@@ -338,7 +341,7 @@ namespace MobileInventory.ViewModels
                         TextColor = Color.FromHex("9E9E9E")
                     };
                     isVisibleTableLabel = false;
-                    isQuerySelected = true;
+                    isQuerySelected = !isTableSelected;
                 }
                 commandTimeout = configurationSQL.CommandTimeout;
             }
