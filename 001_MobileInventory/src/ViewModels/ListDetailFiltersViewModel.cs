@@ -193,7 +193,7 @@ namespace MobileInventory.ViewModels
                         Category category = response.ResponseObject == null ? null : (Category)response.ResponseObject;
                         SelectedCategories.Add(new CategoryDisplay
                         {
-                            CategoryId = category.CategoryId,
+                            CategoryId = category?.CategoryId,
                             Name = categoryString
                         });
                     }
