@@ -2436,6 +2436,8 @@ namespace MobileInventory.ViewModels
             Note = null;
             Stock = null;
             PredefinedQuantity = null;
+            isItemFromDb = false;
+            ItemId = 0;
             // The unit is fetched after the fields are cleared, and FocusSearchEntry is sent only
             // once that call returns.
             var measurementUnit = await DependencyService.Get<IMeasurementUnitsService>().GetDefaultMeasurementUnit();
@@ -2589,7 +2591,7 @@ namespace MobileInventory.ViewModels
                     var customFieldId = field.FieldName.Split('_').LastOrDefault();
                     // Values come only from _listItemCustomFields. That holds the rows loaded in
                     // edit mode plus rows inserted while this page is open.
-                    var customField = _listItemCustomFields != null ? _listItemCustomFields.Where(l => l.CustomFieldId == int.Parse(customFieldId)).FirstOrDefault() : null;
+                    var customField = _listItemCustomFields != null ? _listItemCustomFields.Where(l => l.ListItemId == listItem.ListItemId && l.CustomFieldId == int.Parse(customFieldId)).FirstOrDefault() : null;
                     if (customField != null)
                     {
                         itemCardFields += customField.Value;
