@@ -150,6 +150,12 @@ namespace MobileInventory.ViewModels
                 // edit measurement unit
                 if (isEdit)
                 {
+                    // nothing to update until the measurement unit has loaded
+                    if (editMeasurementUnit == null)
+                    {
+                        return;
+                    }
+
                     // change values
                     editMeasurementUnit.Name = measurementUnitName;
                     
