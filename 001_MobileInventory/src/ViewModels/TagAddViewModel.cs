@@ -88,16 +88,21 @@ namespace MobileInventory.ViewModels
 			// Null or empty names show an error. A whitespace-only name passes this check.
 			if (!string.IsNullOrEmpty(tagName))
 			{
+				bool saved;
 				if (isEdit)
 				{
 					editTag.Name = tagName;
-					await DependencyService.Get<ITagsService>().UpdateTag(editTag);
+					saved = (await DependencyService.Get<ITagsService>().UpdateTag(editTag)).ResponseType == ResponseType.Success;
 				}
 				else
 				{
 					var tag = new Tag();
 					tag.Name = tagName;
-					await DependencyService.Get<ITagsService>().InsertTag(tag);
+					saved = (await DependencyService.Get<ITagsService>().InsertTag(tag)).ResponseType == ResponseType.Success;
+				}
+				if (!saved)
+				{
+					return;
 				}
 
 				// The reload message depends on which screen opened this page, so only that list
