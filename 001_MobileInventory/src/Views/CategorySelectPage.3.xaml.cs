@@ -116,7 +116,7 @@ namespace MobileInventory.Views
 			// The separator goes in the second row, under the name, not under the badge.
 			Grid.SetRow(separator, 1);
 			Grid.SetColumn(separator, 2);
-			Grid.SetColumnSpan(separator, 2);
+			Grid.SetColumnSpan(separator, 1);
 			itemGrid.Children.Add(separator);
 
 			effectsView.Content = itemGrid;
