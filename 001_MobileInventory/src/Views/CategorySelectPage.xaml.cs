@@ -186,12 +186,10 @@ namespace MobileInventory.Views
         protected override bool OnBackButtonPressed()
         {
             // While searching, back only leaves search mode and returns true, which keeps the
-            // modal open. The frame is not animated out here.
+            // modal open. The frame is animated out as with the end-search button.
             if((BindingContext as CategorySelectViewModel).IsSearch)
             {
-                (BindingContext as CategorySelectViewModel).IsSearch = false;
-                (BindingContext as CategorySelectViewModel).SearchText = null;
-                categoriesCollectionView.EmptyView = AppResources.NoCategoriesInDb;
+                EndSearchButton_Clicked(this, EventArgs.Empty);
                 return true;
             }
             // Subscriptions are removed before the page goes away, so later messages do not reach
