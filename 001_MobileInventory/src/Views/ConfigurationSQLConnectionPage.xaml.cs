@@ -64,8 +64,9 @@ namespace MobileInventory.Views
         }
 
         /// <summary>
-        /// Always returns true, so the platform default is suppressed; base.OnBackButtonPressed is
-        /// called only after the subscriptions are removed.
+        /// Returns true while busy; otherwise returns the base result, so the platform default runs
+        /// unless the base handled it. base.OnBackButtonPressed is called only after the
+        /// subscriptions are removed.
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
@@ -80,11 +81,11 @@ namespace MobileInventory.Views
             // Perform cleanup
             CleanUp();
 
-            base.OnBackButtonPressed();
+            bool handled = base.OnBackButtonPressed();
 
             (this.BindingContext as ConfigurationSQLConnectionViewModel).IsBusy = false;
 
-            return true;
+            return handled;
         }
 
         async void CancelButton_Clicked(object sender, EventArgs e)
