@@ -71,11 +71,18 @@ namespace MobileInventory.Views
             MessagingCenter.Unsubscribe<CustomFieldForDisplay, string>(this, "CloseCustomFieldTypeSelectPopup");
         }
 
+        protected override void OnDisappearing()
+        {
+            CleanUp();
+            base.OnDisappearing();
+        }
+
         /// <summary>
-        /// Closes without unsubscribing, so the handlers stay registered to this page.
+        /// Unsubscribes the handlers from this page, then closes.
         /// </summary>
         private async void cancelSfButton_Clicked(object sender, EventArgs e)
         {
+            CleanUp();
             await Navigation.PopPopupAsync();
         }
     }
