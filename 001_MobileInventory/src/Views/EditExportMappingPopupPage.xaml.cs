@@ -17,6 +17,11 @@ namespace MobileInventory.Views
         /// away, before OK is pressed.
         /// </summary>
         FieldConnectItem _fieldConnectItem;
+
+        /// <summary>
+        /// ConnectedField as it stood when the popup opened or was last confirmed; Cancel puts it back.
+        /// </summary>
+        string _originalConnectedField;
         
         /// <summary>
         /// Requires DestinationOptions to hold at least two entries: index 0 is the unmapped option
@@ -25,6 +30,7 @@ namespace MobileInventory.Views
         public EditExportMappingPopupPage(FieldConnectItem fieldConnectItem)
         {
             _fieldConnectItem = fieldConnectItem;
+            _originalConnectedField = fieldConnectItem.ConnectedField;
             
             InitializeComponent();
             
@@ -60,6 +66,7 @@ namespace MobileInventory.Views
 
         async void CancelButton_Clicked(System.Object sender, System.EventArgs e)
         {
+            _fieldConnectItem.ConnectedField = _originalConnectedField;
             // Popping only when a popup is on the stack keeps a second Cancel tap from popping a
             // page that is already gone.
             if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
@@ -81,6 +88,7 @@ namespace MobileInventory.Views
             }
             
             // This handler only sends the message and does not pop the popup itself.
+            _originalConnectedField = _fieldConnectItem.ConnectedField;
             MessagingCenter.Send(this, "EditedExportMapping", _fieldConnectItem);
         }
 
@@ -96,6 +104,7 @@ namespace MobileInventory.Views
                 _fieldConnectItem.ConnectedField = _fieldConnectItem.DestinationOptions[1];
             }
 
+            _originalConnectedField = _fieldConnectItem.ConnectedField;
             MessagingCenter.Send(this, "EditedExportMapping", _fieldConnectItem);
         }
 
@@ -109,7 +118,7 @@ namespace MobileInventory.Views
             columnFrameOuter.BorderColor = Color.LightGray;
             columnFrameInner.BackgroundColor = Color.LightGray;
             columnFrameInner.IsVisible = false;
-            // This choice is written to the shared item at once, so Cancel does not undo it.
+            // This choice is written to the shared item at once; Cancel restores the earlier value.
             _fieldConnectItem.ConnectedField = _fieldConnectItem.DestinationOptions[0];
         }
 
