@@ -58,6 +58,10 @@ namespace MobileInventory.Views
                     // positions. The top page is left for PopAsync to remove with animation.
                     for (int pageIndex = Navigation.NavigationStack.Count - 2; pageIndex > addConfigurationPageIndex; pageIndex--)
                     {
+                        if (Navigation.NavigationStack[pageIndex] == this)
+                        {
+                            CleanUp();
+                        }
                         Navigation.RemovePage(Navigation.NavigationStack[pageIndex]);
                     }
                 }
