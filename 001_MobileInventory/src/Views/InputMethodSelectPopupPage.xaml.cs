@@ -41,11 +41,12 @@ namespace MobileInventory.Views
         private void CleanUp()
         {
             //Unsubscribe from the Message Center to prevent memory leaks
-            MessagingCenter.Unsubscribe<InputMethodDisplay>(this, "CloseInputMethodSelectPopup");
+            MessagingCenter.Unsubscribe<InputMethodDisplay, string>(this, "CloseInputMethodSelectPopup");
         }
 
         private async void cancelSfButton_Clicked(object sender, EventArgs e)
         {
+            CleanUp();
             //Close popup
             if (PopupNavigation.Instance.PopupStack.Count > 0)
             {
