@@ -100,7 +100,7 @@ namespace MobileInventory.Views
 
                 // After an alert for an item that was not found, the scanner is resumed, because
                 // DataWedgeScannedItem suspended it before the lookup.
-                if (_dataWedgeScanner != null && App.IsZebraDevice && PreferencesHelpers.GetUseDataWedge())
+                if (_dataWedgeScanner != null && App.IsZebraDevice && PreferencesHelpers.GetUseDataWedge() && (BindingContext as ItemsCheckViewModel).IsScanMode)
                 {
                     _acceptScannedBarcode = true;
                     DataWedgeHelpers.ResumeScanner();
@@ -120,7 +120,7 @@ namespace MobileInventory.Views
                 // Returning from the modal item list must not steal focus or reset the input mode.
                 shouldntFocusEntry = true;
 
-                if (_dataWedgeScanner != null && App.IsZebraDevice && PreferencesHelpers.GetUseDataWedge())
+                if (_dataWedgeScanner != null && App.IsZebraDevice && PreferencesHelpers.GetUseDataWedge() && (BindingContext as ItemsCheckViewModel).IsScanMode)
                 {
                     _acceptScannedBarcode = true;
                     DataWedgeHelpers.ResumeScanner();
@@ -489,6 +489,12 @@ namespace MobileInventory.Views
             else
             {
                 shouldntFocusEntry = false;
+
+                if (_dataWedgeScanner != null && App.IsZebraDevice && PreferencesHelpers.GetUseDataWedge() && (BindingContext as ItemsCheckViewModel).IsScanMode)
+                {
+                    _acceptScannedBarcode = true;
+                    DataWedgeHelpers.ResumeScanner();
+                }
             }
         }
 
