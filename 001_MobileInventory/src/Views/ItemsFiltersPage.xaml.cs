@@ -341,8 +341,8 @@ namespace MobileInventory.Views
 		}
 
 		/// <summary>
-		/// Leaving is not blocked when the user refuses to discard: CleanUp and the pop still run,
-		/// only the close notification is skipped.
+		/// Leaving is blocked when the user refuses to discard: the page stays open and keeps its
+		/// subscriptions.
 		/// </summary>
 		private async void CloseFiltersButton_Clicked(object sender, EventArgs e)
 		{
@@ -356,13 +356,17 @@ namespace MobileInventory.Views
 					(BindingContext as ItemsFiltersViewModel).HasChangesFilter = false;
 					MessagingCenter.Send<ItemsFiltersPage>(this, "ItemsFiltersClosedWithoutApply");
 				}
+				else
+				{
+					return;
+				}
 			}
 			else
 			{
 				MessagingCenter.Send<ItemsFiltersPage>(this, "ItemsFiltersClosedWithoutApply");
 			}
 
-			// Unsubscribed regardless of the dialog answer, so the page never takes further picker
+			// Unsubscribed once the page is closing, so the page never takes further picker
 			// results after this.
 			CleanUp();
 			
