@@ -20,6 +20,7 @@ namespace MobileInventory.Views
         private Boolean isFromListDetailItemAdd;
         private Boolean isFromItemsCheck;
         private ItemDisplay selectedItem;
+        private ContextMenuPopupPage contextMenuPopup;
         private Boolean isNavigating;
         private Object emptyView;
         private bool _shouldntReloadItems;
@@ -131,7 +132,7 @@ namespace MobileInventory.Views
 
             MessagingCenter.Subscribe<ContextMenuPopupPage>(this, "ContextMenuEditItemTapped", async (obj) =>
             {
-                if (selectedItem != null)
+                if (selectedItem != null && obj == contextMenuPopup)
                 {
                     _shouldntReloadItems = true;
                     await Navigation.PushModalAsync(new ItemAddPage((BindingContext as ItemsViewModel).ItemsList, (BindingContext as ItemsViewModel).ItemCustomFields, selectedItem.ItemId));
@@ -140,7 +141,7 @@ namespace MobileInventory.Views
 
             MessagingCenter.Subscribe<ContextMenuPopupPage>(this, "ContextMenuDeleteItemTapped", (obj) =>
             {
-                if (selectedItem != null)
+                if (selectedItem != null && obj == contextMenuPopup)
                 {
                     (base.BindingContext as ItemsViewModel).DeleteItem(selectedItem.ItemId);
                 }
@@ -410,7 +411,8 @@ namespace MobileInventory.Views
 
                 if (selectedItem != null)
                 {
-                    await Navigation.PushPopupAsync(new ContextMenuPopupPage(selectedItem, SenderItemType.Item, false));
+                    contextMenuPopup = new ContextMenuPopupPage(selectedItem, SenderItemType.Item, false);
+                    await Navigation.PushPopupAsync(contextMenuPopup);
                 }
             }
         }
