@@ -95,11 +95,11 @@ namespace MobileInventory.Views
             //
             (BindingContext as ListDetailViewModel).IsLoadingListItems = true;
             //
-            await Task.Run(() =>
+            await Task.Run(async () =>
             {
                 // The loading and control updates are marshalled back to the main thread because
                 // they touch page controls; any open modal page is popped once loading is done.
-                Device.BeginInvokeOnMainThread(async () =>
+                await Device.InvokeOnMainThreadAsync(async () =>
                 {
                     await (BindingContext as ListDetailViewModel).LoadListItems().ConfigureAwait(true);
                     //
