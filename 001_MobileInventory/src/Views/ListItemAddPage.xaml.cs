@@ -175,6 +175,7 @@ namespace MobileInventory.Views
                 if (barcode != null)
                 {
                     newItemBeforeSaveConfirmationBarcode = barcode;
+                    isFromSave = false;
                 }
                 else
                 {
