@@ -52,7 +52,7 @@ namespace MobileInventory.Views
             return base.OnBackButtonPressed();
         }
 
-        void CloseAddMeasurementUnitButton_Clicked(System.Object sender, System.EventArgs e)
+        async void CloseAddMeasurementUnitButton_Clicked(System.Object sender, System.EventArgs e)
         {
             // Guards against a second tap closing twice before navigation finishes.
             if (_isBusy) { return; }
@@ -60,11 +60,11 @@ namespace MobileInventory.Views
             CleanUp();
             if (_isSelect)
             {
-                Navigation.PopModalAsync();
+                await Navigation.PopModalAsync();
             }
             else
             {
-                Navigation.PopAsync();
+                await Navigation.PopAsync();
             }
             _isBusy = false;
         }
