@@ -14,6 +14,7 @@ namespace MobileInventory.Views
     public partial class StoragesPage : ContentPage
     {
         private StorageDisplay selectedStorage;
+        private ContextMenuPopupPage contextMenuPopup;
         private bool _isSelect;
 
         public StoragesPage()
@@ -111,7 +112,7 @@ namespace MobileInventory.Views
             // checks cover a menu opened for an id that matched no storage.
             MessagingCenter.Subscribe<ContextMenuPopupPage>(this, "ContextMenuEditStorageTapped", (obj) =>
             {
-                if (selectedStorage != null)
+                if (selectedStorage != null && obj == contextMenuPopup)
                 {
                     Navigation.PushAsync(new StorageAddPage(selectedStorage.StorageId));
                 }
@@ -119,7 +120,7 @@ namespace MobileInventory.Views
 
             MessagingCenter.Subscribe<ContextMenuPopupPage>(this, "ContextMenuDeleteStorageTapped", (obj) =>
             {
-                if (selectedStorage != null)
+                if (selectedStorage != null && obj == contextMenuPopup)
                 {
                     (BindingContext as StoragesViewModel).DeleteStorage(selectedStorage.StorageId.Value);
                 }
@@ -127,7 +128,7 @@ namespace MobileInventory.Views
 
             MessagingCenter.Subscribe<ContextMenuPopupPage>(this, "ContextMenuSetAsCurrentStorageTapped", (obj) =>
             {
-                if (selectedStorage != null)
+                if (selectedStorage != null && obj == contextMenuPopup)
                 {
                     (BindingContext as StoragesViewModel).SetCurrentStorage(selectedStorage.StorageId.Value);
                     // The storage name is sent so the flyout can show the new current storage.
@@ -251,7 +252,7 @@ namespace MobileInventory.Views
                 // Passed to the context menu so it knows this is the only storage.
                 var isLastStorage = (BindingContext as StoragesViewModel).Storages.Count == 1 ? true : false;
 
-                await Navigation.PushPopupAsync(new ContextMenuPopupPage(selectedStorage, SenderItemType.Storage, isLastStorage), true);
+                await Navigation.PushPopupAsync(contextMenuPopup = new ContextMenuPopupPage(selectedStorage, SenderItemType.Storage, isLastStorage), true);
             }
         }
 
