@@ -55,7 +55,9 @@ namespace MobileInventory.Views
         {
             // Dragging the carousel also moves the index here, so the buttons continue from the
             // card the user swiped to.
-            carouselViewNumber = e.LastVisibleItemIndex;
+            carouselViewNumber = (e.HorizontalDelta < 0 || e.VerticalDelta < 0)
+                ? e.FirstVisibleItemIndex
+                : e.LastVisibleItemIndex;
             tipsCarouselView.Position = carouselViewNumber;
             if (carouselViewNumber < 1)
                 skipButton.Text = AppResources.Skip.ToUpper();
