@@ -59,13 +59,11 @@ namespace MobileInventory.Views
 
         protected override bool OnBackButtonPressed()
         {
-            // While searching, Back only leaves search mode and keeps the page open. It does not
-            // animate, so the bars keep their search positions.
+            // While searching, Back only leaves search mode and keeps the page open, as the
+            // end-search button does.
             if ((this.BindingContext as UserSelectViewModel).IsSearch)
             {
-                (BindingContext as UserSelectViewModel).IsSearch = false;
-                (this.BindingContext as UserSelectViewModel).SearchText = null;
-                usersCollectionView.EmptyView = AppResources.NoUsersInDb;
+                EndSearchButton_Clicked(this, EventArgs.Empty);
                 return true;
             }
             else
