@@ -160,10 +160,8 @@ namespace MobileInventory.Views
             // leave search mode if touching back button while searching
             if ((BindingContext as TagSelectViewModel).IsSearch)
             {
-                // set searching to false, since the back button will leave search function
-                (BindingContext as TagSelectViewModel).IsSearch = false;
-                (BindingContext as TagSelectViewModel).SearchText = null;
-                tagsCollectionView.EmptyView = AppResources.NoTagsInDb;
+                // the back button leaves search as the end-search button does
+                EndSearchButton_Clicked(this, EventArgs.Empty);
                 // Returning true consumes the back press, so the page stays open and only search
                 // mode ends.
                 return true;
