@@ -98,10 +98,8 @@ namespace MobileInventory.Views
         {
             if ((BindingContext as ListTypeSelectViewModel).IsSearch)
             {
-                (BindingContext as ListTypeSelectViewModel).IsSearch = false;
-                (BindingContext as ListTypeSelectViewModel).SearchText = null;
+                EndSearchButton_Clicked(this, EventArgs.Empty);
                 Shell.SetNavBarIsVisible(this, true);
-                listTypesCollectionView.EmptyView = MobileInventory.Resources.AppResources.NoUsersInDb;
                 // Returning true consumes the back press, so the first press only closes the
                 // search and the page stays open.
                 return true;
