@@ -117,7 +117,7 @@ namespace MobileInventory.Views
                 };
                 Grid.SetRow(separator, 1);
                 Grid.SetColumn(separator, 2);
-                Grid.SetColumnSpan(separator, 2);
+                Grid.SetColumnSpan(separator, 1);
                 rowGrid.Children.Add(separator);
 
                 effectsView.Content = rowGrid;
