@@ -93,6 +93,8 @@ namespace MobileInventory.Tests
         {
             var phone = OnNewList("Batch entry");
             ScanFirstUnknown(phone, "4001");
+            // A word typed twice is still one more condition on the same field.
+            Assert.Contains("itemsFromDbCollectionView[0]: 4001", phone.Execute("write batchSearchEntry 40 40"));
             Assert.Contains("itemsFromDbCollectionView[0]: 4001", phone.Execute("write batchSearchEntry 400"));
             Assert.Contains("| 4001 | 4001 • $0.00 • 0 pcs • 0 | 2", Row(phone.Execute("tapitem itemsFromDbCollectionView 0"), 0));
 
@@ -231,6 +233,18 @@ namespace MobileInventory.Tests
         });
     
         [Fact]
+        public void The_calculator_gives_the_quantity_of_its_formula() => Run(() =>
+        {
+            var phone = OnNewList("Single entry");
+            phone.Execute("tap addListItemFab");
+            phone.Execute("tap \uf1ec");
+            foreach (var key in new[] { ".", "0", "5", "+", "1" })
+                phone.Execute("tap " + key);
+            Assert.Contains("quantityEntry: <> '1.05'", phone.Execute("tap ="));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
         public void A_quantity_over_the_maximum_asks_first() => Run(() =>
         {
             var phone = OnNewList("Batch entry");
@@ -277,6 +291,17 @@ namespace MobileInventory.Tests
             screen = phone.Execute("tap APPLY");
             Assert.Contains("| Bread |", Row(screen, 0));
             Assert.DoesNotContain("listItemsCollectionView[1]", screen);
+
+            // An item moved to another category after it was counted is still one row.
+            await new MobileInventory.Data.SQLiteServices.SQLiteCategoriesService().InsertCategory(new MobileInventory.Models.Category { Name = "Food" });
+            await items.UpdateItem(new MobileInventory.Models.Item { ItemId = 1, Barcode = "4001", Name = "Milk", CategoryId = 2, StorageId = 1 });
+            phone.Execute("tap filterToolbarItem");
+            phone.Execute("tap RESET");
+            phone.Execute("back");
+            screen = phone.Execute("tapitem listsCollectionView 0");
+            Assert.Contains("| Bread |", Row(screen, 0));
+            Assert.Contains("| Milk |", Row(screen, 1));
+            Assert.DoesNotContain("listItemsCollectionView[2]", screen);
         });
     }
 }

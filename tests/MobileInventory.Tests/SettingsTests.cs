@@ -269,8 +269,12 @@ namespace MobileInventory.Tests
             phone.Execute("tap addListItemFab");
             phone.Execute("type searchEntry 4001");
             Assert.StartsWith("== ListItemAddPage", phone.Execute("type quantityEntry 5"));
+            // A typed entry after a picked item is its own row, not the picked item's.
+            phone.Execute("type nameEntry Nuts");
+            phone.Execute("type quantityEntry 2");
             var items = (System.Collections.Generic.List<ListItem>)(await new SQLiteListsService().GetListItems(1)).ResponseObject;
-            Assert.Equal(6, items.Sum(i => i.Quantity));
+            Assert.Equal(6, items.Single(i => i.ItemBarcode == "4001").Quantity);
+            Assert.Equal(2, items.Single(i => i.ItemName == "Nuts").Quantity);
         });
     }
 }
