@@ -33,7 +33,7 @@ namespace MobileInventory
                 NameScope.SetNameScope(this, nameScope);
                 ((INameScope)nameScope).RegisterName("DataSetsMenuItem", DataSetsMenuItem);
             }
-            return new ar { root = this, parentValues = new object[] { this } }.LoadDataTemplate();
+            return new DataSetsMenuItemLoader { root = this, parentValues = new object[] { this } }.LoadDataTemplate();
         }
 
         private sealed partial class FlyoutHeaderLoader
@@ -41,7 +41,7 @@ namespace MobileInventory
             internal AppShell root;
         }
 
-        private sealed partial class ar
+        private sealed partial class DataSetsMenuItemLoader
         {
             internal AppShell root;
             internal object[] parentValues;
@@ -50,7 +50,7 @@ namespace MobileInventory
         /// <summary>
         /// The content of the data-sets expander: the list of data sets.
         /// </summary>
-        private sealed class at
+        private sealed class DataSetsContentLoader
         {
             internal AppShell root;
             internal object[] parentValues;

@@ -9,7 +9,7 @@ namespace MobileInventory
 {
     public partial class AppShell : Shell
     {
-        private sealed partial class ar
+        private sealed partial class DataSetsMenuItemLoader
         {
             internal object LoadDataTemplate()
             {
@@ -90,7 +90,7 @@ namespace MobileInventory
                 if (dataSetsExpander.StyleId == null)
                     dataSetsExpander.StyleId = "dataSetsExpander";
 
-                var contentLoader = new at { root = root };
+                var contentLoader = new DataSetsContentLoader { root = root };
                 var contentTemplate = new DataTemplate(contentLoader.LoadDataTemplate);
                 // The loader's parent chain is this template's chain with the content template,
                 // the expander and the layout placed in front, nearest first, so slots 0 to 2 must

@@ -6,7 +6,7 @@ namespace MobileInventory.Views;
 
 public partial class ImportExportConfigurationSelectPage : ContentPage
 {
-	private sealed partial class gd
+	private sealed partial class ConfigurationRowTemplateLoader
 	{
 		/// <summary>
 		/// Builds one row of the configuration list; each call returns a new view tree whose

@@ -7,7 +7,7 @@ namespace MobileInventory.Views
 {
     /// <summary>
     /// The loader the layout (ImportExportConfigurationSelectPage.2) names for its row template
-    /// (gd, ImportExportConfigurationSelectPage.4), the fields gd reads and the named elements
+    /// (ConfigurationRowTemplateLoader, ImportExportConfigurationSelectPage.4), the fields ConfigurationRowTemplateLoader reads and the named elements
     /// the layout makes.
     /// </summary>
     public partial class ImportExportConfigurationSelectPage
@@ -36,11 +36,11 @@ namespace MobileInventory.Views
                     NameScope.SetNameScope(root, nameScope);
                     ((INameScope)nameScope).RegisterName("IEConfSelect", root);
                 }
-                return new gd { root = root, parentValues = parentValues }.LoadDataTemplate();
+                return new ConfigurationRowTemplateLoader { root = root, parentValues = parentValues }.LoadDataTemplate();
             }
         }
 
-        private sealed partial class gd
+        private sealed partial class ConfigurationRowTemplateLoader
         {
             internal ImportExportConfigurationSelectPage root;
             internal object[] parentValues;

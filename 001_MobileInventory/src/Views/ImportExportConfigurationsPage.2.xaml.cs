@@ -211,7 +211,7 @@ namespace MobileInventory.Views
             Grid.SetRow(importExportConfigurationsCollectionView, 1);
             importExportConfigurationsCollectionView.SetBinding(ItemsView.ItemsSourceProperty, new Binding("Configurations"));
 
-            var itemTemplateLoader = new gu();
+            var itemTemplateLoader = new ConfigurationItemTemplateLoader();
             var itemTemplate = new DataTemplate(itemTemplateLoader.LoadDataTemplate);
             itemTemplateLoader.parentValues = new object[] { itemTemplate, importExportConfigurationsCollectionView, mainGrid, rootLayout, this };
             itemTemplateLoader.root = this;

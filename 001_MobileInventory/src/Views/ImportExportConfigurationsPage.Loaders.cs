@@ -7,7 +7,7 @@ namespace MobileInventory.Views
 {
     /// <summary>
     /// The named elements the layout (ImportExportConfigurationsPage.2) makes, and the row
-    /// template it names (gu): badge, name and note, type and default marks, context menu button.
+    /// template it names (ConfigurationItemTemplateLoader): badge, name and note, type and default marks, context menu button.
     /// </summary>
     public partial class ImportExportConfigurationsPage
     {
@@ -19,7 +19,7 @@ namespace MobileInventory.Views
         private CollectionView importExportConfigurationsCollectionView;
         private FloatingActionButton addImportExportConfigurationFab;
 
-        private sealed class gu
+        private sealed class ConfigurationItemTemplateLoader
         {
             internal ImportExportConfigurationsPage root;
             internal object[] parentValues;

@@ -1,11 +1,11 @@
 namespace MobileInventory.Views
 {
     /// <summary>
-    /// The fields the list card template (qa, ListsPage.xaml.g.cs) reads.
+    /// The fields the list card template (ListCardTemplateLoader, ListsPage.xaml.g.cs) reads.
     /// </summary>
     public partial class ListsPage
     {
-        private sealed partial class qa
+        private sealed partial class ListCardTemplateLoader
         {
             internal ListsPage root;
             internal object[] parentValues;

@@ -28,7 +28,7 @@ namespace MobileInventory.Views
             BindingContext = new ListsViewModel();
 
             InitializeComponent();
-            listsCollectionView.ItemTemplate = new DataTemplate(new qa { root = this, parentValues = new object[] { this } }.LoadDataTemplate);
+            listsCollectionView.ItemTemplate = new DataTemplate(new ListCardTemplateLoader { root = this, parentValues = new object[] { this } }.LoadDataTemplate);
 
             MessagingCenter.Subscribe<ListsViewModel, string>(this, "DisplayError", async (obj, errorMessage) =>
             {

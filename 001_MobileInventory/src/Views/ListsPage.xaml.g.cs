@@ -10,7 +10,7 @@ namespace MobileInventory.Views {
     
     public partial class ListsPage : global::Xamarin.Forms.ContentPage {
         
-        private sealed partial class qa {
+        private sealed partial class ListCardTemplateLoader {
             
             internal object LoadDataTemplate() {
                 var effectsView = new SfEffectsView();

@@ -6,7 +6,7 @@ namespace MobileInventory.Views
 {
     public partial class StoragesPage : ContentPage
     {
-        private sealed partial class uc
+        private sealed partial class StorageItemTemplateLoader
         {
             /// <summary>
             /// Builds one row of the storages list: an SfEffectsView wrapping a four-column grid.

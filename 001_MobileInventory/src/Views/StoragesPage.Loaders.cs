@@ -4,7 +4,7 @@ using Xamarin.Forms.Internals;
 namespace MobileInventory.Views
 {
     /// <summary>
-    /// The row template the layout (StoragesPage.2) names: uc, StoragesPage.3's, with the page it
+    /// The row template the layout (StoragesPage.2) names: StorageItemTemplateLoader, StoragesPage.3's, with the page it
     /// reads.
     /// </summary>
     public partial class StoragesPage
@@ -18,10 +18,10 @@ namespace MobileInventory.Views
                 NameScope.SetNameScope(this, nameScope);
                 ((INameScope)nameScope).RegisterName("Storages", this);
             }
-            return new uc { root = this }.LoadDataTemplate();
+            return new StorageItemTemplateLoader { root = this }.LoadDataTemplate();
         }
 
-        private sealed partial class uc
+        private sealed partial class StorageItemTemplateLoader
         {
             internal StoragesPage root;
         }
