@@ -1,7 +1,7 @@
 namespace MobileInventory.Views
 {
     /// <summary>
-    /// The loader the layout (CategorySelectPage.2) names for its item template (CategorySelectPage.3).
+    /// The loader the layout (CategorySelectPage.Layout) names for its item template (CategorySelectPage.ItemTemplate).
     /// </summary>
     public partial class CategorySelectPage
     {

@@ -6,7 +6,7 @@ using Xamarin.Forms;
 namespace MobileInventory.Views
 {
     /// <summary>
-    /// The named elements the layout (ConfigurationExcelDetailsPage.2) makes.
+    /// The named elements the layout (ConfigurationExcelDetailsPage.Layout) makes.
     /// </summary>
     public partial class ConfigurationExcelDetailsPage
     {

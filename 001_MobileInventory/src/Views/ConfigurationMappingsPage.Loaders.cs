@@ -4,9 +4,9 @@ using Xamarin.Forms;
 namespace MobileInventory.Views
 {
     /// <summary>
-    /// The named elements the layout (ConfigurationMappingsPage.cs) makes, and the templates it
-    /// names: the picker's header (ConfigurationMappingsPage.2), the mapping row
-    /// (ConfigurationMappingsPage.3) and the chosen and offered destination fields.
+    /// The named elements the layout (ConfigurationMappingsPage.Layout) makes, and the templates
+    /// it names: the picker's header (ConfigurationMappingsPage.HeaderTemplate), the mapping row
+    /// (ConfigurationMappingsPage.MappingCell) and the chosen and offered destination fields.
     /// </summary>
     public partial class ConfigurationMappingsPage
     {

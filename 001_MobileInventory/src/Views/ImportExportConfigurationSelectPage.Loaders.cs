@@ -6,9 +6,9 @@ using Xamarin.Forms.Internals;
 namespace MobileInventory.Views
 {
     /// <summary>
-    /// The loader the layout (ImportExportConfigurationSelectPage.2) names for its row template
-    /// (ConfigurationRowTemplateLoader, ImportExportConfigurationSelectPage.4), the fields ConfigurationRowTemplateLoader reads and the named elements
-    /// the layout makes.
+    /// The loader the layout (ImportExportConfigurationSelectPage.Layout) names for its row template
+    /// (ConfigurationRowTemplateLoader, ImportExportConfigurationSelectPage.RowTemplate), the fields
+    /// that template reads and the named elements the layout makes.
     /// </summary>
     public partial class ImportExportConfigurationSelectPage
     {

@@ -6,8 +6,9 @@ using Xamarin.Forms;
 namespace MobileInventory.Views
 {
     /// <summary>
-    /// The named elements the layout (ImportExportConfigurationsPage.2) makes, and the row
-    /// template it names (ConfigurationItemTemplateLoader): badge, name and note, type and default marks, context menu button.
+    /// The named elements the layout (ImportExportConfigurationsPage.Layout) makes, and the row
+    /// template it names (ConfigurationItemTemplateLoader): badge, name and note, type and default
+    /// marks, context menu button.
     /// </summary>
     public partial class ImportExportConfigurationsPage
     {

@@ -3,8 +3,8 @@ using Xamarin.Forms;
 namespace MobileInventory.Views
 {
     /// <summary>
-    /// The named elements the layout (ListAddPage.2) makes, and the loader it names for the stock
-    /// change chips (ListAddPage.3).
+    /// The named elements the layout (ListAddPage.Layout) makes, and the loader it names for the stock
+    /// change chips (ListAddPage.StockChangeTemplate).
     /// </summary>
     public partial class ListAddPage
     {

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 namespace MobileInventory.Views
 {
     /// <summary>
-    /// The template the layout (ListItemAddPage.5) names for an item found in the database: its
+    /// The template the layout (ListItemAddPage.Layout) names for an item found in the database: its
     /// name, and a tap that picks it.
     /// </summary>
     public partial class ListItemAddPage

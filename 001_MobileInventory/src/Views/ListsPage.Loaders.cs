@@ -1,7 +1,7 @@
 namespace MobileInventory.Views
 {
     /// <summary>
-    /// The fields the list card template (ListCardTemplateLoader, ListsPage.xaml.g.cs) reads.
+    /// The fields the list card template (ListCardTemplateLoader, ListsPage.CardTemplate.cs) reads.
     /// </summary>
     public partial class ListsPage
     {

@@ -1,7 +1,7 @@
 namespace MobileInventory.Views
 {
     /// <summary>
-    /// The item template the layout (MeasurementUnitsPage.2) names: MeasurementUnitsPage.3's.
+    /// The item template the layout (MeasurementUnitsPage.Layout) names: MeasurementUnitsPage.ItemTemplate's.
     /// </summary>
     public partial class MeasurementUnitsPage
     {

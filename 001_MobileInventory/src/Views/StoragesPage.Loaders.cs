@@ -4,8 +4,8 @@ using Xamarin.Forms.Internals;
 namespace MobileInventory.Views
 {
     /// <summary>
-    /// The row template the layout (StoragesPage.2) names: StorageItemTemplateLoader, StoragesPage.3's, with the page it
-    /// reads.
+    /// The row template the layout (StoragesPage.Layout) names: StorageItemTemplateLoader,
+    /// StoragesPage.ItemTemplate's, with the page it reads.
     /// </summary>
     public partial class StoragesPage
     {

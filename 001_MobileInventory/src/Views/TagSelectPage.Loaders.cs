@@ -1,7 +1,7 @@
 namespace MobileInventory.Views
 {
     /// <summary>
-    /// The item template the layout (TagSelectPage.2) names: TagSelectPage.3's.
+    /// The item template the layout (TagSelectPage.Layout) names: TagSelectPage.ItemTemplate's.
     /// </summary>
     public partial class TagSelectPage
     {
