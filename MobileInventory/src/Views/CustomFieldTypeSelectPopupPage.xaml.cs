@@ -78,11 +78,10 @@ namespace MobileInventory.Views
         }
 
         /// <summary>
-        /// Unsubscribes the handlers from this page, then closes.
+        /// Closes; OnDisappearing then unsubscribes the handlers from this page.
         /// </summary>
         private async void cancelSfButton_Clicked(object sender, EventArgs e)
         {
-            CleanUp();
             await Navigation.PopPopupAsync();
         }
     }

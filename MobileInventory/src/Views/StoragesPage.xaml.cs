@@ -252,7 +252,8 @@ namespace MobileInventory.Views
                 // Passed to the context menu so it knows this is the only storage.
                 var isLastStorage = (BindingContext as StoragesViewModel).Storages.Count == 1 ? true : false;
 
-                await Navigation.PushPopupAsync(contextMenuPopup = new ContextMenuPopupPage(selectedStorage, SenderItemType.Storage, isLastStorage), true);
+                contextMenuPopup = new ContextMenuPopupPage(selectedStorage, SenderItemType.Storage, isLastStorage);
+                await Navigation.PushPopupAsync(contextMenuPopup, true);
             }
         }
 
