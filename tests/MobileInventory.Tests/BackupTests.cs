@@ -108,7 +108,11 @@ namespace MobileInventory.Tests
             phone.Execute("file " + backup);
             phone.Execute("tap Browse");
             phone.Execute("tap mainButton");
+            var printed = new StringWriter();
+            System.Console.SetOut(printed);
             Assert.Contains("[alert] Error: " + MobileInventory.Resources.AppResources.BackupVersionGreaterThanAppVersion, phone.Execute("answer Yes"));
+            phone.Execute("answer OK");
+            Assert.DoesNotContain(MobileInventory.Resources.AppResources.RestoreSuccess, printed.ToString());
             return Task.CompletedTask;
         });
     

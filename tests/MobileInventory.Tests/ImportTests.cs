@@ -44,10 +44,10 @@ namespace MobileInventory.Tests
         {
             var table = "goods_" + System.Guid.NewGuid().ToString("N");
             var server = Server(provider, table);
-            Query(provider, $"CREATE TABLE {table} (code varchar(20), title varchar(50), price decimal(10,2)); INSERT INTO {table} VALUES ('111', 'Milk', 1.25), ('222', 'Bread', 2.50)");
+            Query(provider, $"CREATE TABLE {table} (code varchar(20), title varchar(50), price decimal(10,2), stock varchar(20)); INSERT INTO {table} VALUES ('111', 'Milk', 1.25, '2.5'), ('222', 'Bread', 2.50, '1')");
             var phone = Phone.Start();
-            server.Fields = new List<string> { "Barcode", "Name", "Price" };
-            server.ConnectedFields = new List<string> { "code", "title", "price" };
+            server.Fields = new List<string> { "Barcode", "Name", "Price", "Stock" };
+            server.ConnectedFields = new List<string> { "code", "title", "price", "stock" };
             await new SQLiteConfigurationsService().InsertConfiguration(new Configuration { Name = "Warehouse", Type = ImportExportConfigurationType.Import, Provider = provider, IsDefault = true, ConfigurationSpecific = server });
             phone.Execute("tap skipButton");
             phone.Execute("flyout");
@@ -59,6 +59,16 @@ namespace MobileInventory.Tests
             var screen = phone.Execute("tap Items");
             Assert.Contains("Milk | 111", screen);
             Assert.Contains("Bread | 222", screen);
+
+            // On a phone whose culture writes 1,25, the numbers read from the database keep their value.
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            phone.Execute("flyout");
+            phone.Execute("tap Import data");
+            phone.Execute("tap IMPORT");
+            if (phone.Execute("answer Yes").Contains("[alert]"))
+                phone.Execute("answer OK");
+            var milk = (Item)(await new SQLiteItemsService().GetItem("111")).ResponseObject;
+            Assert.Equal((1.25m, 2.5m), (milk.Price, milk.Stock));
         }
 
         [Fact]
@@ -71,10 +81,10 @@ namespace MobileInventory.Tests
         public void Counting_searches_the_items_directly_in_the_default_postgresql_table() => Run(async () =>
         {
             var table = "goods_" + System.Guid.NewGuid().ToString("N");
-            Query(ImportExportConfigurationProvider.PostgreSQL, $"CREATE TABLE {table} (code varchar(20), title varchar(50)); INSERT INTO {table} VALUES ('111', 'Milk'), ('222', 'Bread')");
+            Query(ImportExportConfigurationProvider.PostgreSQL, $"CREATE TABLE {table} (code varchar(20), title varchar(50), price varchar(20)); INSERT INTO {table} VALUES ('111', 'Milk', '1'), ('222', 'Bread', '2.50')");
             var server = Server(ImportExportConfigurationProvider.PostgreSQL, "public." + table);
-            server.Fields = new List<string> { "Barcode", "Name", "Code" };
-            server.ConnectedFields = new List<string> { "code", "title", null };
+            server.Fields = new List<string> { "Barcode", "Name", "Code", "Price" };
+            server.ConnectedFields = new List<string> { "code", "title", null, "price" };
             var phone = Phone.Start();
             await new SQLiteConfigurationsService().InsertConfiguration(new Configuration { Name = "Warehouse", Type = ImportExportConfigurationType.Import, Provider = ImportExportConfigurationProvider.PostgreSQL, IsDefault = true, ConfigurationSpecific = server });
             phone.Execute("tap skipButton");
@@ -89,10 +99,14 @@ namespace MobileInventory.Tests
             phone.Execute("tap NEXT ACTION");
             phone.Execute("tap Single entry");
             phone.Execute("tap addListItemFab");
+            // A phone whose culture writes 2,50 reads the database's text price 2.50 as it is.
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             var screen = phone.Execute("type searchEntry Bre");
             Assert.Contains("barcodeEntry: <> '222'", screen);
             Assert.Contains("nameEntry: <> 'Bread'", screen);
-            Assert.Contains("| Bread | 222 • $0.00 • 0 pcs • 0 | 3 |", phone.Execute("type quantityEntry 3"));
+            Assert.Contains("priceEntry: <> '2,50'", screen);
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            Assert.Contains("| Bread | 222 • $2.50 • 0 pcs • 0 | 3 |", phone.Execute("type quantityEntry 3"));
         });
 
         /// <summary>Imports <paramref name="file"/> from the flyout's Import data through the default configuration.</summary>

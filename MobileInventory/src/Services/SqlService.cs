@@ -8,6 +8,7 @@ using MobileInventory.Services;
 using Newtonsoft.Json;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
+using System.Globalization;
 using MySqlConnector;
 using Npgsql;
 using NpgsqlTypes;
@@ -544,11 +545,10 @@ namespace MobileInventory.Services
             try
             {
                 // Every character except digits, '.', ',' and '-' is removed before parsing, so "€
-                // 12.50" becomes "12.50". The parse uses the current culture to decide which of
-                // ',' and '.' is the decimal separator. Under en-US, "1,234.50" gives 1234.50;
-                // under a culture that uses ',' as the decimal separator, the same text does not
-                // parse and falls to 0.
-                return decimal.Parse(Regex.Replace(value.ToString(), @"[^\d.,-]", ""));
+                // 12.50" becomes "12.50". Both ',' and '.' are read as the decimal separator,
+                // whatever the phone's culture, as the text comes from the database: "12,50" and
+                // "12.50" both give 12.50, and text with a thousands separator does not parse.
+                return decimal.Parse(Regex.Replace(value.ToString(), @"[^\d.,-]", "").Replace(",", "."), CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {

@@ -146,7 +146,7 @@ namespace MobileInventory.ViewModels
         }
 
         private static decimal Number(string text) =>
-            decimal.TryParse(text, NumberStyles.Number, CultureInfo.CurrentCulture, out var number) || decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out number) ? number : 0;
+            decimal.TryParse(text.Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out var number) ? number : 0;
 
         private static async Task Fill(Item item, Func<string, string> value)
         {

@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 
 namespace MobileInventory.ViewModels
@@ -154,14 +155,15 @@ namespace MobileInventory.ViewModels
                 sortOrder.BackgroundColor = (Color)Application.Current.Resources["PrimaryColor"];
                 sortOrder.TextColor = (Color)Application.Current.Resources["OnPrimaryColor"];
             }
-            // This is async void and is not awaited, so the constructor returns before the
-            // category and tag lookups finish. SelectedCategories and SelectedTags then fill in as
-            // each service call completes.
-            LoadCategoriesAndTags();
+            // The constructor returns before the category and tag lookups finish;
+            // SelectedCategories and SelectedTags fill in as each service call completes, and
+            // Loading ends when both are full.
+            Loading = LoadCategoriesAndTags();
         }
         #endregion
         #region Methods
-        public async void LoadCategoriesAndTags()
+        public Task Loading;
+        public async Task LoadCategoriesAndTags()
         {
             // FilterFields[0] holds categories and FilterFields[1] holds tags, so the list needs
             // at least two entries.

@@ -350,7 +350,8 @@ namespace MobileInventory.Views
 
             Directory.Delete(_restoreDirectoryPath, true);
 
-            DependencyService.Get<IToastService>().ShowToast(AppResources.RestoreSuccess);
+            if (success != false)
+                DependencyService.Get<IToastService>().ShowToast(AppResources.RestoreSuccess);
 
             backupRestoreActivityIndicator.IsVisible = false;
 

@@ -51,9 +51,9 @@ namespace MobileInventory.Views
             // The stored list item is fetched first and only its quantity changed, so its other
             // fields are kept when updated.
             ServiceResponse response = await DependencyService.Get<IListsService>().GetListItem(_listId, item.ListItemId);
-            if (response.ResponseType == ResponseType.Success)
+            if (response.ResponseType == ResponseType.Success && response.ResponseObject != null)
             {
-                ListItem li = response.ResponseObject != null ? (ListItem)response.ResponseObject : null;
+                ListItem li = (ListItem)response.ResponseObject;
                 li.Quantity = item.Quantity;
 
                 response = await DependencyService.Get<IListsService>().UpdateListItem(li);

@@ -346,18 +346,20 @@ namespace MobileInventory.Views
         /// not pop the page itself, so whatever receives ApplyFiltersListDetail is left to close
         /// it.
         /// </summary>
-        void ApplyFiltersButton_Clicked(object sender, EventArgs e)
+        async void ApplyFiltersButton_Clicked(object sender, EventArgs e)
         {
             CleanUp();
+            await (this.BindingContext as ListDetailFiltersViewModel).Loading;
             (this.BindingContext as ListDetailFiltersViewModel).ApplyFilter();
             MessagingCenter.Send(this, "ApplyFiltersListDetail");
         }
 
-        void ResetFiltersButton_Clicked(object sender, EventArgs e)
+        async void ResetFiltersButton_Clicked(object sender, EventArgs e)
         {
             // Reset puts the filter back to defaults and then applies it right away, announced
             // with the same message as Apply.
             CleanUp();
+            await (this.BindingContext as ListDetailFiltersViewModel).Loading;
             (this.BindingContext as ListDetailFiltersViewModel).ResetFilter();
             (this.BindingContext as ListDetailFiltersViewModel).ApplyFilter();
             MessagingCenter.Send(this, "ApplyFiltersListDetail");

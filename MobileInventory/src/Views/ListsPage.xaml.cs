@@ -293,9 +293,8 @@ namespace MobileInventory.Views
                 (BindingContext as ListsViewModel).IsSearch = false;
                 (BindingContext as ListsViewModel).SearchText = null;
 
-                // The EmptyView saved in emptyView is put back when search closes. This page only
-                // ever resets it here and in the back-button path; it never assigns the field
-                // itself.
+                // The EmptyView that StartSearchButton_Clicked saved in emptyView is put back when
+                // search closes.
                 listsCollectionView.EmptyView = emptyView;
 
                 // Lowering the search frame puts it behind the other children, so it cannot catch
